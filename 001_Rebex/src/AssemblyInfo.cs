@@ -1,0 +1,3 @@
+using System.Reflection;
+
+[assembly: AssemblyVersion("8.9.0.0")]

@@ -1,0 +1,4 @@
+using System;
+using System.Threading.Tasks;
+
+internal delegate Task<int> AsyncSegmentCallback<T>(System.ArraySegment<T> segment);

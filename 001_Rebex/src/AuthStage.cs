@@ -1,0 +1,6 @@
+internal enum AuthStage
+{
+	Initial,
+	Negotiating,
+	Authenticated
+}

@@ -1,0 +1,22 @@
+using System.Collections.Generic;
+
+internal class CertificateSerializer : MessageSerializer<CertificateMessage>
+{
+    protected override void WriteBody(ByteWriter packetStream, CertificateMessage message)
+    {
+        var requestContext = message.RequestContext;
+        packetStream.WriteByte((byte)requestContext.Length);
+
+        ByteWriterExtensions.WriteBytes(packetStream, message.RequestContext);
+
+        ByteWriterExtensions.WriteUInt24(packetStream, (AlertLevel)CertificateEntryExtensions.TotalEntryLength((IEnumerable<CertificateEntry>)message.CertificateEntries));
+
+        ArrayUtils.ForEach<CertificateEntry>(message.CertificateEntries, entry =>
+        {
+            var data = entry.GetEntryData();
+            ByteWriterExtensions.WriteUInt24(packetStream, (AlertLevel)data.Length);
+            ByteWriterExtensions.WriteBytes(packetStream, data);
+            WriteExtensions(packetStream, entry.ExtensionList);
+        });
+    }
+}

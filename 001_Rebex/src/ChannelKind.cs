@@ -1,0 +1,7 @@
+internal enum ChannelKind : int {
+    Level1 = 1,
+    Level2 = 2,
+    Level3 = 3,
+    Level4 = 4,
+    Level5 = 5,
+}

@@ -1,0 +1,5 @@
+using System.Threading.Tasks;
+internal abstract class ChannelMessage {
+    public abstract Task Accept(ITlsSocket socket);
+    protected ChannelMessage() { }
+}

@@ -1,0 +1,6 @@
+internal enum CloseReason
+{
+	Normal,
+	Failure,
+	Abort
+}

@@ -1,0 +1,7 @@
+internal enum CompatibilityLevel
+{
+	Legacy,
+	Compatible,
+	Modern,
+	Strict
+}

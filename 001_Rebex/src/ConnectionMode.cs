@@ -1,0 +1,5 @@
+internal enum ConnectionMode
+{
+	Client,
+	Server
+}

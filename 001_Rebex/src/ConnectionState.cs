@@ -1,0 +1,5 @@
+internal enum ConnectionState {
+    Disconnected = 0,
+    Connecting = 1,
+    Connected = 2,
+}

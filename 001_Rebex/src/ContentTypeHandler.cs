@@ -1,0 +1,25 @@
+/// <summary>
+/// Turns raw bytes or an IBinaryReader into handshake messages and wraps each outcome in a
+/// DeserializationResult. The Parse and ParseMessage overloads take only bytes or a reader.
+/// ParseBody and ReadMessage also take a HandshakeHeader that has already been read. The generic
+/// overloads narrow the result to a chosen HandshakeMessage subtype, and ReadMessage returns the
+/// message without a wrapper.
+/// </summary>
+internal interface ContentTypeHandler
+{
+	DeserializationResult<TMessage> Parse<TMessage>(ByteSegment<byte> data) where TMessage : HandshakeMessage;
+
+	DeserializationResult<HandshakeMessage> Parse(ByteSegment<byte> data);
+
+	DeserializationResult<HandshakeMessage> ParseBody(ByteSegment<byte> data, HandshakeHeader header);
+
+	DeserializationResult<HandshakeMessage> ParseBody(IBinaryReader reader, HandshakeHeader header);
+
+	DeserializationResult<TMessage> ParseBody<TMessage>(IBinaryReader reader, HandshakeHeader header) where TMessage : HandshakeMessage;
+
+	DeserializationResult<HandshakeMessage> ParseMessage(ByteSegment<byte> data);
+
+	DeserializationResult<HandshakeMessage> ParseMessage(IBinaryReader reader);
+
+	HandshakeMessage ReadMessage(IBinaryReader reader, HandshakeHeader header);
+}

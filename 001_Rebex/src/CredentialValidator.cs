@@ -1,0 +1,3 @@
+using System.Threading.Tasks;
+
+internal delegate Task<bool> CredentialValidator(string username, string password);

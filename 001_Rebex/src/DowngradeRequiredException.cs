@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+internal class DowngradeRequiredException : Tls13Exception {
+    public const string DowngradeMessage = "Tls 1.3 -  downgrade required.";
+    protected DowngradeRequiredException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+
+    public ByteSegment<byte> ServerRandom { get; private set; }
+    public override ErrorCategory Severity => ErrorCategory.DowngradeRequired;
+    public ProtocolVersion ProtocolVersion { get; private set; }
+    public ByteSegment<byte> SessionId { get; private set; }
+}

@@ -1,0 +1,10 @@
+internal enum ErrorReason
+{
+	Timeout = 23,
+	Protocol,
+	Certificate,
+	Authentication,
+	Canceled,
+	Internal,
+	Network
+}

@@ -1,0 +1,7 @@
+internal enum ExtensionKind2
+{
+	ServerName,
+	MaxFragment,
+	StatusRequest,
+	SupportedGroups
+}

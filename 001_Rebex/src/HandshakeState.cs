@@ -1,0 +1,12 @@
+internal class HandshakeState
+{
+    public Maybe<ClientHelloMessage> ServerHello { get; set; }
+
+    public Maybe<ServerHelloMessage> ServerCertificate { get; set; }
+
+    public HandshakeState()
+    {
+        ServerHello = Maybe<ClientHelloMessage>.bais;
+        ServerCertificate = Maybe<ServerHelloMessage>.bais;
+    }
+}

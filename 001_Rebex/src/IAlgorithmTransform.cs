@@ -1,0 +1,6 @@
+internal interface IAlgorithmTransform {
+    Rebex.Security.Cryptography.Pkcs.AlgorithmIdentifier Algorithm {
+        get;
+    }
+    byte[] Transform(byte[] data);
+}

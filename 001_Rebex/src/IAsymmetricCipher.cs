@@ -1,0 +1,5 @@
+internal interface IAsymmetricCipher {
+    bool ValidateKeyParameters(EncryptionParameters parameters);
+    byte[] Encrypt(byte[] data, EncryptionParameters parameters);
+    byte[] Decrypt(byte[] data, EncryptionParameters parameters);
+}

@@ -1,0 +1,4 @@
+internal interface IChainable {
+    void Reset();
+    void Chain(IChainable next);
+}

@@ -1,0 +1,4 @@
+internal interface ICriticalSubscribable : ISubscribable {
+    [System.Security.SecurityCritical]
+    void SubscribeCritical(System.Action callback);
+}

@@ -1,0 +1,6 @@
+internal interface IDeflateCompressor : Rebex.IO.Compression.ICompressor {
+    bool SupportsFlush {
+        get;
+    }
+
+}

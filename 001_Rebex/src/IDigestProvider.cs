@@ -1,0 +1,3 @@
+internal interface IDigestProvider {
+    byte[] ComputeDigest(byte[] data);
+}

@@ -1,0 +1,3 @@
+internal interface IFlushable {
+    System.Threading.Tasks.Task FlushAsync();
+}

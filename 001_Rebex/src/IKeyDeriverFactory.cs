@@ -1,0 +1,3 @@
+internal interface IKeyDeriverFactory {
+    Rebex.Security.Cryptography.KeyMaterialDeriver CreateDeriver(Rebex.Security.Cryptography.Pkcs.PublicKeyInfo publicKey);
+}

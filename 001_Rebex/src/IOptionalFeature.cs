@@ -1,0 +1,6 @@
+internal interface IOptionalFeature {
+    bool IsEnabled {
+        get;
+    }
+
+}

@@ -1,0 +1,3 @@
+internal interface IServiceLocator {
+    T Resolve<T>() where T : class;
+}

@@ -1,0 +1,8 @@
+using Rebex.Net;
+
+internal interface ISocketProvider
+{
+	bool IsOpen();
+
+	ISocket Socket { get; }
+}

@@ -1,0 +1,3 @@
+internal interface ISubscribable {
+    void Subscribe(System.Action callback);
+}

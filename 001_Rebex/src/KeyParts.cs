@@ -1,0 +1,6 @@
+internal struct KeyParts {
+    public string Label;
+    public byte[] Key;
+    public byte[] Iv;
+    public byte[] Tag;
+}

@@ -1,0 +1,5 @@
+internal enum KeyUsage : int {
+    Signing = 0,
+    Encryption = 1,
+    KeyAgreement = 2,
+}

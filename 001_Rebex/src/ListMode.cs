@@ -1,0 +1,4 @@
+internal enum ListMode : int {
+    Include = 1,
+    Exclude = 2,
+}

@@ -1,0 +1,6 @@
+internal enum OpenState
+{
+	Idle,
+	Reading,
+	Writing
+}

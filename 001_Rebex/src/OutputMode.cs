@@ -1,0 +1,4 @@
+internal enum OutputMode : int {
+    Default = 0,
+    Compact = 1,
+}

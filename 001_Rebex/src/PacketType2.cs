@@ -1,0 +1,7 @@
+internal enum PacketType2 : byte
+{
+	Data,
+	Control,
+	Ping,
+	Reserved = 255
+}

@@ -1,0 +1,4 @@
+internal enum ParseMode : int {
+    Strict = 1,
+    Lenient = 2,
+}

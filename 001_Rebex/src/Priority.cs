@@ -1,0 +1,6 @@
+internal enum Priority : byte
+{
+	Low = 1,
+	Normal,
+	High
+}

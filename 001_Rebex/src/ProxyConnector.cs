@@ -1,0 +1,4 @@
+using System.Net;
+using System.Threading.Tasks;
+
+internal delegate Task<IConnectionInfo> ProxyConnector(EndPoint targetEndPoint);

@@ -1,0 +1,5 @@
+internal enum ProxyKind
+{
+	Direct,
+	Tunneled
+}

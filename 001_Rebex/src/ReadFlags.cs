@@ -1,0 +1,6 @@
+[System.Flags]
+internal enum ReadFlags : int {
+    Small = 1,
+    Medium = 2,
+    Large = 3,
+}

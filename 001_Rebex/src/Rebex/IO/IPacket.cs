@@ -1,0 +1,10 @@
+/*
+ * Writes itself to a ByteWriter.
+ */
+namespace Rebex.IO
+{
+	internal interface IPacket
+	{
+		void WriteTo(ByteWriter writer);
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Rebex.Utils
+{
+	[AttributeUsage(AttributeTargets.Field)]
+	public class ReadOnlyFieldAttribute : Attribute
+	{
+	}
+}

@@ -1,0 +1,5 @@
+internal enum RecordType : int {
+    Record0 = 0,
+    Record2 = 2,
+    Record3 = 3,
+}

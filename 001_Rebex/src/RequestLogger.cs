@@ -1,0 +1,58 @@
+using System;
+using System.Threading.Tasks;
+
+internal static class RequestLogger
+{
+	public static Func<object, ISessionContext, Task> CreateLogger(ILogSink log)
+	{
+		LoggingContext context = new LoggingContext();
+		context.Log = log;
+		if (context.Log == null)
+		{
+			throw new ArgumentNullException("log");
+		}
+		return context.LogRequestAsync;
+	}
+
+	private sealed class LoggingContext
+	{
+		public ILogSink Log;
+
+		public Task LogRequestAsync(object payload, ISessionContext request)
+		{
+			LogMessageFormatter formatter = new LogMessageFormatter();
+			formatter.Parent = this;
+			formatter.Payload = payload;
+			formatter.Request = request;
+			if (Log.Level == Rebex.LogLevel.Off)
+			{
+				return TaskUtilities.geht;
+			}
+			LogHelper.brlf(Log, Rebex.LogLevel.Verbose, "TLS", new Func<string>(formatter.FormatRequestDetails));
+			if (formatter.Request.IsFaulted)
+			{
+				LogHelper.brlf(Log, Rebex.LogLevel.Verbose, "TLS", new Func<string>(formatter.FormatDataFlowHistory));
+			}
+			return TaskUtilities.geht;
+		}
+
+		private sealed class LogMessageFormatter
+		{
+			public LoggingContext Parent;
+
+			public object Payload;
+
+			public ISessionContext Request;
+
+			public string FormatRequestDetails()
+			{
+				return StringFormatter.kduj("Connection Id: {0}; Request Id: {1}; Transformed Object: {2}.", new object[] { Request.Id, Request.Policy.wrpj, ObjectStringExtensions.ToDisplayString(Payload) });
+			}
+
+			public string FormatDataFlowHistory()
+			{
+				return StringFormatter.kduj("Data flow history:\n{0}", new object[] { Request.Describe() });
+			}
+		}
+	}
+}

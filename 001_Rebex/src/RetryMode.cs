@@ -1,0 +1,7 @@
+internal enum RetryMode
+{
+	Immediate,
+	Linear,
+	Exponential,
+	Custom,
+}

@@ -1,0 +1,3 @@
+using System;
+
+internal delegate int SegmentCallback<T>(System.ArraySegment<T> segment);

@@ -1,0 +1,3 @@
+using System;
+
+internal delegate int SegmentHandler<T>(System.ArraySegment<T> segment);

@@ -1,0 +1,24 @@
+internal static class SendChannelAdapter
+{
+    public static System.Func<InboundMessage, System.Threading.Tasks.Task<int>> CreateSendFunc(
+        IAsyncStreamPipe sendChannel)
+    {
+        if (sendChannel == null)
+        {
+            throw new System.ArgumentNullException(nameof(sendChannel));
+        }
+        return async (input) =>
+        {
+            var payload = input.Payload;
+            if (payload.IsEmpty)
+            {
+                return 0;
+            }
+            await ChannelExtensions
+                .WriteBytesWithTimeSpanAndToken(sendChannel, payload, input.Timeout, input.CancellationToken)
+                .ConfigureAwait(false);
+
+            return payload.Count;
+        };
+    }
+}

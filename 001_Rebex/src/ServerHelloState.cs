@@ -1,0 +1,16 @@
+using System.Linq;
+using System.Security.Cryptography;
+using Rebex.Net;
+using Rebex.Security.Certificates;
+using Rebex.Security.Cryptography;
+
+internal class ServerHelloState : HandshakeConnectionStateBase
+{
+    public ServerHelloState(ISessionTable sessionTable, HandshakeConnectionStateBase previousState, CipherSuite cipherSuite, CertificateProfile profile = CertificateProfile.ywve) : base(sessionTable, cipherSuite, previousState, profile) { }
+
+    protected override Tls13Result<StateTransition> BuildResult(CertificateMessage message)
+    {
+        var stored = ObservableExtensions.Select(ProcessHandshakeMessage(message), unit => new StoreResultVerifyStatePair<Unit, IMessageTree>(unit, StateFactory.AttachSession(this, CertificateProfile.ywvf)));
+        return ObservableExtensions.Select(stored, pair => new StateTransition(pair.WaitForCertificateVerifyState));
+    }
+}

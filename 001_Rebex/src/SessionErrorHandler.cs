@@ -1,0 +1,3 @@
+using System;
+
+internal delegate bool SessionErrorHandler(ILogSink log, int sessionObjectId, Exception error);

@@ -1,0 +1,6 @@
+internal enum ShutdownMode2
+{
+	Graceful,
+	Immediate,
+	Forced
+}

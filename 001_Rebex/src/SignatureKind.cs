@@ -1,0 +1,5 @@
+internal enum SignatureKind : byte
+{
+	Rsa = 1,
+	Dsa = 2,
+}

@@ -1,0 +1,5 @@
+internal enum SignatureMode : int {
+    Plain = 0,
+    Pkcs1 = 1,
+    Pss = 2,
+}

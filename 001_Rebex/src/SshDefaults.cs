@@ -1,0 +1,6 @@
+using Rebex.Net;
+
+internal static class SshDefaults
+{
+	public const SshOptions DefaultOptions = (SshOptions)(2097152);
+}

@@ -1,0 +1,86 @@
+using System;
+using Rebex.Net;
+using Rebex.Security.Certificates;
+using Rebex.Security.Cryptography;
+
+internal partial class StateTransition
+{
+	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeMessage> messages)
+		: this(nextState, messages, Maybe<CertificateChain>.bais)
+	{
+	}
+
+	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeMessage> messages, Maybe<CertificateChain> certificates)
+		: this(nextState, messages, certificates, Maybe<TlsCipher>.bais)
+	{
+	}
+
+	public StateTransition(IMessageTree nextState)
+		: this(nextState, Maybe<TlsCipher>.bais)
+	{
+	}
+
+	public StateTransition(IMessageTree nextState, Maybe<TlsCipher> cipherCandidates)
+		: this(nextState, ByteSegment<HandshakeMessage>.hfhs, Maybe<CertificateChain>.bais, cipherCandidates)
+	{
+	}
+
+	public StateTransition(IMessageTree nextState, Maybe<CertificateChain> certificates)
+		: this(nextState, ByteSegment<HandshakeMessage>.hfhs, certificates)
+	{
+	}
+
+	public StateTransition(IMessageTree nextState, HandshakeMessage message)
+		: this(nextState, message, Maybe<CertificateChain>.bais)
+	{
+	}
+
+	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeStep> steps)
+		: this(nextState, steps, Maybe<CertificateChain>.bais, Maybe<ResumableSession>.bais, Maybe<TlsCipher>.bais)
+	{
+	}
+
+	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeStep> steps, Maybe<CertificateChain> certificates, Maybe<ResumableSession> tickets, Maybe<TlsCipher> cipherCandidates)
+	{
+		if (nextState == null)
+		{
+			throw new ArgumentNullException("nextState");
+		}
+		NextStateData = nextState;
+		NextState = nextState.Owner;
+		KeySchedules = nextState.KeySchedule;
+		HandshakeSteps = steps;
+		Certificates = ((certificates == null) ? Maybe<CertificateChain>.bais : certificates);
+		Tickets = ((tickets == null) ? Maybe<ResumableSession>.bais : tickets);
+		CipherCandidates = ((cipherCandidates == null) ? Maybe<TlsCipher>.bais : cipherCandidates);
+	}
+
+	public StateTransition(IMessageTree nextState, Maybe<ResumableSession> tickets)
+		: this(nextState, ByteSegment<HandshakeStep>.hfhs, Maybe<CertificateChain>.bais, tickets, Maybe<TlsCipher>.bais)
+	{
+	}
+
+	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeStep> steps, Maybe<CertificateChain> certificates)
+		: this(nextState, steps, certificates, Maybe<ResumableSession>.bais, Maybe<TlsCipher>.bais)
+	{
+	}
+
+	public Maybe<ResumableSession> Tickets { get; private set; }
+
+	public Maybe<TlsCipher> CipherCandidates { get; private set; }
+
+	public CertificateProfile NextState { get; private set; }
+
+	public IMessageTree NextStateData { get; private set; }
+
+	public ByteSegment<HandshakeStep> HandshakeSteps { get; private set; }
+
+	public Maybe<CipherSuiteDescriptor> KeySchedules { get; private set; }
+
+	public Maybe<CertificateChain> Certificates { get; private set; }
+
+	public override string ToString()
+	{
+		return $"NextState: {NextState}";
+	}
+}

@@ -1,0 +1,18 @@
+internal enum StatusCode : int {
+    Status00 = 0,
+    Status01 = 1,
+    Status02 = 2,
+    Status03 = 3,
+    Cancelled = 4,
+    Status05 = 5,
+    Closed01 = 6,
+    Status07 = 7,
+    Status08 = 8,
+    Status09 = 9,
+    Status10 = 10,
+    Status11 = 11,
+    Status12 = 12,
+    Failed06 = 13,
+    Status14 = 14,
+    Status15 = 15,
+}

@@ -1,0 +1,5 @@
+internal enum StreamState : int {
+    Closed = 0,
+    Open = 1,
+    Closing = 2,
+}

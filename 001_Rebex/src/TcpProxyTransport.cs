@@ -1,0 +1,117 @@
+/*
+ * Implements the direct TCP transport. Connect resolves a host name if needed and opens an
+ * outgoing socket. Bind followed by Accept sets up a listener on the control socket's local
+ * address and takes exactly one incoming connection. The listener socket is shared by Bind, Accept
+ * and Close, and Accept and Close each swap it out under SyncRoot, so only one of them ever gets a
+ * non-null socket to use and close.
+ */
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Rebex.Net;
+
+class TcpProxyTransport : ProxyTransport
+{
+    /// <summary>
+    /// Set by Bind and cleared by Accept or Close; null means no listener is pending.
+    /// </summary>
+    private Socket listenerSocket;
+
+    public override EndPoint Connect(EndPoint endPoint)
+    {
+        IPEndPoint ipEndPoint = endPoint as IPEndPoint;
+        // An IPEndPoint is used as it is, a DnsEndPoint is resolved first, and any other endpoint
+        // type is rejected.
+        if (ipEndPoint == null)
+        {
+            var dnsEndPoint = endPoint as DnsEndPoint;
+            if (dnsEndPoint == null)
+            {
+                throw new ProxySocketException("Unsupported endpoint.", ProxySocketExceptionStatus.UnclassifiableError);
+            }
+
+            ipEndPoint = ResolveEndPoint(dnsEndPoint.Host, dnsEndPoint.Port, ProxySocketExceptionStatus.NameResolutionFailure);
+        }
+
+        ConnectSocket(ipEndPoint);
+        return Connection.RemoteEndPoint;
+    }
+
+    public override EndPoint Bind(ProxySocket controlSocket)
+    {
+        // The listener takes the control socket's address family and is bound to its local
+        // address.
+        var ipEndPoint = (IPEndPoint)controlSocket.LocalEndPoint;
+        lock (SyncRoot)
+        {
+            listenerSocket = new Socket(ipEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+        }
+
+        // Buffer sizes are applied only when system defaults are not requested, and then only the
+        // sizes that have a value.
+        if (!ArgumentValidation.UseSystemDefaults)
+        {
+            if (ReceiveBufferSize.HasValue)
+            {
+                listenerSocket.ReceiveBufferSize = ReceiveBufferSize.Value;
+            }
+
+            if (SendBufferSize.HasValue)
+            {
+                listenerSocket.SendBufferSize = SendBufferSize.Value;
+            }
+        }
+
+        listenerSocket.SendTimeout = Timeout;
+        listenerSocket.ReceiveTimeout = Timeout;
+        listenerSocket.NoDelay = true;
+        LocalBinder.BindSocket(listenerSocket, ipEndPoint.Address);
+        // A backlog of 0 is enough, since Accept takes a single connection.
+        listenerSocket.Listen(0);
+
+        // Returns the listener's own bound endpoint, not the control socket's.
+        ipEndPoint = (IPEndPoint)listenerSocket.LocalEndPoint;
+        return ipEndPoint;
+    }
+
+    public override EndPoint Accept()
+    {
+        Socket listener;
+        // Taking and clearing the listener in one locked step means a second Accept, or an Accept
+        // after Close, finds null and throws.
+        lock (SyncRoot)
+        {
+            listener = listenerSocket;
+            listenerSocket = null;
+        }
+
+        if (listener == null)
+        {
+            throw new InvalidOperationException("Operation is not allowed in the current state.");
+        }
+
+        // Blocks until a peer connects. The listener is then closed, so no further connections are
+        // accepted.
+        Socket accepted = listener.Accept();
+        listener.Close();
+
+        AcceptedConnection connection = new AcceptedConnection(accepted);
+        SetConnection(connection);
+        return accepted.RemoteEndPoint;
+    }
+
+    public override void Close()
+    {
+        Socket listener;
+        lock (SyncRoot)
+        {
+            listener = listenerSocket;
+            listenerSocket = null;
+        }
+
+        if (listener != null)
+        {
+            listener.Close();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using Rebex.Net;
+
+internal static class TlsDefaults
+{
+	public const TlsKeyExchangeAlgorithm DefaultKeyExchange = (TlsKeyExchangeAlgorithm)(8);
+}

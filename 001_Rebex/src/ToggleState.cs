@@ -1,0 +1,4 @@
+internal enum ToggleState : int {
+    Off = 0,
+    On = 1,
+}

@@ -1,0 +1,33 @@
+using System;
+using Rebex.Net.Tls13.HandshakeProtocol.Extensions;
+
+internal class TypedExtension<TExtension> : Extension where TExtension : struct
+{
+	private readonly Func<Extension, TExtension> valueGetter;
+
+	public TypedExtension(
+		ExtensionType extensionType,
+		TExtension value,
+		Action<ByteWriter> extensionWriteFunction,
+		ContentType state,
+		ushort byteLength)
+		: base(extensionType, extensionWriteFunction, state, byteLength)
+	{
+		valueGetter = extension => value;
+	}
+
+	public TypedExtension(
+		ExtensionType extensionType,
+		TExtension value,
+		Action<ByteWriter> extensionWriteFunction,
+		ushort byteLength)
+		: base(extensionType, extensionWriteFunction, byteLength)
+	{
+		valueGetter = extension => value;
+	}
+
+	public TExtension GetValue()
+	{
+		return valueGetter.Invoke(this);
+	}
+}
