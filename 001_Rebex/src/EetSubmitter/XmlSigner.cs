@@ -100,5 +100,64 @@ namespace EetSubmitter {
 
             return soapDoc.OuterXml;
         }
+
+        const string STR_WSU_NS = @"http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-utility-1.0.xsd";
+
+        /// <summary>
+        /// The certificate that signed a SOAP answer: the wsse:BinarySecurityToken in the header, else the
+        /// X509Data of the signature's KeyInfo; null when there is none.
+        /// </summary>
+        public static X509Certificate2 GetCertificate(XmlDocument doc) {
+            XmlNamespaceManager mgr = new XmlNamespaceManager(doc.NameTable);
+            mgr.AddNamespace("wss", STR_SOAPSEC_NS);
+            mgr.AddNamespace("ds", SignedXml.XmlDsigNamespaceUrl);
+            XmlNode token = doc.SelectSingleNode("//wss:BinarySecurityToken", mgr) ?? doc.SelectSingleNode("//ds:Signature/ds:KeyInfo/ds:X509Data/ds:X509Certificate", mgr);
+            if (token == null) {
+                return null;
+            }
+            return new X509Certificate2(Convert.FromBase64String(token.InnerText.Trim()));
+        }
+
+        /// <summary>
+        /// Whether the document's XML signature holds under the certificate's key.
+        /// </summary>
+        public static bool VerifyXml(XmlDocument doc, X509Certificate2 cert) {
+            CryptoConfig.AddAlgorithm(typeof(RSAPKCS1SHA256SignatureDescription), "http://www.w3.org/2001/04/xmldsig-more#rsa-sha256");
+            XmlElement signature = doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0] as XmlElement;
+            if (signature == null) {
+                return false;
+            }
+            SignedXml signedXml = new WsuSignedXml(doc);
+            signedXml.LoadXml(signature);
+            return signedXml.CheckSignature(cert, true);
+        }
+
+        /// <summary>
+        /// The SOAP envelope without its soap:Header (the signature), as a string.
+        /// </summary>
+        public static string RemoveHeader(string xml) {
+            XmlDocument soapDoc = new XmlDocument();
+            soapDoc.XmlResolver = null;
+            soapDoc.PreserveWhitespace = true;
+            soapDoc.LoadXml(xml);
+            XmlNamespaceManager soapMgr = new XmlNamespaceManager(soapDoc.NameTable);
+            soapMgr.AddNamespace("soap", STR_SOAP_NS);
+            XmlNode header = soapDoc.DocumentElement.SelectSingleNode("soap:Header", soapMgr);
+            if (header != null) {
+                header.ParentNode.RemoveChild(header);
+            }
+            return soapDoc.OuterXml;
+        }
+
+        // Finds the signed element by wsu:Id too, which the service's answers use on soap:Body.
+        sealed class WsuSignedXml : SignedXml {
+            public WsuSignedXml(XmlDocument doc) : base(doc) {
+            }
+
+            public override XmlElement GetIdElement(XmlDocument document, string idValue) {
+                return base.GetIdElement(document, idValue)
+                    ?? document.SelectSingleNode("//*[@*[local-name()='Id' and namespace-uri()='" + STR_WSU_NS + "']='" + idValue + "']") as XmlElement;
+            }
+        }
     }
 }
