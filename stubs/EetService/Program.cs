@@ -322,7 +322,7 @@ static class Program
         return doc.OuterXml;
     }
 
-    /// <summary>Builds a ds:-prefixed Signature over the element with wsu:Id=bodyId.</summary>
+    /// <summary>Builds the Signature over the element with wsu:Id=bodyId, its key named by the security token.</summary>
     static XmlElement Sign(XmlDocument doc, string bodyId, string tokenId)
     {
         using var key = signCert.GetRSAPrivateKey()!;
@@ -332,53 +332,13 @@ static class Program
         var reference = new Reference("#" + bodyId) { DigestMethod = SignedXml.XmlDsigSHA256Url };
         reference.AddTransform(new XmlDsigExcC14NTransform());
         sx.AddReference(reference);
-        sx.ComputeSignature(); // computes the Body digest; the SignedInfo is re-prefixed and re-signed below
-
-        string guid = Guid.NewGuid().ToString("N").ToUpperInvariant();
-        var sig = doc.CreateElement("ds", "Signature", Ns.Ds);
-        sig.SetAttribute("xmlns:ds", Ns.Ds);
-        sig.SetAttribute("Id", "SIG-" + guid);
-        var signedInfo = (XmlElement)sig.AppendChild(Reprefix(doc, sx.SignedInfo.GetXml()))!;
-
-        // Exclusive c14n of ds:SignedInfo, as a verifier sees it (xmlns:ds is the only namespace it uses).
-        var c14nDoc = new XmlDocument { PreserveWhitespace = true };
-        var si = (XmlElement)c14nDoc.AppendChild(c14nDoc.ImportNode(signedInfo, true))!;
-        si.SetAttribute("xmlns:ds", Ns.Ds);
-        var c14n = new XmlDsigExcC14NTransform();
-        c14n.LoadInput(c14nDoc);
-        byte[] canonical = ((Stream)c14n.GetOutput(typeof(Stream))).ReadAllBytes();
-        byte[] value = key.SignData(canonical, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-
-        sig.AppendChild(doc.CreateElement("ds", "SignatureValue", Ns.Ds))!.InnerText = Convert.ToBase64String(value);
-        var keyInfo = (XmlElement)sig.AppendChild(doc.CreateElement("ds", "KeyInfo", Ns.Ds))!;
-        keyInfo.SetAttribute("Id", "KI-" + guid);
-        var str = (XmlElement)keyInfo.AppendChild(doc.CreateElement("wsse", "SecurityTokenReference", Ns.Wsse))!;
-        var strId = doc.CreateAttribute("wsu", "Id", Ns.Wsu);
-        strId.Value = "STR-" + guid;
-        str.SetAttributeNode(strId);
+        var str = doc.CreateElement("wsse", "SecurityTokenReference", Ns.Wsse);
         var r = (XmlElement)str.AppendChild(doc.CreateElement("wsse", "Reference", Ns.Wsse))!;
         r.SetAttribute("URI", "#" + tokenId);
         r.SetAttribute("ValueType", Ns.X509v3);
-        return sig;
-    }
-
-    static XmlElement Reprefix(XmlDocument doc, XmlElement src)
-    {
-        var e = doc.CreateElement("ds", src.LocalName, Ns.Ds);
-        foreach (XmlAttribute a in src.Attributes)
-            if (a.NamespaceURI != Ns.Xmlns) e.SetAttribute(a.LocalName, a.Value);
-        foreach (XmlNode n in src.ChildNodes)
-        {
-            if (n is XmlElement c && c.NamespaceURI == Ns.Ds) e.AppendChild(Reprefix(doc, c));
-            else if (n is XmlText t) e.AppendChild(doc.CreateTextNode(t.Value));
-        }
-        return e;
-    }
-
-    static byte[] ReadAllBytes(this Stream s)
-    {
-        var ms = new MemoryStream();
-        s.CopyTo(ms);
-        return ms.ToArray();
+        sx.KeyInfo = new KeyInfo();
+        sx.KeyInfo.AddClause(new KeyInfoNode(str));
+        sx.ComputeSignature();
+        return (XmlElement)doc.ImportNode(sx.GetXml(), true);
     }
 }
