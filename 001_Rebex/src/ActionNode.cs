@@ -14,7 +14,7 @@ internal partial class ActionNode<TIn>
 	{
 		var current = input.Value;
 		await TaskExtensions2.ConfigureAwait (this.action (current, input.Context), false);
-		return ResultBuilder.Create<Unit, object> (null, Unit.Value);
+		return ResultBuilder.FromSingle<Unit, object> (null, Unit.Default);
 	}
 
 	protected override bool AllowsLinking => true;

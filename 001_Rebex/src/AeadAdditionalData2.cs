@@ -38,7 +38,7 @@ internal struct AeadAdditionalData2 : IEquatable<AeadAdditionalData2> {
 	/// <param name="source">The source.</param>
 	/// <exception cref="ArgumentException"><paramref name="source"/> has an invalid length.</exception>
 	public AeadAdditionalData2(ByteSegment<byte> source) {
-		if (source.Length != AeadAdditionalData2.byte_size)
+		if (source.Count != AeadAdditionalData2.byte_size)
 			throw new ArgumentException("value");
 		
 		this.data = source;

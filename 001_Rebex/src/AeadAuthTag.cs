@@ -51,10 +51,10 @@ internal struct AeadAuthTag : IEquatable<AeadAuthTag> {
 	/// <param name="tagLength">The expected tag length.</param>
 	/// <exception cref="ArgumentException"><paramref name="source"/> has an invalid length.</exception>
 	public AeadAuthTag(ByteSegment<byte> source, TagLength tagLength) {
-		if (source.Length != tagLength)
+		if (source.Count != tagLength)
 			throw new ArgumentException("value");
 
-		this.tagBytes = source.Copy();
+		this.tagBytes = source.ToArray();
 		this.tagLength = tagLength;
 		this.isValid = true;
 	}

@@ -19,29 +19,29 @@ internal class AeadCipherRegistry : HashProvider, IRsaSessionSource, IEcdsaSessi
 		var aeadInfo = new PositiveSize(12);
 		this.aeadInfos = new Dictionary<CipherSuite2, PositiveSize>
 		{
-			{ CipherSuite2.TlsAes128GcmSha256, aeadInfo }, { CipherSuite2.TlsAes256GcmSha384, aeadInfo },
+			{ CipherSuite2.Aes128GcmSha256, aeadInfo }, { CipherSuite2.Aes256GcmSha384, aeadInfo },
 		};
 		var nonceLength = new NonceLength(16);
 		this.nonceLengths = new Dictionary<CipherSuite2, NonceLength>
 		{
-			{ CipherSuite2.TlsAes128GcmSha256, nonceLength }, { CipherSuite2.TlsAes256GcmSha384, nonceLength },
+			{ CipherSuite2.Aes128GcmSha256, nonceLength }, { CipherSuite2.Aes256GcmSha384, nonceLength },
 		};
 		var tagLength = new TagLength(16);
 		this.tagLengths = new Dictionary<CipherSuite2, TagLength>
 		{
-			{ CipherSuite2.TlsAes128GcmSha256, tagLength }, { CipherSuite2.TlsAes256GcmSha384, tagLength },
+			{ CipherSuite2.Aes128GcmSha256, tagLength }, { CipherSuite2.Aes256GcmSha384, tagLength },
 		};
 		this.keyLengths = new Dictionary<CipherSuite2, DhKeySize>
 		{
-			{ CipherSuite2.TlsAes128GcmSha256, new DhKeySize(128) }, { CipherSuite2.TlsAes256GcmSha384, new DhKeySize(256) },
+			{ CipherSuite2.Aes128GcmSha256, new DhKeySize(128) }, { CipherSuite2.Aes256GcmSha384, new DhKeySize(256) },
 		};
 		this.encryptorFactories = new Dictionary<CipherSuite2, Func<CipherSuite2, ByteSegment<byte>, AeadSettings, GcmTransformWrapper>>()
 		{
-			{ CipherSuite2.TlsAes128GcmSha256, CreateGcmEncryptor }, { CipherSuite2.TlsAes256GcmSha384, CreateGcmEncryptor },
+			{ CipherSuite2.Aes128GcmSha256, CreateGcmEncryptor }, { CipherSuite2.Aes256GcmSha384, CreateGcmEncryptor },
 		};
 		this.decryptorFactories = new Dictionary<CipherSuite2, Func<CipherSuite2, ByteSegment<byte>, AeadSettings, GcmDecryptor>>()
 		{
-			{ CipherSuite2.TlsAes128GcmSha256, CreateGcmDecryptor }, { CipherSuite2.TlsAes256GcmSha384, CreateGcmDecryptor },
+			{ CipherSuite2.Aes128GcmSha256, CreateGcmDecryptor }, { CipherSuite2.Aes256GcmSha384, CreateGcmDecryptor },
 		};
 		this.isDisposed = false;
 	}

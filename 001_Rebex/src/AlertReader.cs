@@ -14,6 +14,6 @@ internal class AlertReader
 		}
 		StatusCode2 level = (StatusCode2)reader.ReadByte();
 		MessageKind description = (MessageKind)reader.ReadByte();
-		return new TlsAlert(level, description, ValueKind.vybz);
+		return new TlsAlert(level, description, ValueKind.Secondary);
 	}
 }

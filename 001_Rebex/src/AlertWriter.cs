@@ -12,7 +12,7 @@ internal class AlertWriter
 		{
 			throw new ArgumentNullException("rawPacket");
 		}
-		rawPacket.gpjh((byte)alert.Level);
-		rawPacket.gpjh((byte)alert.Description);
+		rawPacket.WriteByte((byte)alert.Level);
+		rawPacket.WriteByte((byte)alert.Description);
 	}
 }

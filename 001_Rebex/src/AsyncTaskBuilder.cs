@@ -44,4 +44,12 @@ internal struct AsyncTaskBuilder
 	{
 		stateMachine.Reset();
 	}
+
+	public void AwaitOnCompleted<TAwaiter, TStateMachine>(ref TAwaiter awaiter, ref TStateMachine stateMachine)
+		where TAwaiter : System.Runtime.CompilerServices.INotifyCompletion
+		where TStateMachine : IChainable
+	{
+		IChainable resumed = stateMachine;
+		awaiter.OnCompleted(resumed.Reset);
+	}
 }

@@ -7,7 +7,7 @@ using System;
 using System.Security.Cryptography;
 using Rebex.Security.Cryptography;
 
-internal class AuthenticatedCipherTransform : CipherTransformBase, IGcmEncryptor
+internal partial class AuthenticatedCipherTransform : CipherTransformBase, IGcmEncryptor
 {
     private readonly int tagLength;
     private readonly byte[] authTag;

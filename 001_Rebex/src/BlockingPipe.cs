@@ -10,6 +10,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Rebex.IO;
 
 /// <summary>
 /// A bounded in-memory pipe connecting a writer stream to a reader stream.
@@ -364,7 +365,7 @@ internal class BlockingPipe
     /// Marks the writing side closed, so readers get end of stream after draining the buffer and
     /// later writes throw ObjectDisposedException.
     /// </summary>
-    protected override void OnStreamClosing()
+    protected override void ReleaseResources()
     {
       pipe.CloseWriter();
     }
@@ -438,7 +439,7 @@ internal class BlockingPipe
     /// Marks the reading side closed, after which Read returns 0 and ReadByte throws
     /// ObjectDisposedException.
     /// </summary>
-    protected override void OnStreamClosing()
+    protected override void ReleaseResources()
     {
       pipe.CloseReader();
     }

@@ -26,7 +26,7 @@ internal class BufferedChannel : ChannelBase, IAsyncStreamPipe, IAsyncReader, IC
 			int count = Math.Min(this.pending.Count, buffer.Count);
 			Array.Copy(this.pending.Array, this.pending.Offset, buffer.Array, buffer.Offset, count);
 			this.pending = new ArraySegment<byte>(this.pending.Array, this.pending.Offset + count, this.pending.Count - count);
-			return TaskUtilities.hmzc<int>(count);
+			return TaskUtilities.FromResult<int>(count);
 		}
 		return this.inner.ReadSomeAsync(buffer);
 	}

@@ -29,7 +29,7 @@ internal static class ByteBufferExtensions
         {
             if (FeatureFlags.RequiresAuthentication)
             {
-                System.Array.Clear(segment.Array, 0, segment.Length);
+                System.Array.Clear(segment.Array, 0, segment.Count);
             }
 
             BufferPool<byte>.Shared.Return(segment.Array);
@@ -112,7 +112,7 @@ internal static class ByteBufferExtensions
 
         System.Collections.Generic.IEnumerable<byte[]> SelectChunks(ByteSegment<byte> n) =>
             n.HasArray
-                ? SequenceFactory.Single(n.Array)
+                ? SequenceFactory.ToSingleEnumerable(n.Array)
                 : System.Linq.Enumerable.SelectMany(n.Children, recursiveSelector);
 
         recursiveSelector = SelectChunks;

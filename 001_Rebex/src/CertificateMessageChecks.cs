@@ -20,7 +20,7 @@ internal static class CertificateMessageChecks
             return Tls13Error.IllegalParameterWithMessage(
                 "AuthMessagesCommonLogic/checkCertificateAuthorities - " + AuthoritiesCountMessage);
 
-        return Unit.Value;
+        return Unit.Default;
     }
 
     public static Tls13Result<Unit> CheckSignatureAlgorithmsExtension(CertificateRequestMessage msg)
@@ -30,43 +30,43 @@ internal static class CertificateMessageChecks
             return Tls13Error.IllegalParameterWithMessage(
                 "AuthMessagesCommonLogic/checkSignatureAlgorithmsExtension - " + SignatureAlgorithmsRequiredMessage);
 
-        return Unit.Value;
+        return Unit.Default;
     }
 
     public static Tls13Result<Unit> CheckIsEmptyCertificateRequestContext(CertificateRequestMessage msg)
     {
-        if (msg.RequestContext.Length > 0)
+        if (msg.RequestContext.Count > 0)
             return Tls13Error.IllegalParameterWithMessage(
                 "AuthMessagesCommonLogic/CheckIsEmptyCertificateRequestContext - " + EmptyContextRequiredMessage);
 
-        return Unit.Value;
+        return Unit.Default;
     }
 
     public static Tls13Result<Unit> CheckIsNonEmptyCertificateRequestContext(
         CertificateRequestMessage msg)
     {
-        bool hasCorrectContext = msg.RequestContext.Length != 0;
+        bool hasCorrectContext = msg.RequestContext.Count != 0;
         if (!hasCorrectContext)
             return Tls13Error.IllegalParameterWithMessage(
                 "AuthMessagesCommonLogic/CheckIsNonEmptyCertificateRequestContext - " + NonEmptyContextRequiredMessage);
 
-        return Unit.Value;
+        return Unit.Default;
     }
 
     public static Tls13Result<List<HandshakeStep>> BuildCertificateMessages(
         Maybe<CertificateRequestMessage> requestOption, CipherSuiteDescriptor suite, List<HandshakeStep> steps,
         ICertificateValidator validator, IHashContext transcriptHash, HandshakeConnectionStateBase state)
     {
-        if (requestOption.IsNone)
+        if (!requestOption.HasValue)
         {
             return steps;
         }
 
-        var msg = requestOption.Unwrap();
+        var msg = requestOption.Value;
 
         var certificateChain = BuildCertificateChain(validator, msg);
         var certificateEntries = certificateChain.Match<ByteSegment<CertificateEntry>>(
-            chain => validator.SelectChainEntries(chain, CertificateCheckResult.Accepted),
+            chain => validator.SelectChainEntries(chain, CertificateCheckResult.Valid),
             () => ByteSegment<CertificateEntry>.Empty);
         var certificateMessage = new CertificateMessage(msg.RequestContext, certificateEntries);
         steps.Add(new HandshakeStep(certificateMessage, suite));
@@ -117,7 +117,7 @@ internal static class CertificateMessageChecks
             transcriptHash.Update(certificateMessage.Encoded);
         }
 
-        return Unit.Value;
+        return Unit.Default;
     }
 
     public static Tls13Result<List<HandshakeStep>> BuildCertificateVerifyMessages(List<HandshakeStep> steps,
@@ -138,20 +138,20 @@ internal static class CertificateMessageChecks
         CertificateRequestMessage msg, ICertificateValidator validator, Maybe<CertificateChain> certificateChain,
         Maybe<CipherSuiteDescriptor> suite, IHashContext transcriptHash, HandshakeConnectionStateBase state)
     {
-        if (certificateChain.IsNone)
+        if (!certificateChain.HasValue)
         {
             return steps;
         }
 
         var signatureAlgorithms = msg.GetExtensions(ExtensionType.SignatureAlgorithms).Single()
             .As<SignatureAlgorithmsExtension>();
-        var clientHello = state.GetSingleMessageOfType<ClientStartHandshakeMessage>().Unwrap();
+        var clientHello = state.GetSingleMessageOfType<ClientStartHandshakeMessage>().Value;
 
-        var clientSignatureAlgs = clientHello.Settings.SignatureSchemes;
+        var clientSignatureAlgs = clientHello.Settings.SignatureAlgorithms;
         var msgSignatureAlgs = signatureAlgorithms.SupportedSchemes;
         var signAlgInterSection = msgSignatureAlgs.Intersect(clientSignatureAlgs);
 
-        var signature = validator.CreateSignature(certificateChain.Unwrap().LeafCertificate,
+        var signature = validator.CreateSignature(certificateChain.Value.LeafCertificate,
             signAlgInterSection, transcriptHash.Digest, state.Verification);
 
         var certificateVerifyMessage =
@@ -177,7 +177,7 @@ internal static class CertificateMessageChecks
             transcriptHash.Update(certificateVerifyMessage.Encoded);
         }
 
-        return Unit.Value;
+        return Unit.Default;
     }
 
     private static Tls13Result<FinishedMessage> BuildFinishedMessage(TrafficSecrets secrets,

@@ -3,7 +3,7 @@ internal class CertificateRequestSerializer : MessageSerializer<CertificateReque
     protected override void WriteBody(ByteWriter packetStream, CertificateRequestMessage message)
     {
         var requestContext = message.RequestContext;
-        packetStream.WriteByte((byte)requestContext.Length);
+        packetStream.WriteByte((byte)requestContext.Count);
 
         ByteWriterExtensions.WriteBytes(packetStream, message.RequestContext);
 

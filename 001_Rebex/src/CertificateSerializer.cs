@@ -5,7 +5,7 @@ internal class CertificateSerializer : MessageSerializer<CertificateMessage>
     protected override void WriteBody(ByteWriter packetStream, CertificateMessage message)
     {
         var requestContext = message.RequestContext;
-        packetStream.WriteByte((byte)requestContext.Length);
+        packetStream.WriteByte((byte)requestContext.Count);
 
         ByteWriterExtensions.WriteBytes(packetStream, message.RequestContext);
 
@@ -14,7 +14,7 @@ internal class CertificateSerializer : MessageSerializer<CertificateMessage>
         ArrayUtils.ForEach<CertificateEntry>(message.CertificateEntries, entry =>
         {
             var data = entry.GetEntryData();
-            ByteWriterExtensions.WriteUInt24(packetStream, (AlertLevel)data.Length);
+            ByteWriterExtensions.WriteUInt24(packetStream, (AlertLevel)data.Count);
             ByteWriterExtensions.WriteBytes(packetStream, data);
             WriteExtensions(packetStream, entry.ExtensionList);
         });

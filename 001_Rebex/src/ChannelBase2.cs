@@ -8,13 +8,15 @@ using System.Threading.Tasks;
 
 internal interface ChannelBase2 : ChannelBase, IAsyncStreamPipe, IProtocolClient, IStreamSender, IAsyncReader, IChannelSession, IDisposable, IFlushable
 {
-	int Id { get; }
+	int ChannelId { get; }
 
-	Task<ChannelBase> ChannelReady { get; }
+	Task<ChannelBase> LowerLayerTask { get; }
 
-	Task Completion { get; }
+	Task HandshakeCompletion { get; }
 
-	Task<CertificateProfile> ProfileReady { get; }
+	Task<CertificateProfile> SessionInfo { get; }
 
-	Task StartAsync(HandshakeSettings settings);
+	Task WriteAsync(HandshakeSettings settings);
+
+	Task<ByteSegment<ResumableSession>> ReceiveRecords();
 }

@@ -21,5 +21,5 @@ internal class ChannelClosedException : Tls13Exception
     {
     }
 
-    public override ErrorCategory Severity => ErrorCategory.ChannelClosed;
+    public override ErrorCategory Severity => ErrorCategory.None;
 }

@@ -23,7 +23,7 @@ internal class ChannelConfiguration
         GetDataFlowCompletedTaskFunc = getDataFlowCompletedTaskFunc;
         NetworkContextFactory = networkContextFactory;
         ChannelSettings = channelSettings;
-        MessageHandler = messageHandler ?? ((error, context) => TaskUtilities.geht);
+        MessageHandler = messageHandler ?? ((error, context) => TaskUtilities.CompletedTask);
     }
 
     public int ChannelId { get; private set; }

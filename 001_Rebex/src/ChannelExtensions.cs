@@ -12,11 +12,11 @@ internal static class ChannelExtensions
 		ChannelExtensions.WriteStateMachine stateMachine = default(ChannelExtensions.WriteStateMachine);
 		stateMachine.stream = stream;
 		stateMachine.buffer = buffer;
-		stateMachine.builder = AsyncTaskBuilder.heal();
+		stateMachine.builder = AsyncTaskBuilder.Create();
 		stateMachine.state = -1;
 		AsyncTaskBuilder builder = stateMachine.builder;
-		builder.heap<ChannelExtensions.WriteStateMachine>(ref stateMachine);
-		return stateMachine.builder.xwoc;
+		builder.AwaitOnCompleted<ChannelExtensions.WriteStateMachine>(ref stateMachine);
+		return stateMachine.builder.Task;
 	}
 
 	public static Task WriteBytesAsync(this IAsyncStreamPipe channel, ByteSegment<byte> data)
@@ -346,11 +346,11 @@ internal static class ChannelExtensions
 		stateMachine.channel = channel;
 		stateMachine.buffer = buffer;
 		stateMachine.cancellationToken = cancellationToken;
-		stateMachine.builder = AsyncTaskBuilder.heal();
+		stateMachine.builder = AsyncTaskBuilder.Create();
 		stateMachine.state = -1;
 		AsyncTaskBuilder builder = stateMachine.builder;
-		builder.heap<ChannelExtensions.ReadStateMachine>(ref stateMachine);
-		return stateMachine.builder.xwoc;
+		builder.AwaitOnCompleted<ChannelExtensions.ReadStateMachine>(ref stateMachine);
+		return stateMachine.builder.Task;
 	}
 
 	[StructLayout(LayoutKind.Auto)]
@@ -378,7 +378,7 @@ internal static class ChannelExtensions
 				bool resuming = state == 0;
 				if (!resuming)
 				{
-					remaining = buffer.wjtn;
+					remaining = buffer.Count;
 				}
 				while (resuming || remaining > 0)
 				{
@@ -392,32 +392,32 @@ internal static class ChannelExtensions
 					}
 					else
 					{
-						currentAwaiter = TaskExtensions2.ConfigureAwait2<int>(stream.ReadSomeAsync((ArraySegment<byte>)buffer.yapq(buffer.wjtn - remaining)), false).fjec();
-						if (!currentAwaiter.sked)
+						currentAwaiter = TaskExtensions2.ConfigureAwait2<int>(stream.ReadSomeAsync((ArraySegment<byte>)buffer.Slice(buffer.Count - remaining)), false).GetAwaiter();
+						if (!currentAwaiter.IsCompleted)
 						{
 							state = 0;
 							awaiter = currentAwaiter;
-							builder.heaq<ValueAwaiter<int>, ChannelExtensions.WriteStateMachine>(ref currentAwaiter, ref this);
+							builder.AwaitOnCompleted<ValueAwaiter<int>, ChannelExtensions.WriteStateMachine>(ref currentAwaiter, ref this);
 							return;
 						}
 					}
-					written = currentAwaiter.fjed();
+					written = currentAwaiter.GetResult();
 					remaining = remaining - written;
 				}
 			}
 			catch (Exception ex)
 			{
 				state = -2;
-				builder.heao(ex);
+				builder.SetException(ex);
 				return;
 			}
 			state = -2;
-			builder.hean();
+			builder.SetResult();
 		}
 
 		void IChainable.Chain(IChainable stateMachine)
 		{
-			builder.heam(stateMachine);
+			builder.SetStateMachine(stateMachine);
 		}
 	}
 
@@ -444,7 +444,7 @@ internal static class ChannelExtensions
 			try
 			{
 				bool resuming = state == 0;
-				while (resuming || !buffer.hfhy)
+				while (resuming || !buffer.IsEmpty)
 				{
 					ValueAwaiter<int> currentAwaiter;
 					if (resuming)
@@ -457,32 +457,32 @@ internal static class ChannelExtensions
 					else
 					{
 						cancellationToken.ThrowIfCancellationRequested();
-						currentAwaiter = TaskExtensions2.ConfigureAwait2<int>(channel.WriteSegmentAsync((ArraySegment<byte>)buffer), false).fjec();
-						if (!currentAwaiter.sked)
+						currentAwaiter = TaskExtensions2.ConfigureAwait2<int>(channel.WriteSegmentAsync((ArraySegment<byte>)buffer), false).GetAwaiter();
+						if (!currentAwaiter.IsCompleted)
 						{
 							state = 0;
 							awaiter = currentAwaiter;
-							builder.heaq<ValueAwaiter<int>, ChannelExtensions.ReadStateMachine>(ref currentAwaiter, ref this);
+							builder.AwaitOnCompleted<ValueAwaiter<int>, ChannelExtensions.ReadStateMachine>(ref currentAwaiter, ref this);
 							return;
 						}
 					}
-					written = currentAwaiter.fjed();
-					buffer = buffer.yapq(written);
+					written = currentAwaiter.GetResult();
+					buffer = buffer.Slice(written);
 				}
 			}
 			catch (Exception ex)
 			{
 				state = -2;
-				builder.heao(ex);
+				builder.SetException(ex);
 				return;
 			}
 			state = -2;
-			builder.hean();
+			builder.SetResult();
 		}
 
 		void IChainable.Chain(IChainable stateMachine)
 		{
-			builder.heam(stateMachine);
+			builder.SetStateMachine(stateMachine);
 		}
 	}
 }

@@ -16,14 +16,14 @@ internal static class ChannelHandlers {
         Cancellation request = context.Policy as Cancellation;
         if ((request.PendingCount > 1)) {
             request.Release();
-            return TaskExtensions2.FromResult<ChannelResult<Unit, ChannelMessage>>(ResultBuilder.FromMany<ChannelMessage, Unit>(Unit.Value, Enumerable.Empty<ChannelMessage>()));
+            return TaskExtensions2.FromResult<ChannelResult<Unit, ChannelMessage>>(ResultBuilder.FromMany<ChannelMessage, Unit>(Unit.Default, Enumerable.Empty<ChannelMessage>()));
         }
         ChannelMessage message = new ReceivedDataMessage(ByteSegment<byte>.Empty, ContentType2.Alert2, request);
-        return TaskExtensions2.FromResult<ChannelResult<Unit, ChannelMessage>>(ResultBuilder.FromSingle<ChannelMessage, Unit>(Unit.Value, message));
+        return TaskExtensions2.FromResult<ChannelResult<Unit, ChannelMessage>>(ResultBuilder.FromSingle<ChannelMessage, Unit>(Unit.Default, message));
     }
     static Task<ChannelResult<Unit, Tls13Result<ChannelMessage>>> CreateDataMessage(DeserializeRecordResult record, Unit state, ISessionContext context) {
         ChannelMessage message = new ReceivedDataMessage(record.ContentKey, ContentType2.ApplicationData2, (context.Policy as SegmentBuffer));
-        return TaskExtensions2.FromResult<ChannelResult<Unit, Tls13Result<ChannelMessage>>>(ResultBuilder.FromSingle<Tls13Result<ChannelMessage>, Unit>(Unit.Value, ObservableExtensions.ToDeferred<ChannelMessage>(message)));
+        return TaskExtensions2.FromResult<ChannelResult<Unit, Tls13Result<ChannelMessage>>>(ResultBuilder.FromSingle<Tls13Result<ChannelMessage>, Unit>(Unit.Default, ObservableExtensions.ToDeferred<ChannelMessage>(message)));
     }
     static bool MatchError(Tls13Error error) {
         return true;

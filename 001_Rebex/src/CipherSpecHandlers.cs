@@ -11,7 +11,7 @@ internal static class CipherSpecHandlers
 		public Task<Tls13Result<ByteSegment<byte>>> LogChangeCipherSpec(Tls13Result<DeserializeRecordResult> record)
 		{
 			log.Write(LogLevel.Debug, "TLS", "CipherSpec:ChangeCipherSpec was received.");
-			return TaskExtensions2.FromResult(ObservableExtensions.ToDeferred(ByteSegment<byte>.hfhs));
+			return TaskExtensions2.FromResult(ObservableExtensions.ToDeferred(ByteSegment<byte>.Empty));
 		}
 	}
 
@@ -26,7 +26,7 @@ internal static class CipherSpecHandlers
 	{
 		if (record.HasValue && record.Value.RecordType == EndpointRole.Success)
 		{
-			return record.Value.ContentType == ContentType2.tuye;
+			return record.Value.ContentType == ContentType2.ChangeCipherSpec;
 		}
 		return false;
 	}

@@ -27,6 +27,6 @@ internal class ClientDisconnectedMessage : HandshakeMessage
 
     protected override ContentType GetMessageType()
     {
-        return ContentType.ClientDisconnected;
+        return ContentType.Internal2;
     }
 }

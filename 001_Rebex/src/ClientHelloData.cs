@@ -6,7 +6,7 @@ internal class ClientHelloData
 
     public ClientHelloData(ByteSegment<byte> clientHelloRawData, ByteSegment<byte> secondaryData)
     {
-        if (clientHelloRawData.hfhy)
+        if (clientHelloRawData.IsEmpty)
         {
             throw new System.ArgumentNullException("clientHelloRawData");
         }

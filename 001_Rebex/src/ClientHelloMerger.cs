@@ -22,7 +22,7 @@ internal static class ClientHelloMerger {
         extensions = MergeSupportedGroups(tls12Extensions, extensions);
         extensions = ArrayHelper.Concat(ArrayExtensions.ToSlice(tls12Extensions.Where(x => !x.IsDefined).ToArray()), extensions);
 
-        return new ClientHelloMessage(ProtocolVersion.ProtocolVersion12, random, sessionID, cipherSuites, tls13ClientHello.CompressionMethods, extensions, tls13ClientHello.PresharedKeyExtension);
+        return new ClientHelloMessage(ProtocolVersion.Tls12, random, sessionID, cipherSuites, tls13ClientHello.CompressionMethods, extensions, tls13ClientHello.PresharedKeyExtension);
     }
 
     // merge supported_groups extension from tls12 with the extension from tls13, if both are present
@@ -88,7 +88,7 @@ internal static class ClientHelloMerger {
             throw new ArgumentException(nameof(rawData));
         }
 
-        return new Tls12ClientHello(rawData.GetArray(), rawData.Offset, rawData.Count);
+        return new Tls12ClientHello(rawData.Array, rawData.Offset, rawData.Count);
     }
 
 }

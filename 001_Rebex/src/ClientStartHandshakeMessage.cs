@@ -117,7 +117,7 @@ internal class ClientStartHandshakeMessage : HandshakeMessage
 
     protected override ContentType GetMessageType()
     {
-        return ContentType.ClientStartHandshake;
+        return ContentType.Internal1;
     }
 
     protected override void Dispose(bool disposing)

@@ -23,7 +23,7 @@ internal class ClientWaitForEncryptedExtensionsState : HandshakeConnectionStateB
         ISessionTable context,
         HandshakeConnectionStateBase basedOn,
         CipherSuite cipherSuite)
-        : base(context, cipherSuite, basedOn, CertificateProfile.WaitForEncryptedExtensions)
+        : base(context, cipherSuite, basedOn, CertificateProfile.Profile3)
     {
     }
 
@@ -85,7 +85,7 @@ internal class ClientWaitForEncryptedExtensionsState : HandshakeConnectionStateB
     private IMessageTree UltimateNextState(ServerHelloMessage serverHello)
     {
         return this.StateFactory
-            .AttachSession(this, IsEarlyDataAccepted(serverHello) ? CertificateProfile.WaitEndOfEarlyData : CertificateProfile.WaitForCertificateRequestOrCertificate);
+            .AttachSession(this, IsEarlyDataAccepted(serverHello) ? CertificateProfile.Profile4 : CertificateProfile.Profile5);
     }
 
     private static bool IsEarlyDataAccepted(ServerHelloMessage serverHello)

@@ -11,6 +11,14 @@ internal class ClientWaitForFinishedState : HandshakeConnectionStateBase
 	private readonly ICertificateValidator certificateValidator;
 	private readonly IKeyScheduler keyScheduler;
 
+	public ClientWaitForFinishedState(ISessionTable stateFactory, HandshakeConnectionStateBase previousState, CipherSuite serializer, IKeyScheduler keyScheduler, ISignatureVerifier signatureVerifier, ICertificateValidator certificateValidator)
+		: base(stateFactory, serializer, previousState, CertificateProfile.Profile4)
+	{
+		this.keyScheduler = keyScheduler;
+		this.signatureVerifier = signatureVerifier;
+		this.certificateValidator = certificateValidator;
+	}
+
 	protected override Tls13Result<StateTransition> BuildResult(FinishedMessage input)
 	{
 		var started = ObservableExtensions.Select(
@@ -44,7 +52,7 @@ internal class ClientWaitForFinishedState : HandshakeConnectionStateBase
 				Messages = messages,
 				CertificateRequest = GetSingleMessageOfType<CertificateRequestMessage>(),
 				Validator = ApplyExtensionPolicy(certificateValidator),
-				Secrets = GetSecrets(KeyKind.ClientHandshake).GetValue()
+				Secrets = GetSecrets(KeyKind.Resumption).Value
 			});
 
 		var finishedKeysCreated = ObservableExtensions.SelectManyWithResult(
@@ -54,7 +62,7 @@ internal class ClientWaitForFinishedState : HandshakeConnectionStateBase
 
 		var withHash = ObservableExtensions.Select(
 			finishedKeysCreated,
-			x => new { x.Messages, x.CertificateRequest, x.Validator, x.Secrets, Hash = HashService.GetValue() });
+			x => new { x.Messages, x.CertificateRequest, x.Validator, x.Secrets, Hash = HashService.Value });
 
 		var certificatesBuilt = ObservableExtensions.SelectManyWithResult(
 			withHash,
@@ -73,7 +81,7 @@ internal class ClientWaitForFinishedState : HandshakeConnectionStateBase
 
 		var withTree = ObservableExtensions.Select(
 			masterDerived,
-			x => new { x.Messages, Tree = StateFactory.CreateMessageTree(this, CertificateProfile.Client) });
+			x => new { x.Messages, Tree = StateFactory.AttachSession(this, CertificateProfile.Profile8) });
 
 		return ObservableExtensions.SelectManyWithResult(
 			withTree,
@@ -84,46 +92,46 @@ internal class ClientWaitForFinishedState : HandshakeConnectionStateBase
 	private Tls13Result<Unit> DeriveMasterSecrets()
 	{
 		KeySchedule = MaybeExtensions.SelectMany(KeySchedule, schedule => HashService, (schedule, hash) => keyScheduler.DeriveMasterSchedule(schedule, hash));
-		return Unit.Instance;
+		return Unit.Default;
 	}
 
 	private Tls13Result<Maybe<CertificateChain>> GetCertificateChain()
 	{
 		var sessions = MaybeExtensions.Select(PendingAlert, ticket => new { Ticket = ticket, Session = ticket.SessionTicket });
-		return MaybeExtensions.SelectMany(sessions, x => x.Session.CertificatePair.Chain, (x, chain) => chain);
+		return MaybeExtensions.SelectMany(sessions, x => x.Session.CertificatePair.PrimaryChain, (x, chain) => chain);
 	}
 
 	private Tls13Result<Unit> DiscardHandshakeSecrets()
 	{
-		CipherSuiteDescriptor secrets = GetSecrets(KeyKind.ServerHandshake).GetValue();
+		CipherSuiteDescriptor secrets = GetSecrets(KeyKind.Handshake).Value;
 		KeySchedule = keyScheduler.DropHandshakeSecrets(secrets);
-		return Unit.Instance;
+		return Unit.Default;
 	}
 
 	private Tls13Result<Unit> CheckServerFinished(FinishedMessage message)
 	{
 		ByteSegment<byte> verifyData = message.VerifyData;
-		IHashContext hash = HashService.GetValue();
+		IHashContext hash = HashService.Value;
 		MessagesHash digest = hash.Digest;
-		CipherSuiteDescriptor keys = GetKeys(KeyKind.ServerHandshake).GetValue();
+		CipherSuiteDescriptor keys = GetKeys(KeyKind.Handshake).Value;
 
-		if (!signatureVerifier.Verify(keys.Kdf.Key, digest, verifyData, hash.Algorithm))
+		if (!signatureVerifier.Verify(keys.Kdf.ResumptionSecret, digest, verifyData, hash.Algorithm))
 		{
 			return Tls13Error.DecryptErrorWithMessage("ClientWaitForFinishedState/checkServerFinished - Bad server FinishedMessage.VerifyData.");
 		}
 
-		return Unit.Instance;
+		return Unit.Default;
 	}
 
 	private Tls13Result<Unit> CreateFinishedKeys()
 	{
 		KeySchedule = MaybeExtensions.SelectMany(KeySchedule, schedule => HashService, (schedule, hash) => keyScheduler.CreateFinishedSchedule(schedule, hash));
-		return Unit.Instance;
+		return Unit.Default;
 	}
 
 	private Tls13Result<List<HandshakeStep>> SendEndOfEarlyData(List<HandshakeStep> messages, EarlyDataExtension earlyData)
 	{
-		CipherSuiteDescriptor earlySecrets = GetSecrets(KeyKind.EarlyData).GetValue();
+		CipherSuiteDescriptor earlySecrets = GetSecrets(KeyKind.Early).Value;
 		if (!earlyData.IsPresent)
 		{
 			earlySecrets.Clone().Dispose();
@@ -141,7 +149,7 @@ internal class ClientWaitForFinishedState : HandshakeConnectionStateBase
 
 	private Tls13Result<EarlyDataExtension> GetEarlyData()
 	{
-		EncryptedExtensionsMessage encryptedExtensions = GetSingleMessageOfType<EncryptedExtensionsMessage>().GetValue();
+		EncryptedExtensionsMessage encryptedExtensions = GetSingleMessageOfType<EncryptedExtensionsMessage>().Value;
 		Extension extension = encryptedExtensions.GetExtensions(ExtensionType.EarlyData).SingleOrDefault();
 		EarlyDataExtension earlyData = extension != null ? extension.As<EarlyDataExtension>() : default(EarlyDataExtension);
 		return earlyData;

@@ -60,6 +60,15 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
     /// </summary>
     private readonly IPrivateKeyProvider privateKeyProvider;
 
+    public ClientWaitForServerHelloState(ISessionTable stateFactory, HandshakeConnectionStateBase previousState, CipherSuite serializer, IPrivateKeyProvider privateKeyProvider, IHashProvider2 hashProvider, IKeyScheduler keyScheduler, ISignatureCreator signatureCreator)
+        : base(stateFactory, serializer, previousState, CertificateProfile.Profile2)
+    {
+        this.privateKeyProvider = privateKeyProvider;
+        this.hashProvider = hashProvider;
+        this.keyScheduler = keyScheduler;
+        this.signatureCreator = signatureCreator;
+    }
+
     /// <summary>
     /// Each step of the chain receives the values carried by the anonymous objects before it, so
     /// the order of steps is the order of the data they depend on. The hash context is stored
@@ -183,11 +192,11 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
         var withCipher = ObservableExtensions.Select(
             logged,
             state => TlsValueHelper.CreateCipher(state.Version, state.Group, state.CipherSuite));
-        // Moves to the next state built with CertificateProfile.Default and hands over the
+        // Moves to the next state built with CertificateProfile.Profile3 and hands over the
         // negotiated cipher.
         return ObservableExtensions.Select(
             withCipher,
-            cipher => new StateTransition(StateFactory.Create(this, CertificateProfile.Default), (Maybe<TlsCipher>)cipher));
+            cipher => new StateTransition(StateFactory.AttachSession(this, CertificateProfile.Profile3), (Maybe<TlsCipher>)cipher));
     }
 
     /// <summary>
@@ -303,7 +312,7 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
                 Maybe<KeyShareServerHelloExtension> serverKeyShare = keyShare.KeyShare;
                 if (modes.SupportsPskDheKe() && !modes.SupportsPskOnly() && serverKeyShare.HasValue)
                     return (Tls13Result<Unit>)Tls13Error.IllegalParameterWithMessage("ClientWaitForServerHelloState/checkServerRespectsClientPskExchangeMode - " + PskDheKeNotAllowed);
-                if (!modes.SupportsPskDheKe() && modes.SupportsPskOnly() && serverKeyShare.IsNone)
+                if (!modes.SupportsPskDheKe() && modes.SupportsPskOnly() && !serverKeyShare.HasValue)
                     return (Tls13Result<Unit>)Tls13Error.IllegalParameterWithMessage("ClientWaitForServerHelloState/checkServerRespectsClientPskExchangeMode - " + PskOnlyKeNotAllowed);
                 return ObservableExtensions.ToDeferred(Unit.Default);
             },
@@ -325,7 +334,7 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
             TlsValueHelper.GetCipherSuiteDescription(cipherSuite)));
         if (keyShare.SelectedPsk.HasValue)
         {
-            ResumableSession session = keyShare.SelectedPsk.GetValue().SessionTicket;
+            ResumableSession session = keyShare.SelectedPsk.Value.SessionTicket;
             Logger.Write(LogLevel.Info, "TLS", "Trying to resume session using PSK ticket.");
             // Ticket creation and expiry times are formatted only when the Verbose level is
             // enabled.
@@ -413,7 +422,7 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
     {
         NamedGroup group = retryKeyShare.SelectedGroup;
         // GetValue assumes the start message exists; each call adds one more key share to it.
-        ClientStartHandshakeMessage startMessage = GetSingleMessageOfType<ClientStartHandshakeMessage>().GetValue();
+        ClientStartHandshakeMessage startMessage = GetSingleMessageOfType<ClientStartHandshakeMessage>().Value;
         AsymmetricKeyHolder key = privateKeyProvider.GetKey(group);
         startMessage.AddKeyShare(new ResourceHandle(key, group));
         IEnumerable<Extension> retained = ((IEnumerable<Extension>)clientHello.Extensions).Where(
@@ -544,7 +553,7 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
     /// </summary>
     private Tls13Result<CipherSuiteDescriptor> CreateHandshakeKeySchedule(CipherSuiteDescriptor earlySchedule, Maybe<KeyShareServerHelloExtension> keyShare, CipherSuite2 cipherSuite)
     {
-        ClientStartHandshakeMessage startMessage = GetSingleMessageOfType<ClientStartHandshakeMessage>().GetValue();
+        ClientStartHandshakeMessage startMessage = GetSingleMessageOfType<ClientStartHandshakeMessage>().Value;
         try
         {
             NamedGroup? group = null;
@@ -559,7 +568,7 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
                     keyAlgorithm = (Maybe<AsymmetricKeyHolder>)new AsymmetricKeyHolder(handle.Resource.AlgorithmId, handle.Resource.PrivateKey, share.ServerShare.KeyExchange);
                 },
                 () => { });
-            CipherSuiteDescriptor schedule = keyScheduler.CreateHandshakeSchedule(earlySchedule, HashService.GetValue(), keyAlgorithm, group, cipherSuite);
+            CipherSuiteDescriptor schedule = keyScheduler.CreateHandshakeSchedule(earlySchedule, HashService.Value, keyAlgorithm, group, cipherSuite);
             KeySchedule = (Maybe<CipherSuiteDescriptor>)schedule;
             return (Tls13Result<CipherSuiteDescriptor>)schedule;
         }
@@ -578,12 +587,12 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
     /// </summary>
     private Tls13Result<CipherSuiteDescriptor> CreateEarlyKeySchedule(ServerKeyShareResult keyShare)
     {
-        IHashContext hashContext = HashService.GetValue();
+        IHashContext hashContext = HashService.Value;
         CipherSuiteDescriptor schedule = keyShare.SelectedPsk.Match<CipherSuiteDescriptor>(
             psk => psk.KeyScheduleResult,
             () => keyScheduler.Schedule(Verification, new Ikm((ByteSegment<byte>)new byte[(int)hashContext.State]), hashContext));
         KeySchedule = (Maybe<CipherSuiteDescriptor>)schedule;
-        return (Tls13Result<CipherSuiteDescriptor>)KeySchedule.GetValue();
+        return (Tls13Result<CipherSuiteDescriptor>)KeySchedule.Value;
     }
 
     /// <summary>
@@ -715,7 +724,7 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
         }
         Alerts.AddRange(tickets);
         PreSharedKeyExtension2 pskExtension = PskBuilder.CreateIdentities(tickets.Select(ticket => ticket.SessionTicket));
-        extensions = extensions.Concat((ByteSegment<Extension>)new Extension[] { pskExtension });
+        extensions = ArrayHelper.Concat(extensions, (ByteSegment<Extension>)new Extension[] { pskExtension });
         ClientHelloMessage newClientHello = new ClientHelloMessage(
             clientHello.LegacyVersion,
             clientHello.Random,

@@ -29,6 +29,17 @@ internal class ConnectedHandshakeState : HandshakeConnectionStateBase
 
 	private readonly IRecordProtocol recordProtocol;
 
+	public ConnectedHandshakeState(ISessionTable stateFactory, HandshakeConnectionStateBase previousState, CipherSuite serializer, IKeyScheduler keyScheduler, ICertificateValidator certificateValidator, ISignatureVerifier signatureVerifier, IRecordProtocol recordProtocol, IHashProvider2 hashProvider)
+		: base(stateFactory, serializer, previousState, CertificateProfile.Profile8)
+	{
+		this.keyScheduler = keyScheduler;
+		this.certificateValidator = certificateValidator;
+		this.signatureVerifier = signatureVerifier;
+		this.recordProtocol = recordProtocol;
+		this.hashProvider = hashProvider;
+		originalSessionDataFactory = CreateOriginalSessionData;
+	}
+
 	protected override Tls13Result<StateTransition> BuildResult(NewSessionTicketMessage message)
 	{
 		return ObservableExtensions.SelectManyWithResult(
@@ -136,7 +147,7 @@ internal class ConnectedHandshakeState : HandshakeConnectionStateBase
 		{
 			return Tls13Error.IllegalParameterWithMessage("ClientConnectedState/checkIsUniqueRequestContext - " + Message_CertificateRequest_Context_Is_not_unique);
 		}
-		return Unit.Value;
+		return Unit.Default;
 	}
 
 	private Tls13Result<Unit> CheckPostHandshakeAuthAllowed()
@@ -146,12 +157,12 @@ internal class ConnectedHandshakeState : HandshakeConnectionStateBase
 		{
 			return Tls13Error.UnexpectedMessageWithMessage("ClientConnectedState/checkPostHandshakeAuthAllowed - " + Message_Post_Handshake_Authentication_Not_Allowed);
 		}
-		return Unit.Value;
+		return Unit.Default;
 	}
 
 	private Tls13Result<Maybe<HandshakeStep>> CreateKeyUpdateResponse(KeyUpdateMessage message)
 	{
-		if (message.UpdateRequest != KeyUpdateRequest.UpdateRequested)
+		if (message.UpdateRequest != KeyUpdateRequest.Requested)
 		{
 			return Maybe<HandshakeStep>.None;
 		}
@@ -163,7 +174,7 @@ internal class ConnectedHandshakeState : HandshakeConnectionStateBase
 		var response = ObservableExtensions.Select(UpdateKeySchedule(), oldKeys => new
 		{
 			OldKeys = oldKeys,
-			KeyUpdateResponse = new KeyUpdateMessage(KeyUpdateRequest.UpdateRequested)
+			KeyUpdateResponse = new KeyUpdateMessage(KeyUpdateRequest.Requested)
 		});
 
 		var serialized = ObservableExtensions.SelectManyWithResult(
@@ -186,6 +197,6 @@ internal class ConnectedHandshakeState : HandshakeConnectionStateBase
 
 	private static Tls13Result<Unit> CheckKeyUpdate(KeyUpdateMessage message)
 	{
-		return Unit.Value;
+		return Unit.Default;
 	}
 }

@@ -31,10 +31,10 @@ internal class ConnectionHandlers {
   
   private static Task<ChannelResult<Unit, Tls13Result<SegmentBuffer>>> Complete(SegmentBuffer buffer) {
   Tls13Result<SegmentBuffer> result = ObservableExtensions.ToDeferred<SegmentBuffer>(buffer);
-    return TaskExtensions2.FromResult(ResultBuilder.jtqm<Tls13Result<SegmentBuffer>, Unit>(Unit.rggk, result));
+    return TaskExtensions2.FromResult(ResultBuilder.FromSingle<Tls13Result<SegmentBuffer>, Unit>(Unit.Default, result));
   }
    
-   private static bool IsTerminatingMessage(HandshakeMessage message) => message.Header.sawd == ContentType.xjqc;
+   private static bool IsTerminatingMessage(HandshakeMessage message) => message.Header.MessageType == ContentType.Internal2;
    public ConnectionHandlers() : base() { }
    
    private static Task<ChannelResult<Unit, Tls13Result<SegmentBuffer>>> OnHandshakeRecord(DeserializeRecordResult record, Unit unit, ISessionContext context) {
@@ -46,11 +46,11 @@ internal class ConnectionHandlers {
    
    private static Task<ChannelResult<Unit, Tls13Result<SegmentBuffer>>> OnAlertMessage(HandshakeMessage message, Unit unit, ISessionContext context) {
    SegmentBuffer buffer = context.Policy as SegmentBuffer;
-      buffer.Limit = (int)message.Header.sawe;
+      buffer.Limit = (int)message.Header.Length;
       
       return Complete(buffer);
    }
    
    private static bool IsErrorComplete(Tls13Error error) => false;
-   private static bool IsRecordComplete(DeserializeRecordResult record) => record.RecordType == EndpointRole.hqaq || record.RecordType == EndpointRole.hqap;
+   private static bool IsRecordComplete(DeserializeRecordResult record) => record.RecordType == EndpointRole.Pending || record.RecordType == EndpointRole.Failure;
 }

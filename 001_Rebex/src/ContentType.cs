@@ -5,6 +5,7 @@
 internal enum ContentType : byte
 {
 	HelloRequest = 0,
+	HelloRetryRequest = 6,
 	ClientHello = 1,
 	ServerHello = 2,
 	NewSessionTicket = 4,

@@ -1,12 +1,11 @@
 /// <summary>
-/// Byte-sized record type; only ChangeCipherSpec is set (20), so Handshake, Alert2 and
-/// ApplicationData2 follow implicitly as 21, 22 and 23.
+/// Byte-sized record type: ChangeCipherSpec 20, Alert2 21, Handshake 22 and ApplicationData2 23.
 /// </summary>
 internal enum ContentType2 : byte
 {
 	Invalid = 0,
 	ChangeCipherSpec = 20,
-	Handshake,
-	Alert2,
-	ApplicationData2
+	Handshake = 22,
+	Alert2 = 21,
+	ApplicationData2 = 23
 }

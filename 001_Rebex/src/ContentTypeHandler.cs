@@ -7,19 +7,19 @@
 /// </summary>
 internal interface ContentTypeHandler
 {
-	DeserializationResult<TMessage> Parse<TMessage>(ByteSegment<byte> data) where TMessage : HandshakeMessage;
+	DeserializationResult<TMessage> Deserialize<TMessage>(ByteSegment<byte> data) where TMessage : HandshakeMessage;
 
-	DeserializationResult<HandshakeMessage> Parse(ByteSegment<byte> data);
+	DeserializationResult<HandshakeMessage> Deserialize(ByteSegment<byte> data);
 
-	DeserializationResult<HandshakeMessage> ParseBody(ByteSegment<byte> data, HandshakeHeader header);
+	DeserializationResult<HandshakeMessage> DeserializeWithHeader(ByteSegment<byte> data, HandshakeHeader header);
 
-	DeserializationResult<HandshakeMessage> ParseBody(IBinaryReader reader, HandshakeHeader header);
+	DeserializationResult<HandshakeMessage> DeserializeFromReader(IBinaryReader reader, HandshakeHeader header);
 
-	DeserializationResult<TMessage> ParseBody<TMessage>(IBinaryReader reader, HandshakeHeader header) where TMessage : HandshakeMessage;
+	DeserializationResult<TMessage> DeserializeFromReader<TMessage>(IBinaryReader reader, HandshakeHeader header) where TMessage : HandshakeMessage;
 
 	DeserializationResult<HandshakeMessage> ParseMessage(ByteSegment<byte> data);
 
-	DeserializationResult<HandshakeMessage> ParseMessage(IBinaryReader reader);
+	DeserializationResult<HandshakeMessage> ParseMessageFromReader(IBinaryReader reader);
 
 	HandshakeMessage ReadMessage(IBinaryReader reader, HandshakeHeader header);
 }

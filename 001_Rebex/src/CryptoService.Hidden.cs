@@ -58,9 +58,9 @@ internal class TlsCertificateHandler : ICertificateValidator, IDisposable
 		};
 		EcdsaSignatureSchemes = new SignatureScheme[]
 		{
-			SignatureScheme.EcdsaSecp256R1Sha256,
-			SignatureScheme.EcdsaSecp384R1Sha384,
-			SignatureScheme.EcdsaSecp521R1Sha512,
+			SignatureScheme.EcdsaSecp256r1Sha256,
+			SignatureScheme.EcdsaSecp384r1Sha384,
+			SignatureScheme.EcdsaSecp521r1Sha512,
 		};
 		Ed25519SignatureSchemes = new SignatureScheme[] { SignatureScheme.Ed25519 };
 		DefaultSignatureSchemes = new SignatureScheme[1];
@@ -94,7 +94,7 @@ internal class TlsCertificateHandler : ICertificateValidator, IDisposable
 		}
 
 		ByteSegment<CertificateEntry> entries = SelectChainEntries(chain, chainMode);
-		return new CertificateMessage(certificateRequestContext, (ByteSegment<CertificateEntry>)entries.Clone());
+		return new CertificateMessage(certificateRequestContext, (ByteSegment<CertificateEntry>)entries.ToArray());
 	}
 
 	public virtual ByteSegment<CertificateEntry> SelectChainEntries(
@@ -111,19 +111,19 @@ internal class TlsCertificateHandler : ICertificateValidator, IDisposable
 		int count;
 		switch (chainMode)
 		{
-			case CertificateCheckResult.ExcludeRoot:
+			case CertificateCheckResult.Valid:
 				if (chain.RootCertificate != null)
 					count = Math.Max(1, chain.Count - 1);
 				else
 					count = chain.Count;
 				break;
-			case CertificateCheckResult.LeafOnly:
+			case CertificateCheckResult.Invalid:
 				count = 1;
 				break;
-			case CertificateCheckResult.All:
+			case CertificateCheckResult.Unknown:
 				count = chain.Count;
 				break;
-			case CertificateCheckResult.IncludeRoot:
+			case CertificateCheckResult.Skipped:
 				if (chain.RootCertificate == null)
 					throw new IllegalParameterException("Chain doesn't contain Root certificate.");
 				count = chain.Count;
@@ -279,9 +279,9 @@ internal class TlsCertificateHandler : ICertificateValidator, IDisposable
 
 	private static byte[] BuildSignedContent(byte[] context, ByteSegment<byte> transcriptHash)
 	{
-		byte[] content = new byte[context.Length + transcriptHash.Length];
+		byte[] content = new byte[context.Length + transcriptHash.Count];
 		Buffer.BlockCopy(context, 0, content, 0, context.Length);
-		Buffer.BlockCopy(transcriptHash.Array, transcriptHash.Offset, content, context.Length, transcriptHash.Length);
+		Buffer.BlockCopy(transcriptHash.Array, transcriptHash.Offset, content, context.Length, transcriptHash.Count);
 		return content;
 	}
 
@@ -326,11 +326,11 @@ internal class TlsCertificateHandler : ICertificateValidator, IDisposable
 			case SignatureScheme.RsaPkcs1Sha1:
 			case SignatureScheme.EcdsaSha1:
 			case SignatureScheme.RsaPkcs1Sha256:
-			case SignatureScheme.EcdsaSecp256R1Sha256:
+			case SignatureScheme.EcdsaSecp256r1Sha256:
 			case SignatureScheme.RsaPkcs1Sha384:
-			case SignatureScheme.EcdsaSecp384R1Sha384:
+			case SignatureScheme.EcdsaSecp384r1Sha384:
 			case SignatureScheme.RsaPkcs1Sha512:
-			case SignatureScheme.EcdsaSecp521R1Sha512:
+			case SignatureScheme.EcdsaSecp521r1Sha512:
 			case SignatureScheme.RsaPssRsaeSha256:
 			case SignatureScheme.RsaPssRsaeSha384:
 			case SignatureScheme.RsaPssRsaeSha512:
@@ -366,9 +366,9 @@ internal class TlsCertificateHandler : ICertificateValidator, IDisposable
 			case SignatureScheme.Ed448:
 				throw new NotSupportedException("ED448 algorithm is not supported.");
 			case SignatureScheme.EcdsaSha1:
-			case SignatureScheme.EcdsaSecp256R1Sha256:
-			case SignatureScheme.EcdsaSecp384R1Sha384:
-			case SignatureScheme.EcdsaSecp521R1Sha512:
+			case SignatureScheme.EcdsaSecp256r1Sha256:
+			case SignatureScheme.EcdsaSecp384r1Sha384:
+			case SignatureScheme.EcdsaSecp521r1Sha512:
 			case SignatureScheme.Ed25519:
 				return SignaturePaddingScheme.Default;
 			default:
@@ -384,17 +384,17 @@ internal class TlsCertificateHandler : ICertificateValidator, IDisposable
 			case SignatureScheme.EcdsaSha1:
 				return HashingAlgorithmId.SHA1;
 			case SignatureScheme.RsaPkcs1Sha256:
-			case SignatureScheme.EcdsaSecp256R1Sha256:
+			case SignatureScheme.EcdsaSecp256r1Sha256:
 			case SignatureScheme.RsaPssRsaeSha256:
 			case SignatureScheme.RsaPssPssSha256:
 				return HashingAlgorithmId.SHA256;
 			case SignatureScheme.RsaPkcs1Sha384:
-			case SignatureScheme.EcdsaSecp384R1Sha384:
+			case SignatureScheme.EcdsaSecp384r1Sha384:
 			case SignatureScheme.RsaPssRsaeSha384:
 			case SignatureScheme.RsaPssPssSha384:
 				return HashingAlgorithmId.SHA384;
 			case SignatureScheme.RsaPkcs1Sha512:
-			case SignatureScheme.EcdsaSecp521R1Sha512:
+			case SignatureScheme.EcdsaSecp521r1Sha512:
 			case SignatureScheme.RsaPssRsaeSha512:
 			case SignatureScheme.RsaPssPssSha512:
 				return HashingAlgorithmId.SHA512;

@@ -10,7 +10,7 @@ internal class DeserializeRecordResult
 		Maybe<FragmentInfo> extensions,
 		int padding = 0)
 	{
-		if(type == EndpointRole.Undefined)
+		if(type == EndpointRole.None)
 			throw new System.ArgumentNullException("type");
 
 		RecordType = type;
@@ -20,7 +20,7 @@ internal class DeserializeRecordResult
 		ContentType = contentType;
 		FragmentedHandshakeFlag = fragmentedHandshakeFlag;
 		Padding = padding;
-		Extensions = extensions ?? Maybe<FragmentInfo>.bais;
+		Extensions = extensions ?? Maybe<FragmentInfo>.None;
 	}
 
 	public Maybe<FragmentInfo> Extensions { get; private set; }
@@ -32,11 +32,11 @@ internal class DeserializeRecordResult
 	public ContentType2 ContentType { get; private set; }
 	public ByteSegment<byte> ContentKey { get; private set; }
 	public ByteSegment<byte> FragmentStart { get; private set; }
-	public static DeserializeRecordResult Default { get; private set; } = new DeserializeRecordResult(EndpointRole.DtlsHandshakeRecord, ByteSegment<byte>.hfhs, ByteSegment<byte>.hfhs, ByteSegment<byte>.hfhs, ContentType2.ApplicationData, null, Maybe<FragmentInfo>.bais, 0);
+	public static DeserializeRecordResult Default { get; private set; } = new DeserializeRecordResult(EndpointRole.Pending, ByteSegment<byte>.Empty, ByteSegment<byte>.Empty, ByteSegment<byte>.Empty, ContentType2.ApplicationData2, null, Maybe<FragmentInfo>.None, 0);
 
 	public DeserializeRecordResult MarkHandshakeFragmented()
 	{
-		if (this.ContentType != ContentType2.Alert2)
+		if (this.ContentType != ContentType2.Handshake)
 			throw new System.InvalidOperationException();
 		this.IsKnownFragmentedHandshakeRecord = true;
 		return this;

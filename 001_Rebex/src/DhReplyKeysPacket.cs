@@ -16,7 +16,7 @@ internal class DhReplyKeysPacket : SshPacket
 		byte b = reader.qaea();
 		if (b != 31)
 		{
-			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.kduj("Unexpected packet {0}.", new object[] { b }));
+			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.Format("Unexpected packet {0}.", new object[] { b }));
 		}
 		this.hostKey = reader.qaei();
 		this.signature = reader.qaei();

@@ -45,7 +45,7 @@ internal class EmptyPseudoMessage : HandshakeMessage
 
     protected override ContentType GetMessageType()
     {
-        return ContentType.EmptyPseudoMessage;
+        return ContentType.Internal3;
     }
 
     protected override Tls13Result<StateTransition> ProcessIn(IMessageTree messageTree)

@@ -9,6 +9,6 @@ internal static class EmptyReaderFactory {
       return emptyReader;
    }
    
-   private static Task<ByteSegment<byte>> ReadEmpty(SegmentBuffer buffer) => TaskExtensions2.FromResult(ByteSegment<byte>.hfhs);
+   private static Task<ByteSegment<byte>> ReadEmpty(SegmentBuffer buffer) => TaskExtensions2.FromResult(ByteSegment<byte>.Empty);
    
 }

@@ -44,7 +44,7 @@ internal static class EnumValidation
 		}
 		// Reached for any value outside the listed cases, such as an integer cast to the enum that
 		// names no member.
-		throw ArgumentErrors.poje(paramName, value, "Invalid enum value.");
+		throw ArgumentErrors.ArgumentOutOfRange(paramName, value, "Invalid enum value.");
 	}
 
 	public static void ValidateTraversalMode(TraversalMode value, string paramName)
@@ -58,7 +58,7 @@ internal static class EnumValidation
 			case TraversalMode.MatchFilesDeep:
 				return;
 		}
-		throw ArgumentErrors.poje(paramName, value, "Invalid enum value.");
+		throw ArgumentErrors.ArgumentOutOfRange(paramName, value, "Invalid enum value.");
 	}
 
 	public static void ValidateTransferMethod(TransferMethod value, string paramName)
@@ -70,7 +70,7 @@ internal static class EnumValidation
 			case TransferMethod.Move:
 				return;
 		}
-		throw ArgumentErrors.poje(paramName, value, "Invalid enum value.");
+		throw ArgumentErrors.ArgumentOutOfRange(paramName, value, "Invalid enum value.");
 	}
 
 	public static void ValidateActionOnExistingFiles(ActionOnExistingFiles value, string paramName)
@@ -88,7 +88,7 @@ internal static class EnumValidation
 			case ActionOnExistingFiles.OverwriteDifferentChecksum:
 				return;
 		}
-		throw ArgumentErrors.poje(paramName, value, "Invalid enum value.");
+		throw ArgumentErrors.ArgumentOutOfRange(paramName, value, "Invalid enum value.");
 	}
 
 	public static void ValidateLinkProcessingMode(LinkProcessingMode value, string paramName)
@@ -101,7 +101,7 @@ internal static class EnumValidation
 			case LinkProcessingMode.ThrowExceptionOnLinks:
 				return;
 		}
-		throw ArgumentErrors.poje(paramName, value, "Invalid enum value.");
+		throw ArgumentErrors.ArgumentOutOfRange(paramName, value, "Invalid enum value.");
 	}
 
 	public static void ValidateLinkType(LinkType value, string paramName)
@@ -113,7 +113,7 @@ internal static class EnumValidation
 			case LinkType.Hard:
 				return;
 		}
-		throw ArgumentErrors.poje(paramName, value, "Invalid enum value.");
+		throw ArgumentErrors.ArgumentOutOfRange(paramName, value, "Invalid enum value.");
 	}
 
 	public static void ValidateMoveMode(MoveMode value, string paramName)
@@ -125,7 +125,7 @@ internal static class EnumValidation
 			case MoveMode.FilesOnly:
 				return;
 		}
-		throw ArgumentErrors.poje(paramName, value, "Invalid enum value.");
+		throw ArgumentErrors.ArgumentOutOfRange(paramName, value, "Invalid enum value.");
 	}
 
 	public static void ValidateItemDateTimes(ItemDateTimes value, string paramName)
@@ -135,7 +135,7 @@ internal static class EnumValidation
 		bool valid = (value & (ItemDateTimes)(-8)) == 0;
 		if (!valid)
 		{
-			throw ArgumentErrors.poje(paramName, value, "Invalid enum value.");
+			throw ArgumentErrors.ArgumentOutOfRange(paramName, value, "Invalid enum value.");
 		}
 	}
 }

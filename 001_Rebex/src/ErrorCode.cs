@@ -1,4 +1,5 @@
 internal enum ErrorCode : int {
+    Code00 = 0,
     Code01 = 1,
     Code02 = 2,
     Code03 = 3,

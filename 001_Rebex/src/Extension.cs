@@ -75,7 +75,7 @@ internal abstract class Extension : IEquatable<Extension>
 	{
 		get
 		{
-			if (!rawData.IsUndefined)
+			if (!rawData.IsNull)
 			{
 				return rawData;
 			}
@@ -119,7 +119,7 @@ internal abstract class Extension : IEquatable<Extension>
 
 	public Extension Copy()
 	{
-		if (!rawData.IsUndefined)
+		if (!rawData.IsNull)
 		{
 			return this;
 		}

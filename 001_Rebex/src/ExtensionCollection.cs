@@ -33,12 +33,12 @@ internal class ExtensionCollection : IExtensionCollection
         return collection_getterTypeFunc.Invoke(extensionType);
     }
 
-    public int GetTotalLength()
+    public int GetExtensionCount()
     {
         return collection_intTypeFunc.Invoke();
     }
 
-    public bool Contains(ExtensionType extensionType)
+    public bool HasExtension(ExtensionType extensionType)
 
     {
         return GetExtensions(extensionType).Any();
@@ -53,7 +53,7 @@ internal class ExtensionCollection : IExtensionCollection
     public static IExtensionCollection Create(
         ByteSegment<Extension> extensions)
     {
-        if (!extensions.IsUndefined)
+        if (!extensions.IsNull)
         {
             return new ExtensionCollection(extensions);
         }
@@ -76,7 +76,7 @@ internal class ExtensionCollection : IExtensionCollection
 
     private class EmptyExtensions : IExtensionCollection
     {
-        public ByteSegment<Extension> Extensions => ByteSegment<Extension>.UndefinedValue;
+        public ByteSegment<Extension> Extensions => default(ByteSegment<Extension>);
 
         public IEnumerable<Extension> GetExtensions(ExtensionType extensionType)
 
@@ -84,14 +84,14 @@ internal class ExtensionCollection : IExtensionCollection
             return Enumerable.Empty<Extension>();
         }
 
-        public int GetTotalLength()
+        public int GetExtensionCount()
         {
             return 0;
         }
 
         
 
-        public bool Contains(ExtensionType extensionType)
+        public bool HasExtension(ExtensionType extensionType)
         {
             return false;
         }

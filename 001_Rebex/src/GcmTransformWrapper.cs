@@ -29,7 +29,7 @@ internal class GcmTransformWrapper : GcmCipherBase, IClientMacStream, IServerMac
 
     public void SetNonce(IRecordState state) {
         EnsureNotDisposed();
-        Counter = CounterNonce.ApplyCounter(Iv, Counter, state.WriteCount);
+        Counter = CounterNonce.ApplyCounter(Iv, Counter, state.SequenceNumber);
         IGcmTransform transform = Transform;
         ByteSegment<byte> counter = Counter;
         transform.SetIV(counter.ToArray());

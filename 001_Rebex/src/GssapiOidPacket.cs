@@ -14,7 +14,7 @@ internal class GssapiOidPacket : SshPacket
 		byte b = reader.qaea();
 		if (b != 60)
 		{
-			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.kduj("Unexpected packet {0}.", new object[] { b }));
+			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.Format("Unexpected packet {0}.", new object[] { b }));
 		}
 		byte[] array = reader.qaei();
 		this.mechanismOid = Rebex.Security.Cryptography.ObjectIdentifier.Parse(array);

@@ -72,14 +72,14 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 		this.verification = verification;
 		this.owner = owner;
 		this.hashService = hashService;
-		hasHashService = hashService.kjqu(hash => true, () => false);
-		reference.kjqv(CopyStateFrom, InitializeEmptyState);
+		hasHashService = hashService.Match(hash => true, () => false);
+		reference.Switch(CopyStateFrom, InitializeEmptyState);
 		children.Push(this);
 		this.length = length;
 	}
 
 	protected HandshakeConnectionStateBase(ISessionTable stateFactory, CipherSuite serializer, VerificationMode verification, CertificateProfile owner, long length, Maybe<IHashContext> hashService)
-		: this(stateFactory, serializer, verification, owner, hashService, length, Maybe<HandshakeConnectionStateBase>.bais)
+		: this(stateFactory, serializer, verification, owner, hashService, length, Maybe<HandshakeConnectionStateBase>.None)
 	{
 	}
 	#endregion
@@ -97,8 +97,8 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 		protected set
 		{
 			ThrowIfDisposed();
-			hashService = MaybeExtensions.lgcp(value, ReplayTranscript);
-			hasHashService = value.ckux;
+			hashService = MaybeExtensions.Map(value, ReplayTranscript);
+			hasHashService = value.HasValue;
 		}
 	}
 
@@ -283,7 +283,7 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 	public virtual Maybe<CipherSuiteDescriptor> GetKeys(KeyKind kind)
 	{
 		ThrowIfDisposed();
-		return DictionaryHelper.fxgd(keys, kind);
+		return DictionaryHelper.GetValueOrNone(keys, kind);
 	}
 
 	public virtual Maybe<CipherSuiteDescriptor> GetSecrets(KeyKind kind)
@@ -297,7 +297,7 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 	public void Reset()
 	{
 		ThrowIfDisposed();
-		ArrayUtils.wyhq(keys, pair => pair.Value.Dispose());
+		ArrayUtils.ForEach(keys, pair => pair.Value.Dispose());
 		keys.Clear();
 		KeySchedule = new Maybe<CipherSuiteDescriptor>();
 	}
@@ -316,7 +316,7 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 		catch (Exception e)
 		{
 			ILogSink log = logger ?? NullLogWriter.Instance;
-			LogHelper.brle(log, default(LogLevel), "TLS", "HandshakeConnectionState - Exception while disposing: {0}", e);
+			LogHelper.Write(log, default(LogLevel), "TLS", "HandshakeConnectionState - Exception while disposing: {0}", e);
 		}
 		finally
 		{
@@ -356,7 +356,7 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 		{
 			ThrowIfDisposed();
 			keySchedule = value;
-			keySchedule.kjqv(
+			keySchedule.Switch(
 				descriptor =>
 				{
 					GetSecrets(descriptor.Transform);
@@ -513,8 +513,8 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 		{
 			if (!IsTranscriptComplete())
 			{
-				hashService.kjqv(hash => hash.Update(message.Encoded), () => { });
-				if (message.Header.sawd == ContentType.xjpx)
+				hashService.Switch(hash => hash.Update(message.Encoded), () => { });
+				if (message.Header.MessageType == ContentType.ServerHello)
 				{
 					++tls13DeterminationServerMessagesCounter;
 				}
@@ -522,12 +522,12 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 		}
 
 		queuedHandshakeMessages.Enqueue(message);
-		return Unit.rggk;
+		return Unit.Default;
 	}
 
 	public virtual Tls13Result<HandshakeMessage> SerializeMessage(HandshakeMessage message)
 	{
-		ByteSegment<byte> body = Serializer.ufgt(message);
+		ByteSegment<byte> body = Serializer.Serialize(message);
 		message.Body = body;
 		return message;
 	}
@@ -543,9 +543,9 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 	protected virtual Tls13Result<StateTransition> BuildResult(ClientDisconnectedMessage message)
 	{
 		StateTransition result;
-		if (Owner != CertificateProfile.ywvh)
+		if (Owner != CertificateProfile.Profile9)
 		{
-			result = new StateTransition(StateFactory.AttachSession(this, CertificateProfile.ywvh));
+			result = new StateTransition(StateFactory.AttachSession(this, CertificateProfile.Profile9));
 		}
 		else
 		{
@@ -557,57 +557,57 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 
 	protected virtual Tls13Result<StateTransition> BuildResult(CertificateRequestMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(CertificateMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(CertificateVerifyMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(ServerHelloMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(FinishedMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(NewSessionTicketMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(ClientHelloMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(EndOfEarlyDataMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(ClientStartHandshakeMessage message)
 	{
-		return Tls13Error.InternalErrorFromException(Maybe<Exception>.bais);
+		return Tls13Error.InternalErrorFromException(Maybe<Exception>.None);
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(KeyUpdateMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected virtual Tls13Result<StateTransition> BuildResult(EncryptedExtensionsMessage message)
 	{
-		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.sawd));
+		return Tls13Error.UnexpectedMessageWithMessage(TlsValueHelper.GetHandshakeTypeName(message.Header.MessageType));
 	}
 
 	protected Tls13Result<Unit> CheckMessageExtensions(ByteSegment<Extension> requestedExtensions, ByteSegment<Extension> receivedExtensions)
@@ -628,7 +628,7 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 
 		if (!unexpectedTypes.Any())
 		{
-			return Unit.rggk;
+			return Unit.Default;
 		}
 
 		return Tls13Error.UserCanceledWithMessage(TlsValueHelper.GetExtensionName(unexpectedTypes.First()));
@@ -636,9 +636,9 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 
 	protected ICertificateValidator ApplyExtensionPolicy(ICertificateValidator validator)
 	{
-		ClientStartHandshakeMessage startMessage = GetSingleMessageOfType<ClientStartHandshakeMessage>().kjqp();
+		ClientStartHandshakeMessage startMessage = GetSingleMessageOfType<ClientStartHandshakeMessage>().Value;
 		HandshakeSettings settings = startMessage.Settings;
-		ICertificateValidator result = settings.Certificates.kjqt(validator);
+		ICertificateValidator result = settings.Certificates.ValueOr(validator);
 		return result;
 	}
 
@@ -651,10 +651,10 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 
 		if (hasHashService)
 		{
-			hashService.kjqv(hash => hash.Dispose(), () => { });
+			hashService.Switch(hash => hash.Dispose(), () => { });
 		}
 
-		childList.kjqv(child => child.Dispose(), DisposeOwnedState);
+		childList.Switch(child => child.Dispose(), DisposeOwnedState);
 	}
 
 	#region methods
@@ -670,7 +670,7 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 				yield return message;
 			}
 
-			if (message.Header.sawd == ContentType.xjpx)
+			if (message.Header.MessageType == ContentType.ServerHello)
 			{
 				++messageCount;
 			}
@@ -705,13 +705,13 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 	private void InitializeEmptyState()
 	{
 		queuedHandshakeMessages = new Queue<HandshakeMessage>();
-		childList = MaybeFactory.ipwn<IMessageTree>();
+		childList = MaybeFactory.None<IMessageTree>();
 		children = new Stack<IMessageTree>();
 		keySchedule = new Maybe<CipherSuiteDescriptor>();
 		tls13DeterminationServerMessagesCounter = 0;
 		keys = new Dictionary<KeyKind, CipherSuiteDescriptor>();
 		alerts = new SyncList<PskTicketWithKeySchedule>();
-		PendingAlert = Maybe<PskTicketWithKeySchedule>.bais;
+		PendingAlert = Maybe<PskTicketWithKeySchedule>.None;
 	}
 
 	private IHashContext ReplayTranscript(IHashContext hash)
@@ -725,9 +725,9 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 
 	private void DisposeOwnedState()
 	{
-		ArrayUtils.wyhq(keys.Values, descriptor => descriptor.Clone().Dispose());
+		ArrayUtils.ForEach(keys.Values, descriptor => descriptor.Clone().Dispose());
 		keys.Clear();
-		ArrayUtils.wyhq(queuedHandshakeMessages, message => message.Dispose());
+		ArrayUtils.ForEach(queuedHandshakeMessages, message => message.Dispose());
 		queuedHandshakeMessages.Clear();
 	}
 	#endregion

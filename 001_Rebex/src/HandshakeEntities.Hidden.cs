@@ -14,7 +14,7 @@ internal struct InitializationVector : IEquatable<InitializationVector>
 
 	public InitializationVector(ByteSegment<byte> ivValue, PositiveSize ivAlgorithm)
 	{
-		if (ivValue.Length != ivAlgorithm.SizeInBytes)
+		if (ivValue.Count != ivAlgorithm.SizeInBytes)
 			throw new ArgumentException("ivValue");
 
 		this.ivValue = ivValue;
@@ -87,7 +87,7 @@ internal struct EncryptionKey : IEquatable<EncryptionKey>
 	/// </summary>
 	public EncryptionKey(ByteSegment<byte> key, DhKeySize keyAlgorithm)
 	{
-		if (key.Length != keyAlgorithm.KeySizeInBytes)
+		if (key.Count != keyAlgorithm.KeySizeInBytes)
 			throw new ArgumentException("key");
 
 		this.key = key;

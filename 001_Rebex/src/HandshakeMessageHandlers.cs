@@ -17,7 +17,7 @@ internal static class HandshakeMessageHandlers
             bool isHandled = await HandshakeMessageHandlers.ObserveMessage(message.Value, handshakeState).ConfigureAwait(false);
             if (!isHandled)
             {
-                return ResultBuilder.jtqm(Unit.rggk, message);
+                return ResultBuilder.FromSingle(Unit.Default, message);
             }
 
             return HandshakeMessageHandlers.CreateDowngradeResult<HandshakeMessage>(handshakeState, session);
@@ -49,7 +49,7 @@ internal static class HandshakeMessageHandlers
                 }
             }
 
-            return ResultBuilder.jtqm(Unit.rggk, transition);
+            return ResultBuilder.FromSingle(Unit.Default, transition);
         }
     }
 
@@ -69,9 +69,9 @@ internal static class HandshakeMessageHandlers
 
     private static Task<bool> ObserveMessage(HandshakeMessage message, HandshakeState state)
     {
-        if ((byte)message.Header.sawd == 1)
+        if ((byte)message.Header.MessageType == 1)
         {
-            if (state.ServerHello.ckuw)
+            if (!state.ServerHello.HasValue)
             {
                 state.ServerHello = message as ClientHelloMessage;
             }
@@ -79,7 +79,7 @@ internal static class HandshakeMessageHandlers
             return TaskUtilities.gehy;
         }
 
-        if (state.ServerCertificate.ckux || message.Header.sawd != ContentType.xjpq)
+        if (state.ServerCertificate.HasValue || message.Header.MessageType != ContentType.ServerHello)
         {
             return TaskUtilities.gehy;
         }
@@ -98,14 +98,14 @@ internal static class HandshakeMessageHandlers
     {
         SegmentBuffer buffer = session.Policy as SegmentBuffer;
         DeserializeRecordResult lastRecord = buffer.Segments.Last();
-        ByteSegment<byte> handshakeHash = ArrayHelper.hhyi<byte>(lastRecord.ContentBytes, lastRecord.FragmentStart);
-        byte[] fromHandshakeHash = handshakeHash.yaps();
-        ServerHelloMessage serverHello = state.ServerCertificate.kjqp();
-        ByteSegment<byte> body = state.ServerHello.kjqp().Body;
+        ByteSegment<byte> handshakeHash = ArrayHelper.Concat<byte>(lastRecord.ContentBytes, lastRecord.FragmentStart);
+        byte[] fromHandshakeHash = handshakeHash.ToArray();
+        ServerHelloMessage serverHello = state.ServerCertificate.Value;
+        ByteSegment<byte> body = state.ServerHello.Value.Body;
         Exception downgrade = new DowngradeRequiredException(serverHello.LegacyVersion, body, (ByteSegment<byte>)fromHandshakeHash);
-        Tls13Error error = new Tls13Error(Maybe<TlsAlert>.bais, (Maybe<Exception>)downgrade, true);
+        Tls13Error error = new Tls13Error(Maybe<TlsAlert>.None, (Maybe<Exception>)downgrade, true);
         Tls13Result<TValue> result = ObservableExtensions.CastToDeferred<TValue>(error);
         serverHello.Dispose();
-        return ResultBuilder.jtqm(Unit.rggk, result);
+        return ResultBuilder.FromSingle(Unit.Default, result);
     }
 }

@@ -28,18 +28,18 @@ internal class HandshakeServices
 
 	public HandshakeServices()
 	{
-		Hashers = Maybe<HashProvider>.bais;
-		Ciphers = Maybe<ICertificateValidator>.bais;
-		RandomSources = Maybe<KeyExchangeFactory>.bais;
-		SignatureVerifiers = Maybe<IHashProvider2>.bais;
-		KeyScheduleFactories = Maybe<IKeyScheduler>.bais;
-		Transcripts = Maybe<IPrfProvider>.bais;
-		Alerts = Maybe<IPrivateKeyProvider>.bais;
-		KeyExchanges = Maybe<ISignatureVerifier>.bais;
-		CipherSuites = Maybe<CipherSuite>.bais;
-		StateValidators = Maybe<HandshakeStateStore>.bais;
-		FinishedFactories = Maybe<ResumptionSecretDeriver>.bais;
-		HandshakeBuilders = Maybe<SessionTicketFactory>.bais;
+		Hashers = Maybe<HashProvider>.None;
+		Ciphers = Maybe<ICertificateValidator>.None;
+		RandomSources = Maybe<KeyExchangeFactory>.None;
+		SignatureVerifiers = Maybe<IHashProvider2>.None;
+		KeyScheduleFactories = Maybe<IKeyScheduler>.None;
+		Transcripts = Maybe<IPrfProvider>.None;
+		Alerts = Maybe<IPrivateKeyProvider>.None;
+		KeyExchanges = Maybe<ISignatureVerifier>.None;
+		CipherSuites = Maybe<CipherSuite>.None;
+		StateValidators = Maybe<HandshakeStateStore>.None;
+		FinishedFactories = Maybe<ResumptionSecretDeriver>.None;
+		HandshakeBuilders = Maybe<SessionTicketFactory>.None;
 	}
 
 	public Maybe<HashProvider> Hashers

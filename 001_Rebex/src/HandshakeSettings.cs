@@ -55,8 +55,8 @@ internal class HandshakeSettings : IDisposable
 
 		this.pskKeyExchangeModes = (ByteSegment<PskKeyExchangeMode>)new PskKeyExchangeMode[]
 		{
-			PskKeyExchangeMode.PreSharedKeyExchange,
-			PskKeyExchangeMode.PreSharedKeyExchangeAndEphemeral
+			PskKeyExchangeMode.PskKe,
+			PskKeyExchangeMode.PskDheKe
 		};
 
 		this._isDisposed = false;
@@ -180,7 +180,7 @@ internal class HandshakeSettings : IDisposable
 	{
 		if (!disposing)
 			return;
-		this.Certificates.Match(validator => validator.Dispose(), () => { });
+		this.Certificates.Switch(validator => validator.Dispose(), () => { });
 	}
 	#region Methods helpers
 

@@ -6,7 +6,7 @@ internal class HandshakeState
 
     public HandshakeState()
     {
-        ServerHello = Maybe<ClientHelloMessage>.bais;
-        ServerCertificate = Maybe<ServerHelloMessage>.bais;
+        ServerHello = Maybe<ClientHelloMessage>.None;
+        ServerCertificate = Maybe<ServerHelloMessage>.None;
     }
 }

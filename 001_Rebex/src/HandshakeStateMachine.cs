@@ -32,28 +32,28 @@ internal class HandshakeStateMachine : ISessionTable, IDisposable
 
 	public HandshakeStateMachine(HandshakeServices services)
 	{
-		prfProvider = services.Transcripts.kjqt(new KeyDerivationService());
-		hashService = services.SignatureVerifiers.kjqt(new HashServiceFactory());
-		keyExchangeFactory = services.RandomSources.kjqt(new KeyExchangeFactory());
-		hashProvider = services.Hashers.kjqt(new AeadCipherRegistry());
-		keyScheduler = services.KeyScheduleFactories.kjqt(new KeyScheduleDeriver(prfProvider, keyExchangeFactory, hashService, hashProvider));
-		privateKeyProvider = services.Alerts.kjqt(new AsymmetricKeyFactory());
-		signatureVerifier = services.KeyExchanges.kjqt(new HandshakeFinishedService(prfProvider, hashService));
-		certificateValidator = services.Ciphers.kjqt(new TlsCertificateHandler());
-		messageRouter = services.CipherSuites.kjqt(CreateMessageRouter());
-		recordProtocol = services.HandshakeBuilders.kjqt(new SessionTicketFactory(prfProvider, hashService, keyScheduler));
-		signatureCreator = services.FinishedFactories.kjqt(new ResumptionSecretDeriver(hashService, prfProvider));
+		prfProvider = services.Transcripts.ValueOr(new KeyDerivationService());
+		hashService = services.SignatureVerifiers.ValueOr(new HashServiceFactory());
+		keyExchangeFactory = services.RandomSources.ValueOr(new KeyExchangeFactory());
+		hashProvider = services.Hashers.ValueOr(new AeadCipherRegistry());
+		keyScheduler = services.KeyScheduleFactories.ValueOr(new KeyScheduleDeriver(prfProvider, keyExchangeFactory, hashService, hashProvider));
+		privateKeyProvider = services.Alerts.ValueOr(new AsymmetricKeyFactory());
+		signatureVerifier = services.KeyExchanges.ValueOr(new HandshakeFinishedService(prfProvider, hashService));
+		certificateValidator = services.Ciphers.ValueOr(new TlsCertificateHandler());
+		messageRouter = services.CipherSuites.ValueOr(CreateMessageRouter());
+		recordProtocol = services.HandshakeBuilders.ValueOr(new SessionTicketFactory(prfProvider, hashService, keyScheduler));
+		signatureCreator = services.FinishedFactories.ValueOr(new ResumptionSecretDeriver(hashService, prfProvider));
 		stateFactories = new ConcurrentDictionary<CertificateProfile, Func<HandshakeConnectionStateBase, HandshakeConnectionStateBase>>(new Dictionary<CertificateProfile, Func<HandshakeConnectionStateBase, HandshakeConnectionStateBase>>
 		{
-			{ CertificateProfile.ywuz, (HandshakeConnectionStateBase previous) => new ClientHelloState(this, messageRouter, -1, new RandomBytesSource(), privateKeyProvider, recordProtocol, signatureCreator) },
-			{ CertificateProfile.ywva, (HandshakeConnectionStateBase previous) => new ClientWaitForServerHelloState(this, previous, messageRouter, privateKeyProvider, hashService, keyScheduler, signatureCreator) },
-			{ CertificateProfile.ywvb, (HandshakeConnectionStateBase previous) => new ClientWaitForEncryptedExtensionsState(this, previous, messageRouter) },
-			{ CertificateProfile.ywvd, (HandshakeConnectionStateBase previous) => new FinishedState(this, messageRouter, previous) },
-			{ CertificateProfile.ywve, (HandshakeConnectionStateBase previous) => new ServerHelloState(this, previous, messageRouter, CertificateProfile.ywve) },
-			{ CertificateProfile.ywvf, (HandshakeConnectionStateBase previous) => new ServerCertificateState(this, previous, messageRouter, certificateValidator) },
-			{ CertificateProfile.ywvc, (HandshakeConnectionStateBase previous) => new ClientWaitForFinishedState(this, previous, messageRouter, keyScheduler, signatureVerifier, certificateValidator) },
-			{ CertificateProfile.ywvg, (HandshakeConnectionStateBase previous) => new ConnectedHandshakeState(this, previous, messageRouter, keyScheduler, certificateValidator, signatureVerifier, recordProtocol, hashService) },
-			{ CertificateProfile.ywvh, (HandshakeConnectionStateBase previous) => new TlsServerHelloState(this, previous, messageRouter) }
+			{ CertificateProfile.Profile1, (HandshakeConnectionStateBase previous) => new ClientHelloState(this, messageRouter, -1, new RandomBytesSource(), privateKeyProvider, recordProtocol, signatureCreator) },
+			{ CertificateProfile.Profile2, (HandshakeConnectionStateBase previous) => new ClientWaitForServerHelloState(this, previous, messageRouter, privateKeyProvider, hashService, keyScheduler, signatureCreator) },
+			{ CertificateProfile.Profile3, (HandshakeConnectionStateBase previous) => new ClientWaitForEncryptedExtensionsState(this, previous, messageRouter) },
+			{ CertificateProfile.Profile5, (HandshakeConnectionStateBase previous) => new FinishedState(this, messageRouter, previous) },
+			{ CertificateProfile.Profile6, (HandshakeConnectionStateBase previous) => new ServerHelloState(this, previous, messageRouter, CertificateProfile.Profile6) },
+			{ CertificateProfile.Profile7, (HandshakeConnectionStateBase previous) => new ServerCertificateState(this, previous, messageRouter, certificateValidator) },
+			{ CertificateProfile.Profile4, (HandshakeConnectionStateBase previous) => new ClientWaitForFinishedState(this, previous, messageRouter, keyScheduler, signatureVerifier, certificateValidator) },
+			{ CertificateProfile.Profile8, (HandshakeConnectionStateBase previous) => new ConnectedHandshakeState(this, previous, messageRouter, keyScheduler, certificateValidator, signatureVerifier, recordProtocol, hashService) },
+			{ CertificateProfile.Profile9, (HandshakeConnectionStateBase previous) => new TlsServerHelloState(this, previous, messageRouter) }
 		});
 		disposed = false;
 	}
@@ -70,7 +70,7 @@ internal class HandshakeStateMachine : ISessionTable, IDisposable
 			throw new ArgumentNullException("log");
 		}
 		ThrowIfDisposed();
-		ClientHelloState clientHelloState = CreateState(null, CertificateProfile.ywuz) as ClientHelloState;
+		ClientHelloState clientHelloState = CreateState(null, CertificateProfile.Profile1) as ClientHelloState;
 		clientHelloState.SetTimeoutSeconds(timeoutSeconds);
 		clientHelloState.Logger = log;
 		return clientHelloState;

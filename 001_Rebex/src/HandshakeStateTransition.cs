@@ -48,7 +48,7 @@ internal static class HandshakeStateTransition
 
 	private static bool IsNotMatchingMessage(HandshakeMessage message)
 	{
-		return message.Header.MessageType != ContentType.xjqc;
+		return message.Header.MessageType != ContentType.Internal2;
 	}
 
 	private sealed class TransitionContext
@@ -79,23 +79,23 @@ internal static class HandshakeStateTransition
 			public ChannelResult<IMessageTree, Tls13Result<StateTransition>> ResolveInitialState(Tls13Error error)
 			{
 				IMessageTree state = CurrentState;
-				if (state.Owner != CertificateProfile.ywvh)
+				if (state.Owner != CertificateProfile.Profile9)
 				{
-					state = Parent.Transitioner.AttachSession(CurrentState, CertificateProfile.ywvh);
+					state = Parent.Transitioner.AttachSession(CurrentState, CertificateProfile.Profile9);
 				}
-				return ResultBuilder.jtqm<Tls13Result<StateTransition>, IMessageTree>(state, Result);
+				return ResultBuilder.FromSingle<Tls13Result<StateTransition>, IMessageTree>(state, Result);
 			}
 
 			public ChannelResult<IMessageTree, Tls13Result<StateTransition>> HandleTransitionResult(StateTransition transition)
 			{
 				IMessageTree target = transition.NextStateData;
-				if (Parent.Descriptor.objy(CurrentState, target))
+				if (Parent.Descriptor.IsAllowed(CurrentState, target))
 				{
-					return ResultBuilder.jtqm<Tls13Result<StateTransition>, IMessageTree>(target, Result);
+					return ResultBuilder.FromSingle<Tls13Result<StateTransition>, IMessageTree>(target, Result);
 				}
 				Tls13Result<StateTransition> error = CreateTransitionError(CurrentState, target);
-				IMessageTree failedState = Parent.Transitioner.AttachSession(CurrentState, CertificateProfile.ywvh);
-				return ResultBuilder.jtqm<Tls13Result<StateTransition>, IMessageTree>(failedState, error);
+				IMessageTree failedState = Parent.Transitioner.AttachSession(CurrentState, CertificateProfile.Profile9);
+				return ResultBuilder.FromSingle<Tls13Result<StateTransition>, IMessageTree>(failedState, error);
 			}
 		}
 	}

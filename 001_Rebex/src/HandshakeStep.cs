@@ -29,7 +29,7 @@ internal sealed class HandshakeStep : IDisposable
 			throw new ArgumentNullException("keySchedule");
 		}
 		handshakeMessage = message;
-		keySchedule = MaybeExtensions.lgcp(schedule, delegate(CipherSuiteDescriptor descriptor)
+		keySchedule = MaybeExtensions.Map(schedule, delegate(CipherSuiteDescriptor descriptor)
 		{
 			return keepOpen ? descriptor.Clone() : descriptor;
 		});
@@ -78,7 +78,7 @@ internal sealed class HandshakeStep : IDisposable
 		{
 			if (IsPending)
 			{
-				keySchedule.kjqv(delegate(CipherSuiteDescriptor descriptor)
+				keySchedule.Switch(delegate(CipherSuiteDescriptor descriptor)
 				{
 					descriptor.Dispose();
 				}, delegate

@@ -14,14 +14,14 @@ internal class HashServiceFactory : IHashProvider2, IDisposable {
         factories.Add(CipherSuite2.Aes128CcmSha256, () => CreateBufferedHash(HashingAlgorithmId.SHA256));
         factories.Add(CipherSuite2.Aes128GcmSha256, () => CreateBufferedHash(HashingAlgorithmId.SHA256));
         factories.Add(CipherSuite2.Aes256GcmSha384, () => CreateBufferedHash(HashingAlgorithmId.SHA384));
-        factories.Add(CipherSuite2.Chacha20Poly1305Sha256, () => CreateBufferedHash(HashingAlgorithmId.SHA256));
+        factories.Add(CipherSuite2.ChaCha20Poly1305Sha256, () => CreateBufferedHash(HashingAlgorithmId.SHA256));
         hashFactories = factories;
         Dictionary<CipherSuite2, HashingAlgorithmId> algorithms = new Dictionary<CipherSuite2, HashingAlgorithmId>();
         algorithms.Add(CipherSuite2.Aes128Ccm8Sha256, HashingAlgorithmId.SHA256);
         algorithms.Add(CipherSuite2.Aes128CcmSha256, HashingAlgorithmId.SHA256);
         algorithms.Add(CipherSuite2.Aes128GcmSha256, HashingAlgorithmId.SHA256);
         algorithms.Add(CipherSuite2.Aes256GcmSha384, HashingAlgorithmId.SHA384);
-        algorithms.Add(CipherSuite2.Chacha20Poly1305Sha256, HashingAlgorithmId.SHA256);
+        algorithms.Add(CipherSuite2.ChaCha20Poly1305Sha256, HashingAlgorithmId.SHA256);
         hashAlgorithms = algorithms;
         disposed = false;
     }

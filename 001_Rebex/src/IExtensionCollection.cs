@@ -7,11 +7,11 @@ using Rebex.Net.Tls13.HandshakeProtocol.Extensions;
 
 internal interface IExtensionCollection
 {
-	ByteSegment<Extension> Items { get; }
+	ByteSegment<Extension> Extensions { get; }
 
 	IEnumerable<Extension> GetExtensions(ExtensionType type);
 
-	int GetCount();
+	int GetExtensionCount();
 
-	bool Contains(ExtensionType type);
+	bool HasExtension(ExtensionType type);
 }

@@ -4,7 +4,7 @@
 /// </summary>
 internal interface IRecordSerializer
 {
-	Tls13Result<WrittenRecord> Serialize(ByteSegment<byte> data, ContentType2 contentType, Maybe<IMacStream> mac, Context context);
+	Tls13Result<WrittenRecord> WriteRecord(ByteSegment<byte> data, ContentType2 contentType, Maybe<IMacStream> mac, Context context);
 
-	Tls13Result<WrittenRecord> Serialize(ByteSegment<byte> data, ContentType2 contentType, ProtocolVersion version, Maybe<IMacStream> mac, Context context);
+	Tls13Result<WrittenRecord> WriteRecord(ByteSegment<byte> data, ContentType2 contentType, ProtocolVersion version, Maybe<IMacStream> mac, Context context);
 }

@@ -41,4 +41,6 @@ internal interface IRetryPolicy
 	int ComputeDelay(int attempt);
 
 	int NextAttempt();
+
+	void AddPending(int count);
 }

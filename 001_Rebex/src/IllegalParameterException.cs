@@ -24,7 +24,7 @@ internal class IllegalParameterException : Tls13Exception
     {
     }
 
-    public override ErrorCategory Severity => ErrorCategory.IllegalParameter;
+    public override ErrorCategory Severity => ErrorCategory.Protocol;
 
     private static Maybe<TlsAlert> GetAlert() => DefaultAlert;
 }

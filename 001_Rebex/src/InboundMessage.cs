@@ -6,6 +6,16 @@ internal class InboundMessage : Cancellation
     private ByteSegment<byte> payload;
     private PayloadEnvelope hostBinding;
 
+    public InboundMessage(PayloadEnvelope sendDataInfo, int connectionId, int requestId, Maybe<CipherSuiteDescriptor> keySchedule, Counted<int> completion, System.Threading.CancellationToken cancellationToken, System.Threading.CancellationTokenSource cancellationSource, System.TimeSpan timeout)
+        : base(RetryMode.Exponential, sendDataInfo.Payload, completion, connectionId, requestId, cancellationToken, cancellationSource, timeout)
+    {
+        cipherSuite = keySchedule;
+        HostBinding = sendDataInfo;
+        Payload = sendDataInfo.Payload;
+        PendingItems = MaybeExtensions.SelectMany(keySchedule, descriptor => descriptor.Inputs);
+        ActiveContext = keySchedule.Match<Context>(descriptor => descriptor.Parameters, () => new RecordCounters());
+    }
+
     public ContentType2 Settings => HostBinding.Source;
 
 
@@ -38,7 +48,7 @@ internal class InboundMessage : Cancellation
     public virtual void Subscribe()
     {
         Maybe<CipherSuiteDescriptor> suite = cipherSuite;
-        suite.kjqv(descriptor => descriptor.Dispose(), () => { });
+        suite.Switch(descriptor => descriptor.Dispose(), () => { });
     }
 
     public virtual InboundMessage WithBuffer(ByteSegment<byte> fre)
@@ -54,11 +64,11 @@ internal class InboundMessage : Cancellation
             return;
         }
         ByteBufferExtensions.ReleaseChunk(Payload);
-        abnv();
+        MarkFlushed();
     }
 
     protected override void ResetBuffer()
     {
-        Payload = ByteSegment<byte>.hfhs;
+        Payload = ByteSegment<byte>.Empty;
     }
 }

@@ -547,7 +547,7 @@ internal class KexInitPacket : SshPacket
 		byte b = reader.qaea();
 		if (b != 20)
 		{
-			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.kduj("Unexpected packet {0}.", new object[] { b }));
+			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.Format("Unexpected packet {0}.", new object[] { b }));
 		}
 		this.cookie = reader.qaeg(16);
 		this.KeyExchangeAlgorithms = reader.qaek();

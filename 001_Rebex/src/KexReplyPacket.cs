@@ -21,7 +21,7 @@ internal class KexReplyPacket : SshPacket
 		byte b = reader.qaea();
 		if (b != (byte)packetType)
 		{
-			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.kduj("Unexpected packet {0}.", new object[] { b }));
+			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.Format("Unexpected packet {0}.", new object[] { b }));
 		}
 		this.hostKey = reader.qaei();
 		this.publicValue = reader.qaei();

@@ -26,6 +26,13 @@ internal class KeyDerivationRequest {
         HashAlgorithm = hashAlgorithm;
     }
 
+    public KeyDerivationRequest(Secret key, HkdfLabel salt, MessagesHash outputHash, HashingAlgorithm hashAlgorithm) {
+        this.key = key;
+        this.salt = salt;
+        this.outputHash = outputHash;
+        HashAlgorithm = hashAlgorithm;
+    }
+
     public Secret Key {
         get {
             return key;

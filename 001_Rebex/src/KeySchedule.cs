@@ -126,10 +126,10 @@ internal sealed class KeySchedule : CipherSuiteDescriptor{
 
 	private void ReleaseResources(bool disposing){
 		if(disposing){
-			inputs.Handle(delegate(IMacStream stream){stream.Dispose();}, delegate{});
-			outputs.Handle(delegate(IHandshakeStream stream){stream.Dispose();}, delegate{});
-			pendingInputs.Handle(delegate(IMacStream stream){stream.Dispose();}, delegate{});
-			pendingOutputs.Handle(delegate(IHandshakeStream stream){stream.Dispose();}, delegate{});
+			inputs.Switch(delegate(IMacStream stream){stream.Dispose();}, delegate{});
+			outputs.Switch(delegate(IHandshakeStream stream){stream.Dispose();}, delegate{});
+			pendingInputs.Switch(delegate(IMacStream stream){stream.Dispose();}, delegate{});
+			pendingOutputs.Switch(delegate(IHandshakeStream stream){stream.Dispose();}, delegate{});
 			trafficSecrets.Dispose();
 		}
 	}

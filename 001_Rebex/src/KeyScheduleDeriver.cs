@@ -53,16 +53,16 @@ internal partial class KeyScheduleDeriver : IKeyScheduler, System.IDisposable{
 		if(lastKeyScheduleResult == null){
 			throw new System.ArgumentNullException("lastKeyScheduleResult");
 		}
-		if(lastKeyScheduleResult.Transform != KeyKind.Handshake && lastKeyScheduleResult.Transform != KeyKind.HandshakeDropped){
+		if(lastKeyScheduleResult.Transform != KeyKind.Handshake && lastKeyScheduleResult.Transform != KeyKind.Resumption){
 			throw new System.ArgumentException("lastKeyScheduleResult");
 		}
-		if(lastKeyScheduleResult.Transform == KeyKind.HandshakeDropped){
+		if(lastKeyScheduleResult.Transform == KeyKind.Resumption){
 			return lastKeyScheduleResult;
 		}
 		bool isClient = lastKeyScheduleResult.Padding == VerificationMode.Client;
 		TrafficSecrets secrets = lastKeyScheduleResult.Kdf;
 		VerificationMode role = lastKeyScheduleResult.Padding;
-		const KeyKind type = KeyKind.HandshakeDropped;
+		const KeyKind type = KeyKind.Resumption;
 		var inputs = isClient ? lastKeyScheduleResult.Secrets : lastKeyScheduleResult.Inputs;
 		var outputs = isClient ? lastKeyScheduleResult.Outputs : lastKeyScheduleResult.Results;
 		return new KeySchedule(role, type, inputs, outputs, new TrafficSecrets(secrets.BaseSecret, secrets.ClientSecret, secrets.ResumptionSecret, default(BinderSecret), default(ResumptionSecret)), lastKeyScheduleResult.HashAlgorithm, lastKeyScheduleResult.Suite).CreateReadOnlyView();
@@ -209,7 +209,7 @@ internal partial class KeyScheduleDeriver : IKeyScheduler, System.IDisposable{
 	}
 
 	private Secret DeriveSharedSecret(IHashContext hashService, AsymmetricKeyHolder keyHolder, NamedGroup group, PreBaseSecret preBaseSecret){
-		using(IKeyDerivation keyDerivation = keyExchangeProvider.ComputeSecret(group, keyHolder.PrivateKey.GetValue())){
+		using(IKeyDerivation keyDerivation = keyExchangeProvider.ComputeSecret(group, keyHolder.PrivateKey.Value)){
 			var publicKey = keyHolder.PublicKey;
 			var parameters = new Rebex.Security.Cryptography.KeyDerivationParameters{HashAlgorithm = hashService.Algorithm};
 			parameters.HmacKey = preBaseSecret.SecretBytes.ToArray();
@@ -289,6 +289,13 @@ internal partial class KeyScheduleDeriver : IKeyScheduler, System.IDisposable{
 	}
 
 	private partial class LabeledDerivationRequest : DerivationRequest{
+		public LabeledDerivationRequest(CipherSuiteDescriptor schedule, KeyKind stage, IHashContext parameters, CipherSuite2 version, BaseSecret baseSecret, Rebex.Security.Cryptography.HashingAlgorithm hash, HkdfLabel clientLabel, HkdfLabel serverLabel)
+			: base(schedule, stage, version, baseSecret, hash){
+			Parameters = parameters;
+			ClientLabel = clientLabel;
+			ServerLabel = serverLabel;
+		}
+
 		public IHashContext Parameters{
 			get{
 				return parameters;

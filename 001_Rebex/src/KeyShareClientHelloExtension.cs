@@ -100,7 +100,7 @@ internal struct KeyShareClientHelloExtension : IEquatable<KeyShareClientHelloExt
 		
 		if (listLength == 0)
 		{
-			return ByteSegment<KeyShareEntry>.UndefinedValue;
+			return default(ByteSegment<KeyShareEntry>);
 		}
 		
 		return ReaderExtensions.ReadExtensions<KeyShareEntry>(bigEndianReader, ExtractKeyShareEntry, listLength);

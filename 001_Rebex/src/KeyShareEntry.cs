@@ -15,7 +15,7 @@ internal struct KeyShareEntry : IEquatable<KeyShareEntry>
 	public KeyShareEntry(NamedGroup keyExchangeType, ByteSegment<byte> keyExchange)
 	{
 		this = new KeyShareEntry();
-		if (keyExchange.IsUndefined)
+		if (keyExchange.IsNull)
 		{
 			throw new ArgumentNullException("keyExchange");
 		}

@@ -6,7 +6,7 @@ internal class KeyShareSerializer : MessageSerializer<CertificateVerifyMessage>
         packetStream.WriteUInt16((ushort)algorithm);
 
         var signature = message.Signature;
-        packetStream.WriteUInt16((ushort)signature.Length);
+        packetStream.WriteUInt16((ushort)signature.Count);
 
         ByteWriterExtensions.WriteBytes(packetStream, message.Signature);
     }

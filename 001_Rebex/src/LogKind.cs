@@ -1,6 +1,6 @@
 internal enum LogKind : int {
     Trace = 0,
-    Debug = 1,
-    Info = 2,
+    File = 1,
+    Directory = 2,
     Error = 3,
 }

@@ -10,15 +10,15 @@ internal static class NamedGroupRegistry
 	static NamedGroupRegistry()
 	{
 		Dictionary<NamedGroup, SignatureKeyInfo> dictionary = new Dictionary<NamedGroup, SignatureKeyInfo>();
-		dictionary.Add(NamedGroup.SECP256R1, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.ECDH, new NameValue("secp256r1")));
-		dictionary.Add(NamedGroup.SECP384R1, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.ECDH, new NameValue("secp384r1")));
-		dictionary.Add(NamedGroup.SECP521R1, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.ECDH, new NameValue("secp521r1")));
+		dictionary.Add(NamedGroup.Secp256r1, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.ECDH, new NameValue("secp256r1")));
+		dictionary.Add(NamedGroup.Secp384r1, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.ECDH, new NameValue("secp384r1")));
+		dictionary.Add(NamedGroup.Secp521r1, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.ECDH, new NameValue("secp521r1")));
 		dictionary.Add(NamedGroup.X25519, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.ECDH, new NameValue("curve25519")));
-		dictionary.Add(NamedGroup.FFDHE2048, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(2048)));
-		dictionary.Add(NamedGroup.FFDHE3072, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(3072)));
-		dictionary.Add(NamedGroup.FFDHE4096, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(4096)));
-		dictionary.Add(NamedGroup.FFDHE6144, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(6144)));
-		dictionary.Add(NamedGroup.FFDHE8192, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(8192)));
+		dictionary.Add(NamedGroup.Ffdhe2048, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(2048)));
+		dictionary.Add(NamedGroup.Ffdhe3072, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(3072)));
+		dictionary.Add(NamedGroup.Ffdhe4096, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(4096)));
+		dictionary.Add(NamedGroup.Ffdhe6144, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(6144)));
+		dictionary.Add(NamedGroup.Ffdhe8192, new SignatureKeyInfo(AsymmetricKeyAlgorithmId.DiffieHellman, new DhKeySize(8192)));
 		groups = dictionary;
 	}
 	public static SignatureKeyInfo GetNamedGroup(this NamedGroup namedGroup)

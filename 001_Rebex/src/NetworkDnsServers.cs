@@ -33,8 +33,8 @@ internal static class NetworkDnsServers
 			IntPtr entry = new IntPtr(buffer.ToInt64() + 128L + 4L + 128L + 4L + (long)IntPtr.Size);
 			while (entry != IntPtr.Zero)
 			{
-				string item = NativeStrings.dfeb(new IntPtr(entry.ToInt64() + (long)IntPtr.Size));
-				entry = NativeStrings.dfdx(entry, 0);
+				string item = NativeStrings.PtrToAnsiString(new IntPtr(entry.ToInt64() + (long)IntPtr.Size));
+				entry = NativeStrings.GetIntPtrAt(entry, 0);
 				list.Add(item);
 			}
 			result = list.ToArray();

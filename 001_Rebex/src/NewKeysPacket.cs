@@ -15,6 +15,6 @@ internal class NewKeysPacket : SshPacket
 		{
 			return;
 		}
-		throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.kduj("Unexpected packet {0}.", new object[] { b }));
+		throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.Format("Unexpected packet {0}.", new object[] { b }));
 	}
 }

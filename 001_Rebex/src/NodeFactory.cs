@@ -186,7 +186,7 @@ internal static class NodeFactory
 	{
 		return async (value, state) => {
 			var result = await TaskExtensions2.ConfigureAwait2 (source (value), false);
-			return ResultBuilder.Create<TOut, object> (resultToken, result);
+			return ResultBuilder.FromSingle<TOut, object> (resultToken, result);
 		};
 	}
 }

@@ -118,7 +118,7 @@ internal class NonClosingStream : BaseStream
         ActiveStream.WriteByte(value);
     }
 
-    protected override void Dispose()
+    protected override void ReleaseResources()
     {
         var innerStream = this.innerStream;
         var stream = innerStream;

@@ -18,7 +18,7 @@ internal class OriginalSessionData : System.IEquatable<OriginalSessionData>
 		IEnumerable<ServerName2> names = originalSessionServerNames;
 		if (names.Any(name => !name.IsSet))
 			throw new System.ArgumentException("originalSessionServerNames");
-		if (certificatePair.SecondaryChain.IsEmpty)
+		if (!certificatePair.SecondaryChain.HasValue)
 			throw new System.ArgumentException("certificatePair");
 		SessionSerial = sessionSerial;
 		object[] args = new object[2];

@@ -50,7 +50,7 @@ internal static class OutgoingMessageSender
 		public SendState()
 		{
 			IsSent = false;
-			PendingSend = Maybe<CipherSuiteDescriptor>.bais;
+			PendingSend = Maybe<CipherSuiteDescriptor>.None;
 			IsComplete = false;
 		}
 
@@ -79,14 +79,14 @@ internal static class OutgoingMessageSender
 	{
 		if (state.IsSendable())
 		{
-			TaskExtensions2.ContinueWithAction(channel.SendAsync(new PayloadEnvelope((ArraySegment<byte>)SingleByteBuffer.Default.Buffer, ContentType2.ChangeCipherSpec), Maybe<CipherSuiteDescriptor>.bais, Maybe<CipherSuiteDescriptor>.bais), ObserveFault);
+			TaskExtensions2.ContinueWithAction(channel.SendAsync(new PayloadEnvelope((ArraySegment<byte>)SingleByteBuffer.Default.Buffer, ContentType2.ChangeCipherSpec), Maybe<CipherSuiteDescriptor>.None, Maybe<CipherSuiteDescriptor>.None), ObserveFault);
 			state.IsComplete = true;
 		}
 	}
 
 	private static bool KeysChanged(Maybe<CipherSuiteDescriptor> current, Maybe<CipherSuiteDescriptor> previous)
 	{
-		return !current.kjqw(previous);
+		return !current.Equals(previous);
 	}
 
 	private static bool IsLast(int count, int index)
@@ -110,7 +110,7 @@ internal static class OutgoingMessageSender
 		{
 			SendState sendState = state ?? new SendState();
 			bool keysChanged = KeysChanged(transition.KeySchedules, sendState.PendingSend);
-			int count = transition.HandshakeSteps.wjtn;
+			int count = transition.HandshakeSteps.Count;
 			for (int index = 0; index < count; index++)
 			{
 				HandshakeStep step = transition.HandshakeSteps[index];
@@ -118,7 +118,7 @@ internal static class OutgoingMessageSender
 				step.MarkComplete();
 				HandshakeMessage message = step.HandshakeMessage;
 				bool isLast = IsLast(count, index);
-				Maybe<CipherSuiteDescriptor> nextKeys = (isLast && keysChanged) ? transition.KeySchedules : Maybe<CipherSuiteDescriptor>.bais;
+				Maybe<CipherSuiteDescriptor> nextKeys = (isLast && keysChanged) ? transition.KeySchedules : Maybe<CipherSuiteDescriptor>.None;
 				SendChangeCipherSpec(Channel, sendState);
 				TaskExtensions2.ContinueWithAction(Channel.SendAsync(new PayloadEnvelope(message.Body, ContentType2.Handshake, message, !sendState.IsSent), keySchedule, nextKeys), ObserveFault);
 				sendState.IsSent = true;
@@ -132,7 +132,7 @@ internal static class OutgoingMessageSender
 				TaskExtensions2.ContinueWithAction(Channel.UpdateKeys(transition.KeySchedules), ObserveFault);
 			}
 			sendState.PendingSend = transition.KeySchedules;
-			return TaskExtensions2.FromResult(ResultBuilder.jtqm<StateTransition, SendState>(sendState, transition));
+			return TaskExtensions2.FromResult(ResultBuilder.FromSingle<StateTransition, SendState>(sendState, transition));
 		}
 	}
 }

@@ -21,13 +21,13 @@ internal class PooledBuffer<T> : IDisposable
 
 		public int Consumed;
 
-		private PendingValueTask<int> pendingAwaiter;
+		private ValueAwaiter<int> pendingAwaiter;
 
 		void IChainable.Reset()
 		{
 			try
 			{
-				PendingValueTask<int> awaiter;
+				ValueAwaiter<int> awaiter;
 				if (State != 0)
 				{
 					Segment = Owner.GetWrittenSegment();
@@ -36,18 +36,18 @@ internal class PooledBuffer<T> : IDisposable
 					{
 						State = 0;
 						pendingAwaiter = awaiter;
-						Builder.AwaitOnCompleted<PendingValueTask<int>, PooledBuffer<T>.ConsumeStateMachine>(ref awaiter, ref this);
+						Builder.AwaitOnCompleted<ValueAwaiter<int>, PooledBuffer<T>.ConsumeStateMachine>(ref awaiter, ref this);
 						return;
 					}
 				}
 				else
 				{
 					awaiter = pendingAwaiter;
-					pendingAwaiter = default(PendingValueTask<int>);
+					pendingAwaiter = default(ValueAwaiter<int>);
 					State = -1;
 				}
 				Consumed = awaiter.GetResult();
-				awaiter = default(PendingValueTask<int>);
+				awaiter = default(ValueAwaiter<int>);
 				Owner.Consume(Consumed);
 			}
 			catch (Exception exception)
@@ -81,13 +81,13 @@ internal class PooledBuffer<T> : IDisposable
 
 		public int Result;
 
-		private PendingValueTask<int> pendingAwaiter;
+		private ValueAwaiter<int> pendingAwaiter;
 
 		void IChainable.Reset()
 		{
 			try
 			{
-				PendingValueTask<int> awaiter;
+				ValueAwaiter<int> awaiter;
 				if (State != 0)
 				{
 					Segment = Owner.GetFreeSegment();
@@ -96,18 +96,18 @@ internal class PooledBuffer<T> : IDisposable
 					{
 						State = 0;
 						pendingAwaiter = awaiter;
-						Builder.AwaitOnCompleted<PendingValueTask<int>, PooledBuffer<T>.ProduceStateMachine>(ref awaiter, ref this);
+						Builder.AwaitOnCompleted<ValueAwaiter<int>, PooledBuffer<T>.ProduceStateMachine>(ref awaiter, ref this);
 						return;
 					}
 				}
 				else
 				{
 					awaiter = pendingAwaiter;
-					pendingAwaiter = default(PendingValueTask<int>);
+					pendingAwaiter = default(ValueAwaiter<int>);
 					State = -1;
 				}
 				int result = awaiter.GetResult();
-				awaiter = default(PendingValueTask<int>);
+				awaiter = default(ValueAwaiter<int>);
 				Result = result;
 				Owner.Commit(Result);
 			}

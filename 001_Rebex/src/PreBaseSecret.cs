@@ -13,7 +13,7 @@ internal struct PreBaseSecret : System.IEquatable<PreBaseSecret>
 	{
 		// secret must have been validated before this call
 		secret.EnsureInitialized();
-		if (secret.Bytes.wjtn != (int)hashHashSizeInBytes)
+		if (secret.Bytes.Count != (int)hashHashSizeInBytes)
 			throw new System.ArgumentException("secret");
 		hashHashSizeInBytes.EnsureHasValue();
 

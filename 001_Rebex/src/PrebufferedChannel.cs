@@ -42,13 +42,13 @@ internal class PrebufferedChannel : ChannelBase, IAsyncStreamPipe, IAsyncReader,
         var dataLen = Math.Min(this.downgradeSignal.Count, buffer.Count);
         var downgradeSignal = this.downgradeSignal.Slice(0, dataLen);
         downgradeSignal.CopyTo((ByteSegment<byte>)buffer);
-        this.downgradeSignal = this.downgradeSignal.Skip(dataLen);
+        this.downgradeSignal = this.downgradeSignal.Slice(dataLen);
 
         return TaskUtilities.FromResult(dataLen);
     }
 
     public Task<int> WriteSegmentAsync(ArraySegment<byte> buffer) {
-        if (this.suppressCleanupSwitch.IsActive())
+        if (this.suppressCleanupSwitch.IsSet)
             return TaskUtilities.FromResult(buffer.Count);
 
         return this.realChannel.WriteSegmentAsync(buffer);

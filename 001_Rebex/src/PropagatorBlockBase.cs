@@ -47,7 +47,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
         }
         this.predicate = effectivePredicate;
         this.nextNodes = new SyncList<IRequestHandler<TOutput>>();
-        ArrayUtils.wyhq<IRequestHandler<TOutput>>(nextNodes, delegate(IRequestHandler<TOutput> node)
+        ArrayUtils.ForEach<IRequestHandler<TOutput>>(nextNodes, delegate(IRequestHandler<TOutput> node)
                                    {
                                        this.nextNodes.Add(node);
                                    });
@@ -58,17 +58,17 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
         this.startCount = 0;
         this.id = DataflowNodeBase.NextId();
         this.nameFactory = () => this.BuildDefaultName();
-        this.nameFactory = AsyncHelper.sqtw<string>(this.nameFactory);
+        this.nameFactory = AsyncHelper.Memoize<string>(this.nameFactory);
         this.drainSource = new System.Threading.Tasks.TaskCompletionSource<object>();
     }
 
     protected PropagatorBlockBase(System.Func<TInput, bool> filter, Maybe<IRequestHandler<TOutput>> nextNodes)
-        : this(filter == null ? null : new System.Func<TInput, ISessionContext, bool>((item, context) => filter(item)), OpenState.Writing, MaybeExtensions.lgcv<IRequestHandler<TOutput>>(nextNodes).ToArray<IRequestHandler<TOutput>>())
+        : this(filter == null ? null : new System.Func<TInput, ISessionContext, bool>((item, context) => filter(item)), OpenState.Writing, MaybeExtensions.ToEnumerable<IRequestHandler<TOutput>>(nextNodes).ToArray<IRequestHandler<TOutput>>())
     {
     }
 
     protected PropagatorBlockBase(System.Func<TInput, ISessionContext, bool> filter, Maybe<IRequestHandler<TOutput>> nextNodes)
-        : this(filter, OpenState.Writing, MaybeExtensions.lgcv<IRequestHandler<TOutput>>(nextNodes).ToArray<IRequestHandler<TOutput>>())
+        : this(filter, OpenState.Writing, MaybeExtensions.ToEnumerable<IRequestHandler<TOutput>>(nextNodes).ToArray<IRequestHandler<TOutput>>())
     {
     }
 
@@ -131,10 +131,10 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
                 return;
             }
             if (!this.TryTransition(1, 7)) {
-                throw new System.InvalidOperationException(this.CannotStartNodeMessage + this.Label);
+                throw new System.InvalidOperationException(CannotStartNodeMessage + this.Label);
             }
             this.IncrementStartCount();
-            ArrayUtils.wyhq<IOperation>(this.Children, delegate(IOperation child)
+            ArrayUtils.ForEach<IOperation>(this.Children, delegate(IOperation child)
                                            {
                                                child.Start();
                                            });
@@ -146,7 +146,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
                 return;
             }
 
-            throw new System.InvalidOperationException(this.CannotStartNodeMessage + this.Label);
+            throw new System.InvalidOperationException(CannotStartNodeMessage + this.Label);
         } catch (System.Exception error) {
             // Fault the completion task only in case it has not been completed yet
             this.drainSource.TrySetException(error);
@@ -179,12 +179,12 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
     {
         int current = this.ReadState();
         if (current == 1) {
-            throw new System.InvalidOperationException(this.CannotAddItemMessage);
+            throw new System.InvalidOperationException(CannotAddItemMessage);
         }
         if (current != 2 && this.openState != OpenState.Reading) {
-            throw new System.InvalidOperationException(this.CannotAddItemMessage);
+            throw new System.InvalidOperationException(CannotAddItemMessage);
         }
-        NodeInput<TInput> input = iaqb.nylg<TInput>(item, context);
+        NodeInput<TInput> input = new NodeInput<TInput>(item, context);
         return this.InputBuffer.WriteItemAsync(input);
     }
 
@@ -254,7 +254,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
 
     protected virtual void StartProcessing()
     {
-        this.processingTask = TaskUtilities.hmyy<System.Threading.Tasks.Task>(this.RunMainLoopAsync).Unwrap();
+        this.processingTask = TaskUtilities.Run<System.Threading.Tasks.Task>(this.RunMainLoopAsync).Unwrap();
     }
 
     private void Shutdown(System.Action<IOperation> childAction, System.Action onFinished)
@@ -273,7 +273,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
                                            // to wait for data forever. Complete the input channels and  propagate the 
                                            // completion to target nodes. This allows them to cleanup as well if needed.
                                            this.InputBuffer.Dispose();
-                                           ArrayUtils.wyhq<IOperation>(this.Children, delegate(IOperation child)
+                                           ArrayUtils.ForEach<IOperation>(this.Children, delegate(IOperation child)
                                                                             {
                                                                                 try {
                                                                                     childAction(child);
@@ -291,13 +291,13 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
     private void ReleasePendingItems()
     {
         try {
-            ArrayUtils.wyhr<NodeInput<TInput>>(this.InputBuffer.ReadAllItems(), delegate(NodeInput<TInput> pending)
+            ArrayUtils.ForEach<NodeInput<TInput>>(this.InputBuffer.ReadAllItems(), delegate(NodeInput<TInput> pending)
                                                      {
-                                                         var policy = pending.bgip.Policy;
+                                                         var policy = pending.Context.Policy;
                                                          try {
                                                              policy.Reset();
                                                          } catch (System.Exception error) {
-                                                             AsyncHelper.squq(delegate
+                                                             AsyncHelper.SafeInvoke(delegate
                                                                           {
                                                                               policy.Handle(error);
                                                                           });
@@ -318,7 +318,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
         }
         if (remaining < 0) {
             System.Threading.Interlocked.CompareExchange(ref this.startCount, remaining, 0);
-            throw new System.InvalidOperationException(this.CannotStopNodeMessage + this.Label);
+            throw new System.InvalidOperationException(CannotStopNodeMessage + this.Label);
         }
         if (remaining != 0) {
             return false;
@@ -333,7 +333,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
         string stateName = typeof(TState).Name;
         string typeName = this.GetType().Name;
         string fullName = PropagatorBlockBase<TInput, TOutput, TState>.FormatTypeName(typeName, inputName, outputName, stateName);
-        return string.Format(this.dsto, fullName, this.id);
+        return string.Format(NodeNameFmt, fullName, this.id);
     }
 
     private static string FormatTypeName(string typeName, string inputName, string outputName, string stateName)
@@ -386,7 +386,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
             try {
                 current = await this.ProcessItemAsync(item, current).ConfigureAwait(continueOnCapturedContext: false);
             } catch (System.Exception error) {
-                item.bgip.Policy.Record(error);
+                item.Context.Policy.Record(error);
             }
         }
     }
@@ -395,14 +395,14 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
     {
         ChannelResult<TState, TOutput> result = null;
         System.Exception error = null;
-        ISessionContext header = input.bgip;
+        ISessionContext header = input.Context;
         try {
             try {
                 // Seek dependencies for the received data - perform main processing work.
                 result = await this.ProcessAsync(input, argument).ConfigureAwait(continueOnCapturedContext: false);
             } catch (System.Exception failure) {
                 error = failure;
-                input.bgip.Policy.Record(failure);
+                input.Context.Policy.Record(failure);
                 throw;
             }
         } finally {
@@ -410,11 +410,11 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
         }
 
         // Forward produced data to linked dataflow nodes
-        System.Collections.Generic.IEnumerable<TOutput> outputs = result.lalu;
+        System.Collections.Generic.IEnumerable<TOutput> outputs = result.Outputs;
         await this.ForwardAsync(outputs, header).ConfigureAwait(continueOnCapturedContext: false);
 
         // Return all dependencies related to the processed data back to the caller procedure. 
-        return result.lalv;
+        return result.State;
     }
 
     private void ReportResult(ChannelResult<TState, TOutput> result, ISessionContext context, System.Exception error)
@@ -424,7 +424,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
                 if (error != null) {
                     context.Post(this, (object)error);
                 } else {
-                    context.Post(this, (object)result.lalu);
+                    context.Post(this, (object)result.Outputs);
                 }
             }
         }
@@ -494,7 +494,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
                 // Complete the currently processed work item because its initiator procedure
                 // is waiting to hear back even in case of exceptional scenario
                 if (item != null) {
-                    IRetryPolicy policy = item.bgip.Policy;
+                    IRetryPolicy policy = item.Context.Policy;
                     policy.Handle(error);
                     policy.Reset();
                 }

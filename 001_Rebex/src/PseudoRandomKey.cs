@@ -8,7 +8,7 @@ internal struct PseudoRandomKey : System.IEquatable<PseudoRandomKey>
 
 	public PseudoRandomKey(ByteSegment<byte> key)
 	{
-		if (key.hfhy)
+		if (key.IsEmpty)
 			throw new System.ArgumentException("key");
 
 		this.keyBytes = key;

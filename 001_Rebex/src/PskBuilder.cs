@@ -10,16 +10,16 @@ internal static class PskBuilder
 		IRecordProtocol recordProtocol,
 		ISignatureCreator signatureCreator)
 	{
-		IEnumerable<PskTicketWithKeySchedule> ticketsWithEarlySecrets = recordProtocol.UnprotectRecords(sessions, ByteSegment<byte>.hfhs);
+		IEnumerable<PskTicketWithKeySchedule> ticketsWithEarlySecrets = recordProtocol.UnprotectRecords(sessions, ByteSegment<byte>.Empty);
 
-		Tls13Result<ClientHelloMessage> newClientHelloMessage = CreatePskClientHello(clientHello, ticketsWithEarlySecrets, identities, ByteSegment<byte>.hfhs, signatureCreator);
+		Tls13Result<ClientHelloMessage> newClientHelloMessage = CreatePskClientHello(clientHello, ticketsWithEarlySecrets, identities, ByteSegment<byte>.Empty, signatureCreator);
 		return ObservableExtensions.Select(newClientHelloMessage, message => new ResumptionOffer(message, ticketsWithEarlySecrets));
 	}
 
 	public static Tls13Result<ClientHelloMessage> CreatePskClientHello(ClientHelloMessage clientHello, IEnumerable<PskTicketWithKeySchedule> tickets, ByteSegment<PskIdentity> identities, ByteSegment<byte> truncatedClientHello, ISignatureCreator signatureCreator)
 	{
-		ByteSegment<byte> truncatedBinders = ArrayHelper.hhyi(truncatedClientHello, clientHello.Binders);
-		IEnumerable<BinderSecretPair<BinderSecret, HashingAlgorithmId>> ticketHashes = tickets.Select(ticket => new BinderSecretPair<BinderSecret, HashingAlgorithmId>(ticket.KeyScheduleResult.Kdf.mhlf, ticket.RequiredHashAlgorithmId));
+		ByteSegment<byte> truncatedBinders = ArrayHelper.Concat(truncatedClientHello, clientHello.Binders);
+		IEnumerable<BinderSecretPair<BinderSecret, HashingAlgorithmId>> ticketHashes = tickets.Select(ticket => new BinderSecretPair<BinderSecret, HashingAlgorithmId>(ticket.KeyScheduleResult.Kdf.ServerSecret, ticket.RequiredHashAlgorithmId));
 		PskBinder[] ticketPskBinders = ticketHashes.Select(pair => signatureCreator.CreateSignature(pair.BinderSecret, truncatedBinders, pair.RequiredHashAlgorithmId)).ToArray();
 
 		PreSharedKeyExtension2 pskExtension = new PreSharedKeyExtension2(new PreSharedKeyExtension(identities, ticketPskBinders));
@@ -29,8 +29,8 @@ internal static class PskBuilder
 
 	public static PreSharedKeyExtension2 CreateIdentities(IEnumerable<ResumableSession> sessions)
 	{
-		PskIdentity[] identities = sessions.Select(session => new PskIdentity(session.SessionTicket.begt, session.ObfuscatedTicketAge)).ToArray();
-		PskBinder[] binders = sessions.Select(session => new PskBinder(HashingAlgorithmIdExtensions.GetCachedHashBuffer(session.OriginalSessionData.fukw))).ToArray();
+		PskIdentity[] identities = sessions.Select(session => new PskIdentity(session.SessionTicket.Ticket, session.ObfuscatedTicketAge)).ToArray();
+		PskBinder[] binders = sessions.Select(session => new PskBinder(HashingAlgorithmIdExtensions.GetCachedHashBuffer(session.OriginalSessionData.HashAlgorithmId))).ToArray();
 
 		PreSharedKeyExtension psk = new PreSharedKeyExtension(identities, binders);
 		PreSharedKeyExtension2 psk2 = new PreSharedKeyExtension2(psk, true);

@@ -11,7 +11,7 @@ internal sealed class PskTicketWithKeySchedule
 			throw new System.ArgumentNullException("sessionTicket");
 		if (keyScheduleResult == null)
 			throw new System.ArgumentNullException("keyScheduleResult");
-		if ((keyScheduleResult.Transform != KeyKind.Psk))
+		if ((keyScheduleResult.Transform != KeyKind.Early))
 			throw new System.ArgumentException("keyScheduleResult");
 		SessionTicket = sessionTicket;
 		KeyScheduleResult = keyScheduleResult;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Rebex.EncodingTools;
+using static Rebex.EncodingTools;
 
 /// <summary>
 /// Provides utility methods for IBinaryReader.
@@ -98,7 +98,7 @@ internal static class ReaderExtensions
             throw new InsufficientDataException("Not enough data available.");
 
         var binary = reader.ReadSegment();
-        var value = ASCII.GetString(binary.Unwrap().Array, reader.Offset, length);
+        var value = ASCII.GetString(binary.Array, binary.Offset + reader.Offset, length);
         reader.Skip(length);
 
         return value;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Rebex.EncodingTools;
+using static Rebex.EncodingTools;
 using Rebex.Net.Tls13.HandshakeProtocol.Extensions;
 using Rebex.Utils;
 
@@ -363,10 +363,10 @@ internal struct AlpnExtension : IEquatable<AlpnExtension>
 	{
 		// Grab all encoded strings and check their lengths.
 		ByteSegment<byte>[] utf8EncodedStrings = ArrayUtils.Apply(((IEnumerable<string>)Protocols).Select(EncodeProtocolName),
-			encodedString => ValidateEncodedProtocolNameLength(encodedString.Length)).ToArray();
+			encodedString => ValidateEncodedProtocolNameLength(encodedString.Count)).ToArray();
 
 		// Get the extension length and ensure it is not too long.
-		int entriesLength = utf8EncodedStrings.Sum(encodedString => encodedString.Length + 1);
+		int entriesLength = utf8EncodedStrings.Sum(encodedString => encodedString.Count + 1);
 		ushort extensionLength = (ushort)(entriesLength + sizeof(ushort));
 		ValidateLength(extensionLength);
 
@@ -384,7 +384,7 @@ internal struct AlpnExtension : IEquatable<AlpnExtension>
 				   ArrayUtils.ForEach(utf8EncodedStrings, encodedString =>
 														  {
 															  // Protocol name's length in bytes!
-															  writer.WriteByte((byte)encodedString.Length);
+															  writer.WriteByte((byte)encodedString.Count);
 															  ByteWriterExtensions.WriteSegment(writer, encodedString);
 														  });
 			   };
@@ -399,10 +399,10 @@ internal struct AlpnExtension : IEquatable<AlpnExtension>
 	private Action<ByteWriter> CreateResponse(out ushort length)
 	{
 		ByteSegment<byte> utf8EncodedString = EncodeProtocolName(SelectedProtocol);
-		ValidateEncodedProtocolNameLength(utf8EncodedString.Length);
+		ValidateEncodedProtocolNameLength(utf8EncodedString.Count);
 
 		// Get the extension length and ensure it is not too long.
-		int entryLength = utf8EncodedString.Length + 1;
+		int entryLength = utf8EncodedString.Count + 1;
 		ushort extensionLength = (ushort)(entryLength + sizeof(ushort));
 		ValidateLength(extensionLength);
 
@@ -413,7 +413,7 @@ internal struct AlpnExtension : IEquatable<AlpnExtension>
 			   {
 				   writer.WriteUInt16(extensionLength);
 				   writer.WriteUInt16((ushort)entryLength);
-				   writer.WriteByte((byte)utf8EncodedString.Length);
+				   writer.WriteByte((byte)utf8EncodedString.Count);
 				   ByteWriterExtensions.WriteSegment(writer, utf8EncodedString);
 			   };
 	}

@@ -111,13 +111,13 @@ internal struct CookieExtension : IEquatable<CookieExtension>
 			TlsThrowHelper.ThrowInvalidState<CookieExtension>();
 
 		ByteSegment<byte> cookie = Value;
-		ushort length = (ushort)(cookie.Length + sizeof(ushort));
+		ushort length = (ushort)(cookie.Count + sizeof(ushort));
 
 		// Append the length of the following data and the cookie.
 		Action<ByteWriter> buffer = writer =>
 								{
 								    writer.WriteUInt16(length);
-								    writer.WriteUInt16((ushort)cookie.Length);
+								    writer.WriteUInt16((ushort)cookie.Count);
 								    ByteWriterExtensions.WriteSegment(writer, cookie);
 								};
 

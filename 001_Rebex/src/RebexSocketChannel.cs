@@ -52,7 +52,7 @@ internal sealed class RebexSocketChannel : ChannelBase, IAsyncStreamPipe, IAsync
 			}
 			catch (SocketException ex)
 			{
-				int num = SocketErrorHelper.ToWinsockError(ex);
+				int num = SocketErrorHelper.GetErrorCode(ex);
 				switch (num)
 				{
 				case S_INTERRUPTED:

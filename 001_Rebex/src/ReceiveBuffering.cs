@@ -23,9 +23,9 @@ internal static class ReceiveBuffering {
          ByteSegment<byte> buffer = GetReadBuffer(dataRequest, receiveRequest, remaining);
          
          int totalRead = 0;
-         ByteSegment<byte> segment = buffer.yapr(0, remaining);
+         ByteSegment<byte> segment = buffer.Slice(0, remaining);
          while (remaining > 0){
-         int count = await TaskExtensions2.ConfigureAwait2(ChannelExtensions.ReadSegmentWithTimeSpanAndToken(receiveChannel, (ArraySegment<byte>)segment, dataRequest.wrpp, dataRequest.wrpk), false);
+         int count = await TaskExtensions2.ConfigureAwait2(ChannelExtensions.ReadSegmentWithTimeSpanAndToken(receiveChannel, (ArraySegment<byte>)segment, dataRequest.Delay, dataRequest.CancelToken), false);
             
             totalRead += count;
             remaining -= count;
@@ -33,28 +33,28 @@ internal static class ReceiveBuffering {
             if (count == 0) {
                // no more data is available
                if(totalRead == 0) {
-                  Tls13Error error = new Tls13Error(MaybeFactory.ipwn<TlsAlert>(), (Maybe<Exception>)new ChannelClosedException(), true);
-                  return ResultBuilder.jtqm<Tls13Result<ByteSegment<byte>>, ReceiveRequest>(default(ReceiveRequest), ObservableExtensions.CastToDeferred<ByteSegment<byte>>(error));
+                  Tls13Error error = new Tls13Error(MaybeFactory.None<TlsAlert>(), (Maybe<Exception>)new ChannelClosedException(), true);
+                  return ResultBuilder.FromSingle<Tls13Result<ByteSegment<byte>>, ReceiveRequest>(default(ReceiveRequest), ObservableExtensions.CastToDeferred<ByteSegment<byte>>(error));
                }
             	break;
             }
             
-            segment = segment.yapq(count);
+            segment = segment.Slice(count);
          }
          
          dataRequest.Limit = 0;
          
-         Tls13Result<ByteSegment<byte>> data = ObservableExtensions.ToDeferred<ByteSegment<byte>>(buffer.yapr(0, totalRead));
-         buffer = buffer.yapq(totalRead);
+         Tls13Result<ByteSegment<byte>> data = ObservableExtensions.ToDeferred<ByteSegment<byte>>(buffer.Slice(0, totalRead));
+         buffer = buffer.Slice(totalRead);
 
          ReceiveRequest next = new ReceiveRequest(dataRequest, buffer);
-         return ResultBuilder.jtqm<Tls13Result<ByteSegment<byte>>, ReceiveRequest>(next, data);
+         return ResultBuilder.FromSingle<Tls13Result<ByteSegment<byte>>, ReceiveRequest>(next, data);
       };
    }
    
    private static ByteSegment<byte> GetReadBuffer(SegmentBuffer dataRequest, ReceiveRequest request, int length) {
-   if (!request.IsInitialized || !request.MatchesRequest(dataRequest) || request.Buffer.wjtn < length) {
-         return (ByteSegment<byte>)BufferPool<byte>.hfos.fslr(MaxReadLength);
+   if (!request.IsInitialized || !request.MatchesRequest(dataRequest) || request.Buffer.Count < length) {
+         return (ByteSegment<byte>)BufferPool<byte>.Shared.Rent(MaxReadLength);
       }
 
       return request.Buffer;

@@ -38,6 +38,26 @@ internal class RecordCounters : IReadRecordCounter, IRecordCounter, Context, IRe
 		return writeCount;
 	}
 
+	ulong IRecordState.SequenceNumber {
+		get {
+			return writeCount;
+		}
+	}
+
+	ulong IRecordCounter.SequenceNumber {
+		get {
+			return readCount;
+		}
+	}
+
+	ulong Context.NextSequenceNumber() {
+		return NextWriteSequence();
+	}
+
+	ulong IReadRecordCounter.NextSequenceNumber() {
+		return NextReadSequence();
+	}
+
 	public override string ToString() {
 		return string.Format("ReadRecordsCount: {0}, WriteRecordsCount: {1}", (object)ReadCount, (object)WriteCount);
 	}

@@ -10,17 +10,17 @@ internal static class RecordDecoding {
       return (data, previous, context) => {
          previous = previous ?? DeserializeRecordResult.Default;
          
-         ByteSegment<byte> record = ArrayHelper.hhyi<byte>(previous.FragmentStart, data);
-         if (record.hfhy) { return TaskExtensions2.FromResult(ResultBuilder.jtqm<Tls13Result<DeserializeRecordResult>, DeserializeRecordResult>(DeserializeRecordResult.Default, ObservableExtensions.ToDeferred<DeserializeRecordResult>(DeserializeRecordResult.Default))); }
+         ByteSegment<byte> record = ArrayHelper.Concat<byte>(previous.FragmentStart, data);
+         if (record.IsEmpty) { return TaskExtensions2.FromResult(ResultBuilder.FromSingle<Tls13Result<DeserializeRecordResult>, DeserializeRecordResult>(DeserializeRecordResult.Default, ObservableExtensions.ToDeferred<DeserializeRecordResult>(DeserializeRecordResult.Default))); }
          
          SegmentBuffer buffer = context.Policy as SegmentBuffer;
-         Tls13Result<DeserializeRecordResult> result = deserializer.rrmy(record, previous.Extensions, buffer.PendingResult, buffer.ReplyTarget);
+         Tls13Result<DeserializeRecordResult> result = deserializer.Deserialize(record, previous.Extensions, buffer.PendingResult, buffer.ReplyTarget);
          
          HandleRecord(result, (SegmentBuffer)context.Policy, log);
          
          DeserializeRecordResult next = result.Match<DeserializeRecordResult>(ReturnDefault, PassThrough);
          
-         return TaskExtensions2.FromResult(ResultBuilder.jtqm<Tls13Result<DeserializeRecordResult>, DeserializeRecordResult>(next, result));
+         return TaskExtensions2.FromResult(ResultBuilder.FromSingle<Tls13Result<DeserializeRecordResult>, DeserializeRecordResult>(next, result));
       };
    }
    
@@ -35,9 +35,9 @@ internal static class RecordDecoding {
    }
    
    private static void LogRecord(ILogSink log, DeserializeRecordResult record) {
-   if (LogHelper.brld(log, Rebex.LogLevel.Verbose)) {
-         LogHelper.brlg(log, Rebex.LogLevel.Verbose, "TLS", 
-	        StringFormatter.kduj("Received TLS packet ({0}):", TlsValueHelper.GetContentTypeName(record.ContentType)), record.ContentKey);
+   if (LogHelper.IsEnabled(log, Rebex.LogLevel.Verbose)) {
+         LogHelper.WriteData(log, Rebex.LogLevel.Verbose, "TLS", 
+	        StringFormatter.Format("Received TLS packet ({0}):", TlsValueHelper.GetContentTypeName(record.ContentType)), record.ContentKey);
 	   }
    }
    

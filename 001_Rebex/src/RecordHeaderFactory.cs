@@ -10,10 +10,10 @@ internal static class RecordHeaderFactory
 	{
 		const int TlsProtocolVersion1_2 = 0x0303;
 
-		bufferBytes.ukpe = 0;
-		bufferBytes.gpjh((byte)outerContentType);
-		bufferBytes.gpjj(TlsProtocolVersion1_2);
-		bufferBytes.gpjj((ushort)contentLength);
+		bufferBytes.Position = 0;
+		bufferBytes.WriteByte((byte)outerContentType);
+		bufferBytes.WriteUInt16(TlsProtocolVersion1_2);
+		bufferBytes.WriteUInt16((ushort)contentLength);
 
 		ByteSegment<byte> fragmentHeaderBytes = bufferBytes.qmtx();
 

@@ -32,7 +32,7 @@ internal struct EncryptedRecord : System.IEquatable<EncryptedRecord>
         get
         {
             ByteSegment<byte> payload = this.Payload;
-            return (ushort)payload.wjtn;
+            return (ushort)payload.Count;
         }
     }
     public ByteSegment<byte> Payload
@@ -131,7 +131,7 @@ internal struct ProtocolFragment : System.IEquatable<ProtocolFragment>
     public ProtocolFragment(ContentType2 kind, ByteSegment<byte> fragment, ProtocolVersion version)
         : this()
     {
-        if (fragment.hfhy)
+        if (fragment.IsEmpty)
             throw new System.ArgumentNullException("fragment");
         TlsValueHelper.ValidateContentType(kind);
         this.kind = kind;
@@ -157,7 +157,7 @@ internal struct ProtocolFragment : System.IEquatable<ProtocolFragment>
         get
         {
             ByteSegment<byte> body = this.Body;
-            return (ushort)body.wjtn;
+            return (ushort)body.Count;
         }
     }
     public ByteSegment<byte> Body

@@ -34,7 +34,7 @@ internal static class RecordValidator
                 (ChangeCipherSpecPair<HandshakeResult<DeserializeRecordResult, DeserializeRecordResult>, DeserializeRecordResult> pair, DeserializeRecordResult nextOutputResult) =>
                     nextOutputResult);
             return TaskExtensions2.FromResult(
-                ResultBuilder.Create<Tls13Result<DeserializeRecordResult>, DeserializeRecordResult>(rc.Value, interleavingResult));
+                ResultBuilder.FromSingle<Tls13Result<DeserializeRecordResult>, DeserializeRecordResult>(rc.Value, interleavingResult));
         };
     }
     private static Tls13Result<DeserializeRecordResult> ChangeCipherSpecDataAllowed(System.Func<System.Threading.Tasks.Task> handshakeTaskFunc, DeserializeRecordResult dataChunk)
@@ -60,7 +60,7 @@ internal static class RecordValidator
     public static bool IsChangeCipherSpecAllowed(Tls13Result<DeserializeRecordResult> dataChunk, ISessionContext sourceChunks)
         => dataChunk.Match((Tls13Error errorValue) => false
             , (DeserializeRecordResult successValue) =>
-                (successValue.RecordType == EndpointRole.Complete || successValue.RecordType == EndpointRole.Pending));
+                (successValue.RecordType == EndpointRole.Failure || successValue.RecordType == EndpointRole.Pending));
     public static bool IsHandshakeRecordPresent(Tls13Result<DeserializeRecordResult> dataChunk, ISessionContext sourceChunks)
         => dataChunk.Match((Tls13Error errorValue) => true
                 , (DeserializeRecordResult successValue) => successValue.RecordType == EndpointRole.Success);
@@ -68,7 +68,7 @@ internal static class RecordValidator
     {
         if (dataChunk2 != null
             && dataChunk2.IsKnownFragmentedHandshakeRecord
-            && dataChunk.ContentType != ContentType2.Alert2)
+            && dataChunk.ContentType != ContentType2.Handshake)
         {
             return Tls13Error.UnexpectedMessageWithMessage(
                 $"RecordValidatorNode/isNotHandshakeRecordInterleavedWithOtherProtocolRecord" +

@@ -26,14 +26,14 @@ internal static class RequestLogger
 			formatter.Request = request;
 			if (Log.Level == Rebex.LogLevel.Off)
 			{
-				return TaskUtilities.geht;
+				return TaskUtilities.CompletedTask;
 			}
-			LogHelper.brlf(Log, Rebex.LogLevel.Verbose, "TLS", new Func<string>(formatter.FormatRequestDetails));
+			LogHelper.Write(Log, Rebex.LogLevel.Verbose, "TLS", new Func<string>(formatter.FormatRequestDetails));
 			if (formatter.Request.IsFaulted)
 			{
-				LogHelper.brlf(Log, Rebex.LogLevel.Verbose, "TLS", new Func<string>(formatter.FormatDataFlowHistory));
+				LogHelper.Write(Log, Rebex.LogLevel.Verbose, "TLS", new Func<string>(formatter.FormatDataFlowHistory));
 			}
-			return TaskUtilities.geht;
+			return TaskUtilities.CompletedTask;
 		}
 
 		private sealed class LogMessageFormatter
@@ -46,12 +46,12 @@ internal static class RequestLogger
 
 			public string FormatRequestDetails()
 			{
-				return StringFormatter.kduj("Connection Id: {0}; Request Id: {1}; Transformed Object: {2}.", new object[] { Request.Id, Request.Policy.wrpj, ObjectStringExtensions.ToDisplayString(Payload) });
+				return StringFormatter.Format("Connection Id: {0}; Request Id: {1}; Transformed Object: {2}.", new object[] { Request.Id, Request.Policy.GetHashCode(), ObjectStringExtensions.ToDisplayString(Payload) });
 			}
 
 			public string FormatDataFlowHistory()
 			{
-				return StringFormatter.kduj("Data flow history:\n{0}", new object[] { Request.Describe() });
+				return StringFormatter.Format("Data flow history:\n{0}", new object[] { Request.Describe() });
 			}
 		}
 	}

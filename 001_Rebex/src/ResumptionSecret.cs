@@ -17,7 +17,7 @@ internal struct ResumptionSecret : System.IEquatable<ResumptionSecret>
 
 		this.secret = secret;
 		this.hashSize = hashHashSizeInBytes;
-		if (secret.Bytes.wjtn != (int)hashHashSizeInBytes)
+		if (secret.Bytes.Count != (int)hashHashSizeInBytes)
 			throw new System.ArgumentException("secret");
 		this.isValidated = true;
 	}

@@ -23,7 +23,7 @@ internal class AsyncLock {
     /// </summary>
     public AsyncLock() {
         this.semaphore = new AsyncSemaphore(1, 1);
-        this.cachedReleaser = TaskUtilities.hmzc<IDisposable>(new Releaser(this.semaphore, true));
+        this.cachedReleaser = TaskUtilities.FromResult<IDisposable>(new Releaser(this.semaphore, true));
     }
 
     /// <summary>
@@ -135,7 +135,7 @@ internal sealed class AsyncSemaphore : IDisposable {
                 while (this.waiters.Count > 0) {
                     Counted<object> item = this.waiters[0];
                     this.waiters.RemoveAt(0);
-                    item.icnm();
+                    item.TrySetCanceled();
                 }
             }
             this.disposed = true;
@@ -154,7 +154,7 @@ internal sealed class AsyncSemaphore : IDisposable {
         lock (this.waiters) {
             if (this.currentCount > 0) {
                 this.currentCount--;
-                task = TaskUtilities.geht;
+                task = TaskUtilities.CompletedTask;
             }
             else {
                 Counted<object> waiter = new Counted<object>();
@@ -167,11 +167,11 @@ internal sealed class AsyncSemaphore : IDisposable {
                         }
                     }
                     finally {
-                        waiter.icnm();
+                        waiter.TrySetCanceled();
                     }
                 });
                 this.waiters.Add(waiter);
-                Task<object> waiterTask = waiter.dycl;
+                Task<object> waiterTask = waiter.Task;
                 // However the waiter task ends, its token registration is released.
                 TaskExtensions2.ContinueWithAction(waiterTask, (completed) => registration.Dispose());
                 task = waiterTask;
@@ -197,7 +197,7 @@ internal sealed class AsyncSemaphore : IDisposable {
             else {
                 Counted<object> item = this.waiters[0];
                 this.waiters.RemoveAt(0);
-                item.icnj(null);
+                item.TrySetResult(null);
             }
         }
     }
@@ -266,7 +266,7 @@ internal class SerialTaskRunner : IDisposable {
     /// <summary>
     /// lastTask is the tail of the queue: the task the next job must wait for.
     /// </summary>
-    private Task lastTask = TaskUtilities.geht;
+    private Task lastTask = TaskUtilities.CompletedTask;
     private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
 
     private async Task<TaskCompletionSource<object>> FetchTurn() {

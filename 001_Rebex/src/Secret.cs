@@ -8,7 +8,7 @@ internal struct Secret : System.IEquatable<Secret>
 
 	public Secret(ByteSegment<byte> secret)
 	{
-		if (secret.hfhy)
+		if (secret.IsEmpty)
 			throw new System.ArgumentNullException("secret");
 
 		this.bytes = secret;

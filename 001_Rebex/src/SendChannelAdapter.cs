@@ -15,7 +15,7 @@ internal static class SendChannelAdapter
                 return 0;
             }
             await ChannelExtensions
-                .WriteBytesWithTimeSpanAndToken(sendChannel, payload, input.Timeout, input.CancellationToken)
+                .WriteBytesWithTimeSpanAndToken(sendChannel, payload, input.Delay, input.CancelToken)
                 .ConfigureAwait(false);
 
             return payload.Count;

@@ -7,7 +7,7 @@ internal static class SendDataRequestExtensions
         {
             throw new System.ArgumentNullException(nameof(sendDataRequest));
         }
-        if (sendDataRequest.HostBinding.IsInitial == false
+        if (sendDataRequest.HostBinding.IsFinal == false
             || channelSettings.EndPointRole != VerificationMode.Client)
         {
             return ProtocolVersion.Tls12;

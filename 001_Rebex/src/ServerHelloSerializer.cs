@@ -6,11 +6,11 @@ internal class ServerHelloSerializer : MessageSerializer<ClientHelloMessage>
         ByteWriterExtensions.WriteBytes(packetStream, message.Random);
 
         var sessionId = message.SessionId;
-        packetStream.WriteByte((byte)sessionId.Length);
+        packetStream.WriteByte((byte)sessionId.Count);
         ByteWriterExtensions.WriteBytes(packetStream, message.SessionId);
 
         var cipherSuites = message.CipherSuites;
-        packetStream.WriteUInt16((ushort)(cipherSuites.Length * 2));
+        packetStream.WriteUInt16((ushort)(cipherSuites.Count * 2));
         ArrayUtils.ForEach<ushort>(message.CipherSuites, packetStream.WriteUInt16);
 
         packetStream.WriteByte(1);
@@ -18,7 +18,7 @@ internal class ServerHelloSerializer : MessageSerializer<ClientHelloMessage>
 
         WriteExtensions(packetStream, message);
 
-        message.PresharedKeyExtension.Match(
+        message.PresharedKeyExtension.Switch(
             extension => packetStream.Available -= extension.GetIdentitiesLength(),
             () => { });
     }

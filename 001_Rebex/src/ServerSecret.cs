@@ -17,7 +17,7 @@ internal struct ServerSecret : System.IEquatable<ServerSecret>
 
 		this.secret = secret;
 		this.hashSize = hashHashSizeInBytes;
-		if (secret.Bytes.wjtn != (int)hashHashSizeInBytes)
+		if (secret.Bytes.Count != (int)hashHashSizeInBytes)
 			throw new System.ArgumentException("secret");
 		this.isValidated = true;
 	}

@@ -89,7 +89,7 @@ internal class SessionAuthenticator
             BoundedCache<string, Dictionary<string, int>> auth_pool = auth_sessions.Get(host_port_user);
             if (auth_pool == null)
             {
-                auth_pool = auth_sessions.Add(host_port_user, new BoundedCache<string, Dictionary<string, int>>(assumed_max_cache_timeout));
+                auth_pool = auth_sessions.AddOrUpdate(host_port_user, new BoundedCache<string, Dictionary<string, int>>(assumed_max_cache_timeout));
             }
 
             // get entries for hashed credentials
@@ -99,7 +99,7 @@ internal class SessionAuthenticator
             Dictionary<string, int> user_auths = auth_pool.Get(auth_id);
             if (user_auths == null)
             {
-                user_auths = auth_pool.Add(auth_id, new Dictionary<string, int>());
+                user_auths = auth_pool.AddOrUpdate(auth_id, new Dictionary<string, int>());
             }
 
             // NOTE: we remember the containing folder of the requested resource, e.g. '/webdav/folder/' if 'resource' is '/webdav/folder/page.html'

@@ -1,5 +1,5 @@
 internal enum ShutdownMode : int {
     Graceful = 0,
     Forced = 1,
-    Immediate = 2,
+    End = 2,
 }

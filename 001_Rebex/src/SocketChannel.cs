@@ -91,7 +91,7 @@ internal class SocketChannel : ChannelBase, IAsyncStreamPipe, IAsyncReader, ICha
 		}
 		catch (SocketException ex)
 		{
-			int num = SocketErrorHelper.ToWinsockError(ex);
+			int num = SocketErrorHelper.GetErrorCode(ex);
 			switch (num)
 			{
 			case S_CONNABORTED:

@@ -51,13 +51,13 @@ internal class SshAlgorithm
         this.algorithmFactory = algFactory;
 
         signatureSupported = () => SignatureAlgorithms.Contains(this);
-        signatureSupported = AsyncHelper.sqtw(signatureSupported);
+        signatureSupported = AsyncHelper.Memoize(signatureSupported);
 
         ecdhSupported = () => EcdhAlgorithms.Contains(this);
-        ecdhSupported = AsyncHelper.sqtw(ecdhSupported);
+        ecdhSupported = AsyncHelper.Memoize(ecdhSupported);
 
         rsaSupported = () => RsaAlgorithms.Contains(this);
-        rsaSupported = AsyncHelper.sqtw(rsaSupported);
+        rsaSupported = AsyncHelper.Memoize(rsaSupported);
         this.fipsExcluded = fipsExcluded;
     }
 
@@ -194,7 +194,7 @@ internal class SshAlgorithm
         Func<string, SshAlgorithm> func = get_next_lookup();
 
         lookup = func;
-        lookup = AsyncHelper.sqtx<SshAlgorithm, string>(lookup);
+        lookup = AsyncHelper.Memoize<SshAlgorithm, string>(lookup);
         init_algorithm_table();
         init_ecdh_map();
         init_ecdh_algs();

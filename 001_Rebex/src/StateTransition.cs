@@ -6,37 +6,37 @@ using Rebex.Security.Cryptography;
 internal partial class StateTransition
 {
 	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeMessage> messages)
-		: this(nextState, messages, Maybe<CertificateChain>.bais)
+		: this(nextState, messages, Maybe<CertificateChain>.None)
 	{
 	}
 
 	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeMessage> messages, Maybe<CertificateChain> certificates)
-		: this(nextState, messages, certificates, Maybe<TlsCipher>.bais)
+		: this(nextState, messages, certificates, Maybe<TlsCipher>.None)
 	{
 	}
 
 	public StateTransition(IMessageTree nextState)
-		: this(nextState, Maybe<TlsCipher>.bais)
+		: this(nextState, Maybe<TlsCipher>.None)
 	{
 	}
 
 	public StateTransition(IMessageTree nextState, Maybe<TlsCipher> cipherCandidates)
-		: this(nextState, ByteSegment<HandshakeMessage>.hfhs, Maybe<CertificateChain>.bais, cipherCandidates)
+		: this(nextState, ByteSegment<HandshakeMessage>.Empty, Maybe<CertificateChain>.None, cipherCandidates)
 	{
 	}
 
 	public StateTransition(IMessageTree nextState, Maybe<CertificateChain> certificates)
-		: this(nextState, ByteSegment<HandshakeMessage>.hfhs, certificates)
+		: this(nextState, ByteSegment<HandshakeMessage>.Empty, certificates)
 	{
 	}
 
 	public StateTransition(IMessageTree nextState, HandshakeMessage message)
-		: this(nextState, message, Maybe<CertificateChain>.bais)
+		: this(nextState, message, Maybe<CertificateChain>.None)
 	{
 	}
 
 	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeStep> steps)
-		: this(nextState, steps, Maybe<CertificateChain>.bais, Maybe<ResumableSession>.bais, Maybe<TlsCipher>.bais)
+		: this(nextState, steps, Maybe<CertificateChain>.None, Maybe<ResumableSession>.None, Maybe<TlsCipher>.None)
 	{
 	}
 
@@ -50,18 +50,18 @@ internal partial class StateTransition
 		NextState = nextState.Owner;
 		KeySchedules = nextState.KeySchedule;
 		HandshakeSteps = steps;
-		Certificates = ((certificates == null) ? Maybe<CertificateChain>.bais : certificates);
-		Tickets = ((tickets == null) ? Maybe<ResumableSession>.bais : tickets);
-		CipherCandidates = ((cipherCandidates == null) ? Maybe<TlsCipher>.bais : cipherCandidates);
+		Certificates = ((certificates == null) ? Maybe<CertificateChain>.None : certificates);
+		Tickets = ((tickets == null) ? Maybe<ResumableSession>.None : tickets);
+		CipherCandidates = ((cipherCandidates == null) ? Maybe<TlsCipher>.None : cipherCandidates);
 	}
 
 	public StateTransition(IMessageTree nextState, Maybe<ResumableSession> tickets)
-		: this(nextState, ByteSegment<HandshakeStep>.hfhs, Maybe<CertificateChain>.bais, tickets, Maybe<TlsCipher>.bais)
+		: this(nextState, ByteSegment<HandshakeStep>.Empty, Maybe<CertificateChain>.None, tickets, Maybe<TlsCipher>.None)
 	{
 	}
 
 	public StateTransition(IMessageTree nextState, ByteSegment<HandshakeStep> steps, Maybe<CertificateChain> certificates)
-		: this(nextState, steps, certificates, Maybe<ResumableSession>.bais, Maybe<TlsCipher>.bais)
+		: this(nextState, steps, certificates, Maybe<ResumableSession>.None, Maybe<TlsCipher>.None)
 	{
 	}
 

@@ -6,83 +6,83 @@ internal class StateTransitionValidator : HandshakeStateStore
 	private static readonly Dictionary<CertificateProfile, List<CertificateProfile>> allowedTransitions = new Dictionary<CertificateProfile, List<CertificateProfile>>
 	{
 		{
-			CertificateProfile.ywuy,
+			CertificateProfile.Profile0,
 			new List<CertificateProfile>()
 		},
 		{
-			CertificateProfile.ywvh,
+			CertificateProfile.Profile9,
 			new List<CertificateProfile>()
 		},
 		{
-			CertificateProfile.ywuz,
+			CertificateProfile.Profile1,
 			new List<CertificateProfile>
 			{
-				CertificateProfile.ywva,
-				CertificateProfile.ywvh
+				CertificateProfile.Profile2,
+				CertificateProfile.Profile9
 			}
 		},
 		{
-			CertificateProfile.ywva,
+			CertificateProfile.Profile2,
 			new List<CertificateProfile>
 			{
-				CertificateProfile.ywvb,
-				CertificateProfile.ywva,
-				CertificateProfile.ywvh
+				CertificateProfile.Profile3,
+				CertificateProfile.Profile2,
+				CertificateProfile.Profile9
 			}
 		},
 		{
-			CertificateProfile.ywvb,
+			CertificateProfile.Profile3,
 			new List<CertificateProfile>
 			{
-				CertificateProfile.ywvd,
-				CertificateProfile.ywvc,
-				CertificateProfile.ywvh
+				CertificateProfile.Profile5,
+				CertificateProfile.Profile4,
+				CertificateProfile.Profile9
 			}
 		},
 		{
-			CertificateProfile.ywvd,
+			CertificateProfile.Profile5,
 			new List<CertificateProfile>
 			{
-				CertificateProfile.ywve,
-				CertificateProfile.ywvf,
-				CertificateProfile.ywvh
+				CertificateProfile.Profile6,
+				CertificateProfile.Profile7,
+				CertificateProfile.Profile9
 			}
 		},
 		{
-			CertificateProfile.ywve,
+			CertificateProfile.Profile6,
 			new List<CertificateProfile>
 			{
-				CertificateProfile.ywvf,
-				CertificateProfile.ywvh
+				CertificateProfile.Profile7,
+				CertificateProfile.Profile9
 			}
 		},
 		{
-			CertificateProfile.ywvf,
+			CertificateProfile.Profile7,
 			new List<CertificateProfile>
 			{
-				CertificateProfile.ywvc,
-				CertificateProfile.ywvh
+				CertificateProfile.Profile4,
+				CertificateProfile.Profile9
 			}
 		},
 		{
-			CertificateProfile.ywvc,
+			CertificateProfile.Profile4,
 			new List<CertificateProfile>
 			{
-				CertificateProfile.ywvg,
-				CertificateProfile.ywvh
+				CertificateProfile.Profile8,
+				CertificateProfile.Profile9
 			}
 		},
 		{
-			CertificateProfile.ywvg,
+			CertificateProfile.Profile8,
 			new List<CertificateProfile>
 			{
-				CertificateProfile.ywvg,
-				CertificateProfile.ywvh
+				CertificateProfile.Profile8,
+				CertificateProfile.Profile9
 			}
 		}
 	};
 
-	public bool IsTransitionAllowed(CertificateProfile oldProfile, CertificateProfile newProfile)
+	public bool IsAllowed(CertificateProfile oldProfile, CertificateProfile newProfile)
 	{
 		if (allowedTransitions.TryGetValue(oldProfile, out var value))
 		{
@@ -91,7 +91,7 @@ internal class StateTransitionValidator : HandshakeStateStore
 		return false;
 	}
 
-	public bool IsTransitionAllowed(IMessageTree oldState, IMessageTree newState)
+	public bool IsAllowed(IMessageTree oldState, IMessageTree newState)
 	{
 		if (oldState == null)
 		{
@@ -101,6 +101,6 @@ internal class StateTransitionValidator : HandshakeStateStore
 		{
 			throw new ArgumentNullException("newState");
 		}
-		return IsTransitionAllowed(oldState.Owner, newState.Owner);
+		return IsAllowed(oldState.Owner, newState.Owner);
 	}
 }

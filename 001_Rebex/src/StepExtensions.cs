@@ -5,22 +5,22 @@ internal static class StepExtensions {
 
 	public static bool IsRetryable(this Tls13Error error) {
 		if (error == null) throw new ArgumentNullException("error");
-		return error.Exception.kjqu<bool>(exception => exception is ChannelClosedException, () => false);
+		return error.Exception.Match<bool>(exception => exception is ChannelClosedException, () => false);
 	}
 
 
 	public static bool IsTimeout(this Tls13Error error) {
 		if (error == null) throw new ArgumentNullException("error");
-		return error.Exception.kjqu<bool>(exception => exception is DowngradeRequiredException, () => false);
+		return error.Exception.Match<bool>(exception => exception is DowngradeRequiredException, () => false);
 	}
 
 
 	public static Exception ToTlsException(this Tls13Error error, Cancellation cancellation) {
 		if (error == null) throw new ArgumentNullException("error");
-		return error.Exception.kjqu<Exception>(
+		return error.Exception.Match<Exception>(
 			exception => {
 				OperationCanceledException canceledException = exception as OperationCanceledException;
-				if (canceledException != null && !cancellation.wrpg.IsCancellationRequested)
+				if (canceledException != null && !cancellation.CancelToken.IsCancellationRequested)
 					return exception;
 				return Tls13Exception.CreateWithMessage(error.Message, exception);
 			},
@@ -33,10 +33,10 @@ internal static class StepExtensions {
 
 	public static bool IsCancelledFailure(this Tls13Error error, Cancellation cancellation) {
 		if (error == null) throw new ArgumentNullException("error");
-		return error.Exception.kjqu<bool>(
+		return error.Exception.Match<bool>(
 			exception => {
 				if (exception is OperationCanceledException)
-					return !cancellation.wrpg.IsCancellationRequested;
+					return !cancellation.CancelToken.IsCancellationRequested;
 				return false;
 			},
 			() => false);
@@ -44,16 +44,16 @@ internal static class StepExtensions {
 
 
 	public static bool IsCloseNotify(this Tls13Error error) {
-		return error.Alert.kjqu<bool>(alert => alert.Description == MessageKind.Unknown, () => false);
+		return error.Alert.Match<bool>(alert => alert.Description == MessageKind.Unknown, () => false);
 	}
 
 
 	public static TlsAlert ToAlert(this Tls13Error error) {
 		if (error == null) throw new ArgumentNullException("error");
-		return error.Alert.kjqu<TlsAlert>(
+		return error.Alert.Match<TlsAlert>(
 			alert => alert,
 			() => {
-				MessageKind description = error.Exception.kjqu<MessageKind>(exception => ExceptionExtensions.ToAlert(exception), () => MessageKind.nawn);
+				MessageKind description = error.Exception.Match<MessageKind>(exception => ExceptionExtensions.ToAlert(exception), () => MessageKind.InternalError);
 				return new TlsAlert(StatusCode2.Fatal, description);
 			});
 	}
@@ -62,7 +62,7 @@ internal static class StepExtensions {
 	public static bool IsNonCancellationFailure(this Tls13Error error) {
 		if (error == null) throw new ArgumentNullException("error");
 		if (error.IsErrorPropagated) return false;
-		return error.Exception.kjqu<bool>(exception => !(exception is OperationCanceledException), () => true);
+		return error.Exception.Match<bool>(exception => !(exception is OperationCanceledException), () => true);
 	}
 
 }

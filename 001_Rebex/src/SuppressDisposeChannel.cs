@@ -17,14 +17,14 @@ internal class SuppressDisposeChannel : ChannelBase, IAsyncStreamPipe, IAsyncRea
     }
 
     public void Dispose() {
-        if (!this.suppressCleanupSwitch.IsSuppressed) {
+        if (!this.suppressCleanupSwitch.IsSet) {
             // not suppressing, close underlaying layer as well
             this.innerChannel.Dispose();
         }
     }
 
     public Task FlushAsync() {
-        if (this.suppressCleanupSwitch.IsSuppressed) {
+        if (this.suppressCleanupSwitch.IsSet) {
             return TaskUtilities.CompletedTask;
         }
 
@@ -40,7 +40,7 @@ internal class SuppressDisposeChannel : ChannelBase, IAsyncStreamPipe, IAsyncRea
     }
 
     public Task CloseAsync() {
-        if (this.suppressCleanupSwitch.IsSuppressed)
+        if (this.suppressCleanupSwitch.IsSet)
             return TaskUtilities.CompletedTask;
 
         return this.innerChannel.CloseAsync();

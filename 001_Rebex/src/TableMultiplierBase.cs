@@ -64,7 +64,7 @@ internal abstract partial class TableMultiplierBase : MultiplierBase
             {
                 for (int j = 1; j < i; j++)
                 {
-                    ByteArrayHelper.vwho(Table, GetEntryOffset(level, i), Table, GetEntryOffset(level, j), Table, GetEntryOffset(level, i + j), 16);
+                    txgc(Table, GetEntryOffset(level, i), Table, GetEntryOffset(level, j), Table, GetEntryOffset(level, i + j));
                 }
             }
         }

@@ -308,7 +308,7 @@ internal static class TaskCompletionSourceExtensions
 
         private static CompletionRecord<TResult> RentRecord<TResult>(TaskCompletionSource<TResult> taskSource)
         {
-            CompletionRecord<TResult> record = CompletionRecord<TResult>.Pool.nfqi();
+            CompletionRecord<TResult> record = CompletionRecord<TResult>.Pool.Rent();
             record.TaskSource = taskSource;
             return record;
         }
@@ -476,7 +476,7 @@ internal static class TaskCompletionSourceExtensions
 
         public override void ReturnToPool()
         {
-            pool.nfqk(this);
+            pool.Return(this);
         }
 
         public CompletionRecord()

@@ -8,9 +8,9 @@ using System.Threading.Tasks;
 /// </summary>
 internal static class TaskExtensions2
 {
-    public static TaskAwaitable GetAwaiter(this Task task) => new TaskAwaitable(task, true);
+    public static TaskAwaiter GetAwaiter(this Task task) => new TaskAwaiter(task, true);
 
-    public static PendingValueTask<T> GetAwaiter2<T>(this Task<T> task) => new PendingValueTask<T>(task, true);
+    public static ValueAwaiter<T> GetAwaiter2<T>(this Task<T> task) => new ValueAwaiter<T>(task, true);
 
     public static TaskAwaiter ConfigureAwait(this Task task, bool continueOnCapturedContext) => new TaskAwaiter(task, continueOnCapturedContext);
 
@@ -43,7 +43,7 @@ internal static class TaskExtensions2
         }
         catch (AggregateException exception)
         {
-            ExceptionHelper.Rethrow(exception.InnerException ?? exception);
+            ExceptionHelper.PreserveAndThrow(exception.InnerException ?? exception);
         }
 
         task.EnsureRanToCompletion();
@@ -60,7 +60,7 @@ internal static class TaskExtensions2
         }
         catch (AggregateException exception)
         {
-            ExceptionHelper.Rethrow(exception.InnerException ?? exception);
+            ExceptionHelper.PreserveAndThrow(exception.InnerException ?? exception);
         }
 
         task.EnsureRanToCompletion();

@@ -36,7 +36,7 @@ internal class Tls13Error : System.IEquatable<Tls13Error>
 
         if (isErrorPropagated || alert.Match(static x => x.IsRemote(), static () => false))
         {
-            errorPropagation.MarkPropagated();
+            errorPropagation.TrySet();
         }
 
         Alert = alert;
@@ -49,7 +49,7 @@ internal class Tls13Error : System.IEquatable<Tls13Error>
     {
     }
 
-    public bool IsErrorPropagated => errorPropagation.IsPropagated;
+    public bool IsErrorPropagated => errorPropagation.IsSet;
 
     public Maybe<TlsAlert> Alert
     {
@@ -75,7 +75,7 @@ internal class Tls13Error : System.IEquatable<Tls13Error>
             || (IsErrorPropagated == other.IsErrorPropagated && Equals(Alert, other.Alert) &&
                        Equals(Exception, other.Exception) && Equals(Message, other.Message)));
 
-    public bool MarkPropagated() => errorPropagation.MarkPropagated();
+    public bool MarkPropagated() => errorPropagation.TrySet();
 
     public override bool Equals(object obj) =>
         !(obj is null) && (ReferenceEquals(this, obj)
@@ -128,11 +128,11 @@ internal class Tls13Error : System.IEquatable<Tls13Error>
 
     public static Tls13Error IllegalParameterWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.IllegalParameter), message);
 
-    internal static Tls13Error UnexpectedMessageWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.UnexpectedMessage), Maybe<System.Exception>.None, message);
+    internal static Tls13Error UnexpectedMessageWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.Hello), Maybe<System.Exception>.None, message);
 
     public static Tls13Error UserCanceledWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.UnsupportedExtension), Maybe<System.Exception>.None, message);
 
     public static Tls13Error RecordOverflow() => RecordOverflowWithMessage(message: string.Empty);
 
-    public static Tls13Error RecordOverflowWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.RecordOverflow), message);
+    public static Tls13Error RecordOverflowWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.Finished), message);
 }

@@ -12,7 +12,7 @@ internal partial class Tls13Exception : Rebex.Net.TlsException {
     public Tls13Exception(string message, Exception innerException) : this(message, innerException, Maybe<TlsAlert>.None) { }
 
     protected Tls13Exception(SerializationInfo info, StreamingContext context) : base(info, context) { }
-    public virtual ErrorCategory Severity => ErrorCategory.InternalError;
+    public virtual ErrorCategory Severity => ErrorCategory.Internal;
 
     public Maybe<TlsAlert> Details {
         get;

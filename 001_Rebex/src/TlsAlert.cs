@@ -47,7 +47,7 @@ internal class TlsAlert : IEquatable<TlsAlert>
 	}
 
 	public TlsAlert(StatusCode2 alertLevel, MessageKind alertDescription)
-		: this(alertLevel, alertDescription, ValueKind.vyby)
+		: this(alertLevel, alertDescription, ValueKind.Primary)
 	{
 	}
 
@@ -66,12 +66,12 @@ internal class TlsAlert : IEquatable<TlsAlert>
 
 	public bool IsRemote()
 	{
-		return Source == ValueKind.vybz;
+		return Source == ValueKind.Secondary;
 	}
 
 	public bool IsLocal()
 	{
-		return Source == ValueKind.vyby;
+		return Source == ValueKind.Primary;
 	}
 
 	public bool Equals(TlsAlert other)

@@ -26,7 +26,7 @@ internal static class TlsAlertProcessor {
         return true;
     }
     static bool IsMatchingRecord(DeserializeRecordResult record) {
-        return ((record.RecordType == EndpointRole.Success) && (record.ContentType == ContentType2.Handshake));
+        return ((record.RecordType == EndpointRole.Success) && (record.ContentType == ContentType2.Alert2));
     }
     sealed class AlertContext {
         public AlertReader reader;

@@ -134,7 +134,7 @@ internal class TlsChannel : ChannelBase2, ChannelBase, IAsyncStreamPipe, IProtoc
 			}
 			catch (System.Exception ex)
 			{
-				LogHelper.WriteFormat(logSink, Rebex.LogLevel.Verbose, "TLS", "Tls13Channel - Exception while disposing LowerLayer: {0}", new object[] { ex });
+				LogHelper.Write(logSink, Rebex.LogLevel.Verbose, "TLS", "Tls13Channel - Exception while disposing LowerLayer: {0}", new object[] { ex });
 			}
 		}
 		finally

@@ -700,7 +700,7 @@ internal abstract class TlsConnectionBase
 			}
 			while (isNegotiating)
 			{
-				await TaskUtilities.hmzd(1).ConfigureAwait(false);
+				await TaskUtilities.Delay(1).ConfigureAwait(false);
 				using (await stateLock.bmwk().ConfigureAwait(false))
 				{
 					isNegotiating = negotiating;
@@ -867,7 +867,7 @@ internal abstract class TlsConnectionBase
 		bool wrap = true;
 		TlsException tlsError = exception as TlsException;
 		SocketException socketError = exception as SocketException;
-		int errorCode = socketError != null ? SocketErrorHelper.ksbb(socketError) : 0;
+		int errorCode = socketError != null ? SocketErrorHelper.GetErrorCode(socketError) : 0;
 		if (errorCode == 10038 || errorCode == 10053 || errorCode == 10054)
 		{
 			tlsError = new TlsException("Connection was closed by the remote connection end.", exception);

@@ -77,7 +77,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
         m_currentChunk = m_currentBuffer = ByteSegment<byte>.Empty;
         m_dataFlowMainTask = tlsDataFlowChannelData.GetDataFlowCompletedTaskFunc;
         m_errorPropagation = new ErrorPropagation();
-        m_errorPropagation.Open();
+        m_errorPropagation.TrySet();
         IPipelineStage<Tls13Result<ChannelMessage>, Unit> actorStage = NodeFactory.CreateNodeWithContext<Tls13Result<ChannelMessage>>(HandleActorAsync, OpenState.Reading);
         m_actorNode = NodeExtensions.WithSurrogate<Tls13Result<ChannelMessage>>(actorStage, () => TaskUtilities.CompletedTask, OnNodeErrorAsync, m_errorPropagation);
         m_requestId = 0;
@@ -230,7 +230,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
                 completion.TrySetException(e);
                 throw;
             }
-        }, completion, WriteMode.AwaitResult);
+        }, completion, WriteMode.Complete);
     }
 
     public virtual async Task CloseAsync()
@@ -247,12 +247,12 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
             try
             {
                 Counted<int> completion = new Counted<int>();
-                await RunOperationAsync(async () => await CompleteReceiveAsync(completion).ConfigureAwait(false), completion, WriteMode.AwaitResult).ConfigureAwait(false);
+                await RunOperationAsync(async () => await CompleteReceiveAsync(completion).ConfigureAwait(false), completion, WriteMode.Complete).ConfigureAwait(false);
                 await TaskExtensions2.Timeout2(m_channelState.ClosedTask, m_timeouts.CloseTimeout).ConfigureAwait(false);
             }
             catch (Exception e)
             {
-                LogHelper.WriteFormat(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Exception while shutdown: {0}", new object[] { e });
+                LogHelper.Write(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Exception while shutdown: {0}", new object[] { e });
             }
         }
         finally
@@ -269,7 +269,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
             return TaskUtilities.ZeroTask;
         }
 
-        return ReceiveCoreAsync((ByteSegment<byte>)data, WriteMode.AwaitResult, CancellationToken.None, m_timeouts.ReadTimeout);
+        return ReceiveCoreAsync((ByteSegment<byte>)data, WriteMode.Complete, CancellationToken.None, m_timeouts.ReadTimeout);
     }
 
     public void Dispose()
@@ -431,7 +431,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
                         m_channelState.MarkSendClosed();
                     }
                 }
-            }, completion, WriteMode.AwaitResult);
+            }, completion, WriteMode.Complete);
         }
         catch (Exception)
         {
@@ -481,7 +481,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
                 Console.WriteLine(e);
                 throw;
             }
-        }, WriteMode.AwaitResult).ConfigureAwait(false);
+        }, WriteMode.Complete).ConfigureAwait(false);
         return context;
     }
 
@@ -491,7 +491,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
         {
             m_keySchedule = keySchedule;
             return TaskUtilities.CompletedTask;
-        }, WriteMode.FireAndForget);
+        }, WriteMode.Default);
     }
 
     Task<int> IAsyncCounter.CountAsync()
@@ -512,7 +512,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
             }
 
             return TaskUtilities.CompletedTask;
-        }, completion, WriteMode.AwaitResult);
+        }, completion, WriteMode.Complete);
     }
 
     public virtual void Start()
@@ -688,14 +688,14 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
                 m_log.Write(LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Awaiting DataFlow main task.");
                 await AsyncHelper.InvokeAsync(m_dataFlowMainTask).ConfigureAwait(false);
                 m_log.Write(LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Completing actor node.");
-                m_errorPropagation.Close();
+                m_errorPropagation.TryReset();
                 await AsyncHelper.InvokeAsync(m_actorNode.RunAsync).ConfigureAwait(false);
                 m_log.Write(LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Awaiting actor node.");
                 await AsyncHelper.InvokeAsync(() => m_actorNode.Completion).ConfigureAwait(false);
                 m_log.Write(LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Releasing buffers.");
                 ReleaseBuffers();
                 m_log.Write(LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Destroying schedule.");
-                m_keySchedule.Match(keySchedule =>
+                m_keySchedule.Switch(keySchedule =>
                 {
                     keySchedule.Clone();
                     keySchedule.Dispose();
@@ -703,14 +703,14 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
             }
             catch (Exception e)
             {
-                LogHelper.WriteFormat(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Exception while disposing: {0}", new object[] { e });
+                LogHelper.Write(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Exception while disposing: {0}", new object[] { e });
                 try
                 {
                     FaultDataFlow(e);
                 }
                 catch (Exception faultException)
                 {
-                    LogHelper.WriteFormat(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Exception while setting faulted: {0}", new object[] { faultException });
+                    LogHelper.Write(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Exception while setting faulted: {0}", new object[] { faultException });
                 }
             }
         }
@@ -759,7 +759,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
         Exception exception = null;
         try
         {
-            LogHelper.WriteFormat(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - An exception occurred: {0}", new object[] { actorError });
+            LogHelper.Write(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - An exception occurred: {0}", new object[] { actorError });
             Exception error = StepExtensions.ToTlsException(actorError, connection);
             bool isCloseNotify = StepExtensions.IsCloseNotify(actorError);
             if (IsCloseAcknowledged(connection, isCloseNotify))
@@ -776,6 +776,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
 
             if (StepExtensions.IsRetryable(actorError))
             {
+                m_channelState.MarkReceiveClosed();
                 connection.Record(0);
                 return;
             }
@@ -796,7 +797,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
                     Counted<int> completion = new Counted<int>();
                     if (m_channelState.TryBeginClose())
                     {
-                        await RunOperationAsync(() => CompleteReceiveAsync(completion), completion, WriteMode.FireAndForget).ConfigureAwait(false);
+                        await RunOperationAsync(() => CompleteReceiveAsync(completion), completion, WriteMode.Default).ConfigureAwait(false);
                     }
 
                     connection.Record(0);
@@ -828,7 +829,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
         }
 
         await m_actorNode.Execute((Tls13Result<ChannelMessage>)(ChannelMessage)operation, new DefaultContext()).ConfigureAwait(false);
-        Task<int> resultTask = mode != WriteMode.AwaitResult ? TaskUtilities.ZeroTask : completion.Task;
+        Task<int> resultTask = mode == WriteMode.Default ? TaskUtilities.ZeroTask : completion.Task;
         return await resultTask.ConfigureAwait(false);
     }
 
@@ -1029,7 +1030,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
         {
             CancelPending();
             return TaskUtilities.CompletedTask;
-        }, WriteMode.AwaitResult).ConfigureAwait(false);
+        }, WriteMode.Complete).ConfigureAwait(false);
     }
 
     private async Task InvalidateAsync(Exception exception)
@@ -1043,7 +1044,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
             }
             catch (Exception e)
             {
-                LogHelper.WriteFormat(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Exception while invalidating channel: {0}", new object[] { e });
+                LogHelper.Write(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Exception while invalidating channel: {0}", new object[] { e });
             }
         }
         finally
@@ -1067,10 +1068,10 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
 
     private async Task FaultAsync(Exception exception, Maybe<Counted<int>> completion)
     {
-        LogHelper.WriteFormat(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - An exception occurred: {0}", new object[] { exception });
+        LogHelper.Write(m_log, LogLevel.Verbose, "TLS", "TlsDataFlowChannel - An exception occurred: {0}", new object[] { exception });
         Tls13Exception failure = Tls13Exception.FromException(exception);
         await InvalidateAsync(exception).ConfigureAwait(false);
-        completion.Match(pending => pending.TrySetException(failure), () => { });
+        completion.Switch(pending => pending.TrySetException(failure), () => { });
     }
 
     private void CancelPending()
@@ -1155,7 +1156,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
 
     private static PayloadEnvelope CreateAlertPayload(Maybe<TlsAlert> alert)
     {
-        return new PayloadEnvelope(ByteSegment<byte>.Empty, ContentType2.Alert, alert.ValueOr(CreateCloseNotifyAlert));
+        return new PayloadEnvelope(ByteSegment<byte>.Empty, ContentType2.Alert2, alert.ValueOr(CreateCloseNotifyAlert));
     }
 
     private void ReleaseBuffers()
@@ -1170,7 +1171,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
 
     private static TlsAlert CreateCloseNotifyAlert()
     {
-        return new TlsAlert(StatusCode2.Warning, MessageKind.CloseNotify);
+        return new TlsAlert(StatusCode2.Warning, MessageKind.Unknown);
     }
 
     #endregion

@@ -59,7 +59,7 @@ internal class TlsHandshakeController : ITlsConnection, ICertificateReceiver, IP
         {
             Label = NodeLabel
         }, () => CompleteHandshakeAsync(Maybe<Exception>.None), (Exception exception) => CompleteHandshakeAsync(exception), errorPropagation);
-        state = CertificateProfile.Initial;
+        state = CertificateProfile.Profile0;
         handshakeCompletion = new AtomicReference<Counted<object>>();
         disposed = false;
         stopPropagation = new ErrorPropagation();
@@ -245,7 +245,7 @@ internal class TlsHandshakeController : ITlsConnection, ICertificateReceiver, IP
     protected virtual async Task ShutdownHandshakeAsync()
     {
         AsyncHelper.SafeInvoke(Stop);
-        errorPropagation.Reset();
+        errorPropagation.TryReset();
         await TaskExtensions2.ConfigureAwait(AsyncHelper.SafeInvokeAsync(node.RunAsync), false);
         sessions.Clear();
         disposed = true;
@@ -294,7 +294,7 @@ internal class TlsHandshakeController : ITlsConnection, ICertificateReceiver, IP
         }
         catch (Exception exception)
         {
-            LogHelper.Write(context.Logger, LogLevel.Error, "TLS", "An error occurred during handshake:", exception);
+            LogHelper.Write(context.Logger, LogLevel.Error, "TLS", "An error occurred during handshake: {0}", exception);
             FailHandshake(exception);
         }
     }
@@ -330,7 +330,7 @@ internal class TlsHandshakeController : ITlsConnection, ICertificateReceiver, IP
             }
             else if (ConsumeRetry(context))
             {
-                await TaskExtensions2.ConfigureAwait2(((IStreamSender)channel).ReceiveAsync(WriteMode.Flush), false);
+                await TaskExtensions2.ConfigureAwait2(((IStreamSender)channel).ReceiveAsync(WriteMode.Default), false);
             }
         }
         catch (Exception exception)
@@ -352,7 +352,7 @@ internal class TlsHandshakeController : ITlsConnection, ICertificateReceiver, IP
     private async Task StoreCertificateChainAsync(StateTransition transition)
     {
         Maybe<CertificateChain> certificates = transition.Certificates;
-        if (certificates.IsNone)
+        if (!certificates.HasValue)
         {
             return;
         }
@@ -383,12 +383,12 @@ internal class TlsHandshakeController : ITlsConnection, ICertificateReceiver, IP
     {
         switch (state)
         {
-            case CertificateProfile.ClientHandshakeCompleted:
-            case CertificateProfile.ServerHandshakeCompleted:
+            case CertificateProfile.Profile8:
+            case CertificateProfile.Profile18:
                 handshakeCompletion.Value.TrySetResult(null);
                 break;
-            case CertificateProfile.ClientHandshakeFailed:
-            case CertificateProfile.ServerHandshakeFailed:
+            case CertificateProfile.Profile9:
+            case CertificateProfile.Profile19:
                 FailHandshake(null);
                 break;
         }

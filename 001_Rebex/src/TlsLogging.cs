@@ -26,11 +26,11 @@ internal static class TlsLogging
 				log.Write(LogLevel.Debug, "TLS", "CipherSpec:ChangeCipherSpec was sent.");
 				break;
 			}
-			case ContentType2.Alert: {
-				TlsAlert tlsAlert = (message.Values.Get(null) as TlsAlert);
+			case ContentType2.Alert2: {
+				TlsAlert tlsAlert = (message.Values.GetValueOrDefault() as TlsAlert);
 				if (tlsAlert != null) {
 					// tlsAlert is TlsAlert
-					if (!LogHelper.WillWrite(log, LogLevel.Debug)) {
+					if (!LogHelper.IsEnabled(log, LogLevel.Debug)) {
 						break;
 					}
 					LogHelper.Write(log, LogLevel.Debug, "TLS", "Alert:{0} was sent.", new object[]
@@ -44,12 +44,12 @@ internal static class TlsLogging
 				}
 				break;
 			}
-			case ContentType2.HandshakeMessage: {
+			case ContentType2.Handshake: {
 				// log more detailed information about the sent message
-				HandshakeMessage handshakeMessage = (message.Values.Get(null) as HandshakeMessage);
+				HandshakeMessage handshakeMessage = (message.Values.GetValueOrDefault() as HandshakeMessage);
 				if (handshakeMessage != null) {
 					// handshakeMessage is HandshakeMessage
-					if (!LogHelper.WillWrite(log, LogLevel.Debug)) {
+					if (!LogHelper.IsEnabled(log, LogLevel.Debug)) {
 						break;
 					}
 					LogHelper.Write(log, LogLevel.Debug, "TLS", "HandshakeMessage:{0} was sent.", new object[]
@@ -77,7 +77,7 @@ internal static class TlsLogging
 			LogTlsSend(Log, message);
 			ByteSegment<byte> payload = message.Payload;
 			ChannelMessage sent = new DataSentMessage(message, payload.Count);
-			return TaskExtensions2.FromResult<ChannelResult<Unit, Tls13Result<ChannelMessage>>>(ResultBuilder.Produce<Tls13Result<ChannelMessage>, Unit>(Unit.Default, ObservableExtensions.ToDeferred<ChannelMessage>(sent)));
+			return TaskExtensions2.FromResult<ChannelResult<Unit, Tls13Result<ChannelMessage>>>(ResultBuilder.FromSingle<Tls13Result<ChannelMessage>, Unit>(Unit.Default, ObservableExtensions.ToDeferred<ChannelMessage>(sent)));
 		}
 	}
 }

@@ -52,15 +52,15 @@ internal static class TlsMessageFlow
 		{
 			if (state.Current == null)
 			{
-				state.Current = state.Protocol.vokr(state.PendingData);
+				state.Current = state.Protocol.Deserialize(state.PendingData);
 			}
 			else
 			{
-				state.Current = state.Current.Message.kjqu(transformWith, transform);
+				state.Current = state.Current.Message.Match(transformWith, transform);
 			}
-			bool handled = state.Current.TypedMessage.kjqu(handleMessage, noMessage);
+			bool handled = state.Current.TypedMessage.Match(handleMessage, noMessage);
 			state.PendingData = state.Current.Body;
-			if (!handled || state.PendingData.hfhy || state.IsAlertReceived)
+			if (!handled || state.PendingData.IsEmpty || state.IsAlertReceived)
 			{
 				break;
 			}
@@ -72,31 +72,31 @@ internal static class TlsMessageFlow
 		}
 		else
 		{
-			session.Policy.gmit(state.Records.Count - 1);
+			session.Policy.AddPending(state.Records.Count - 1);
 		}
 		return new FlowResult(state.Records, state.Current);
 	}
 
 	private static void LogReceivedMessage(ILogSink log, HandshakeMessage message)
 	{
-		if (LogHelper.brld(log, Rebex.LogLevel.Debug))
+		if (LogHelper.IsEnabled(log, Rebex.LogLevel.Debug))
 		{
-			LogHelper.brle(log, Rebex.LogLevel.Info, "TLS", "HandshakeMessage:{0} was received.", new object[] { message.GetMessageName() });
+			LogHelper.Write(log, Rebex.LogLevel.Info, "TLS", "HandshakeMessage:{0} was received.", new object[] { message.GetMessageName() });
 		}
-		LogHelper.brle(log, Rebex.LogLevel.Debug, "TLS", "Received {0}.", new object[] { message });
+		LogHelper.Write(log, Rebex.LogLevel.Debug, "TLS", "Received {0}.", new object[] { message });
 	}
 
 	private static int ComputePseudoMessageLength(DeserializationResult<HandshakeMessage> result)
 	{
 		LengthContext context = new LengthContext();
-		context.Offset = result.Body.wjtn;
+		context.Offset = result.Body.Count;
 		Func<int> defaultLength = defaultLengthFactory ?? DefaultHeaderLength;
-		return result.Message.kjqu<int>(context.ComputeOffset, defaultLength) + 5;
+		return result.Message.Match<int>(context.ComputeOffset, defaultLength) + 5;
 	}
 
 	private static bool IsTls12ServerHello(HandshakeMessage message)
 	{
-		if (message.Header.MessageType != ContentType.xjqc)
+		if (message.Header.MessageType != ContentType.ServerHello)
 		{
 			return false;
 		}
@@ -106,11 +106,11 @@ internal static class TlsMessageFlow
 
 	private static ByteSegment<byte> CombineRemainingData(DeserializeRecordResult record, DeserializationResult<HandshakeMessage> previous)
 	{
-		if (previous == null || previous.Body.hfhy)
+		if (previous == null || previous.Body.IsEmpty)
 		{
 			return record.ContentKey;
 		}
-		return ArrayHelper.hhyi(previous.Body, record.ContentKey);
+		return ArrayHelper.Concat(previous.Body, record.ContentKey);
 	}
 
 	private static bool IsError(Tls13Error error)
@@ -122,7 +122,7 @@ internal static class TlsMessageFlow
 	{
 		if (record.RecordType == EndpointRole.Success)
 		{
-			return record.ContentType == ContentType2.Alert2;
+			return record.ContentType == ContentType2.Handshake;
 		}
 		return false;
 	}
@@ -185,11 +185,11 @@ internal static class TlsMessageFlow
 		{
 			FlowResult result = ReadMessages(Deserializer, previous, record, session, Logger);
 			DeserializationResult<HandshakeMessage> nextState = result.NextState;
-			if (!nextState.Body.hfhy)
+			if (!nextState.Body.IsEmpty)
 			{
 				record.MarkHandshakeFragmented();
 			}
-			return TaskExtensions2.FromResult(ResultBuilder.jtql<Tls13Result<HandshakeMessage>, DeserializationResult<HandshakeMessage>>(nextState, result.Messages));
+			return TaskExtensions2.FromResult(ResultBuilder.FromMany<Tls13Result<HandshakeMessage>, DeserializationResult<HandshakeMessage>>(nextState, result.Messages));
 		}
 	}
 
@@ -209,12 +209,12 @@ internal static class TlsMessageFlow
 
 		public DeserializationResult<HandshakeMessage> TransformWith(HandshakeHeader header)
 		{
-			return Protocol.voku(PendingData, header);
+			return Protocol.DeserializeWithHeader(PendingData, header);
 		}
 
 		public DeserializationResult<HandshakeMessage> Transform()
 		{
-			return Protocol.vokr(PendingData);
+			return Protocol.Deserialize(PendingData);
 		}
 
 		public bool HandleMessage(HandshakeMessage message)
@@ -222,7 +222,7 @@ internal static class TlsMessageFlow
 			LogReceivedMessage(Log, message);
 			Records.Add(message);
 			IsAlertReceived = IsTls12ServerHello(message);
-			Current = new DeserializationResult<HandshakeMessage>(Maybe<HandshakeHeader>.bais, Current.Body);
+			Current = new DeserializationResult<HandshakeMessage>(Maybe<HandshakeHeader>.None, Current.Body);
 			return true;
 		}
 	}

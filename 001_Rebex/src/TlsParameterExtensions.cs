@@ -17,14 +17,14 @@ internal static class TlsParameterExtensions {
 	/// <param name="parameters">The source <see cref="TlsParameters"/>.</param>
 	/// <param name="versionToVerify">The version to verify.</param>
 	public static bool IsVersionEnabled(this TlsParameters parameters, TlsVersion versionToVerify) {
-		return (parameters.GetTlsVersion() & versionToVerify) != TlsVersion.None;
+		return (parameters.Version & versionToVerify) != TlsVersion.None;
 	}
 
 	private static ReadOptions MapCipherSuite(CipherSuite2 cipherSuite) {
 		switch (cipherSuite) {
-			case CipherSuite2.TlsAes128GcmSha256:
+			case CipherSuite2.Aes128GcmSha256:
 				return ReadOptions.Buffered;
-			case CipherSuite2.TlsAes256GcmSha384:
+			case CipherSuite2.Aes256GcmSha384:
 				return ReadOptions.Peek;
 			default:
 				return ReadOptions.None;
@@ -33,23 +33,23 @@ internal static class TlsParameterExtensions {
 
 	private static CipherFeatures MapNamedGroup(NamedGroup namedGroup) {
 		switch (namedGroup) {
-			case NamedGroup.secp256r1:
+			case NamedGroup.Secp256r1:
 				return CipherFeatures.Option6;
-			case NamedGroup.secp384r1:
+			case NamedGroup.Secp384r1:
 				return CipherFeatures.Option7;
-			case NamedGroup.secp521r1:
+			case NamedGroup.Secp521r1:
 				return CipherFeatures.Option8;
-			case NamedGroup.x25519:
+			case NamedGroup.X25519:
 				return CipherFeatures.Option9;
-			case NamedGroup.ffdhe2048:
+			case NamedGroup.Ffdhe2048:
 				return CipherFeatures.Option1;
-			case NamedGroup.ffdhe3072:
+			case NamedGroup.Ffdhe3072:
 				return CipherFeatures.Option2;
-			case NamedGroup.ffdhe4096:
+			case NamedGroup.Ffdhe4096:
 				return CipherFeatures.Option3;
-			case NamedGroup.ffdhe6144:
+			case NamedGroup.Ffdhe6144:
 				return CipherFeatures.Option4;
-			case NamedGroup.ffdhe8192:
+			case NamedGroup.Ffdhe8192:
 				return CipherFeatures.Option5;
 			default:
 				return CipherFeatures.None;
@@ -58,35 +58,35 @@ internal static class TlsParameterExtensions {
 
 	private static ProtocolOptions MapSignatureScheme(SignatureScheme signatureScheme) {
 		switch (signatureScheme) {
-			case SignatureScheme.rsa_pkcs1_sha1:
+			case SignatureScheme.RsaPkcs1Sha1:
 				return ProtocolOptions.Option14;
-			case SignatureScheme.ecdsa_sha1:
+			case SignatureScheme.EcdsaSha1:
 				return ProtocolOptions.Option15;
-			case SignatureScheme.rsa_pkcs1_sha256:
+			case SignatureScheme.RsaPkcs1Sha256:
 				return ProtocolOptions.Option1;
-			case SignatureScheme.ecdsa_secp256r1_sha256:
+			case SignatureScheme.EcdsaSecp256r1Sha256:
 				return ProtocolOptions.Option4;
-			case SignatureScheme.rsa_pkcs1_sha384:
+			case SignatureScheme.RsaPkcs1Sha384:
 				return ProtocolOptions.Option2;
-			case SignatureScheme.ecdsa_secp384r1_sha384:
+			case SignatureScheme.EcdsaSecp384r1Sha384:
 				return ProtocolOptions.Option5;
-			case SignatureScheme.rsa_pkcs1_sha512:
+			case SignatureScheme.RsaPkcs1Sha512:
 				return ProtocolOptions.Option3;
-			case SignatureScheme.ecdsa_secp521r1_sha512:
+			case SignatureScheme.EcdsaSecp521r1Sha512:
 				return ProtocolOptions.Option6;
-			case SignatureScheme.rsa_pss_rsae_sha256:
+			case SignatureScheme.RsaPssRsaeSha256:
 				return ProtocolOptions.Option7;
-			case SignatureScheme.rsa_pss_rsae_sha384:
+			case SignatureScheme.RsaPssRsaeSha384:
 				return ProtocolOptions.Option8;
-			case SignatureScheme.rsa_pss_rsae_sha512:
+			case SignatureScheme.RsaPssRsaeSha512:
 				return ProtocolOptions.Option9;
-			case SignatureScheme.ed25519:
+			case SignatureScheme.Ed25519:
 				return ProtocolOptions.Option13;
-			case SignatureScheme.rsa_pss_pss_sha256:
+			case SignatureScheme.RsaPssPssSha256:
 				return ProtocolOptions.Option10;
-			case SignatureScheme.rsa_pss_pss_sha384:
+			case SignatureScheme.RsaPssPssSha384:
 				return ProtocolOptions.Option11;
-			case SignatureScheme.rsa_pss_pss_sha512:
+			case SignatureScheme.RsaPssPssSha512:
 				return ProtocolOptions.Option12;
 			default:
 				return ProtocolOptions.None;
@@ -138,13 +138,13 @@ internal static class TlsParameterExtensions {
 					return false;
 
 				switch (item) {
-					case NamedGroup.secp256r1:
+					case NamedGroup.Secp256r1:
 						return secp256r1Enabled;
-					case NamedGroup.secp384r1:
+					case NamedGroup.Secp384r1:
 						return secp384r1Enabled;
-					case NamedGroup.secp521r1:
+					case NamedGroup.Secp521r1:
 						return secp521r1Enabled;
-					case NamedGroup.x25519:
+					case NamedGroup.X25519:
 						return parameters.IsSupported(ErrorReason.Network, TlsProtocol.TLS13);
 					default:
 						return true;
@@ -170,13 +170,13 @@ internal static class TlsParameterExtensions {
 					return false;
 
 				switch (item) {
-					case SignatureScheme.ecdsa_secp256r1_sha256:
+					case SignatureScheme.EcdsaSecp256r1Sha256:
 						return parameters.IsCurveAvailable(AsymmetricKeyAlgorithmId.ECDsa, "1.2.840.10045.3.1.7");
-					case SignatureScheme.ecdsa_secp384r1_sha384:
+					case SignatureScheme.EcdsaSecp384r1Sha384:
 						return parameters.IsCurveAvailable(AsymmetricKeyAlgorithmId.ECDsa, "1.3.132.0.34");
-					case SignatureScheme.ecdsa_secp521r1_sha512:
+					case SignatureScheme.EcdsaSecp521r1Sha512:
 						return parameters.IsCurveAvailable(AsymmetricKeyAlgorithmId.ECDsa, "1.3.132.0.35");
-					case SignatureScheme.ed25519:
+					case SignatureScheme.Ed25519:
 						return parameters.IsCurveAvailable(AsymmetricKeyAlgorithmId.EdDsa, "1.3.101.112");
 					default:
 						return true;
@@ -194,7 +194,7 @@ internal static class TlsParameterExtensions {
 				items.Add(item);
 
 		if (items.Count == 0)
-			throw new TlsException(SignatureKind.Fatal, AlertDescription.HandshakeFailure, exceptionIfNoneIncluded, (Exception) null);
+			throw new TlsException(SignatureKind.Dsa, AlertDescription.HandshakeFailure, exceptionIfNoneIncluded, (Exception) null);
 
 		return items.ToArray();
 	}
@@ -206,7 +206,7 @@ internal static class TlsParameterExtensions {
 	/// <param name="parameters">The <see cref="TlsParameters"/> to get data from.</param>
 	/// <returns>Collection of TLS protocol versions.</returns>
 	public static ProtocolVersion[] GetProtocolVersions(this TlsParameters parameters) {
-		var enabledVersions = parameters.GetTlsVersion();
+		var enabledVersions = parameters.Version;
 		var versions = new List<ProtocolVersion>();
 		if ((enabledVersions & TlsVersion.TLS13) != 0)
 			versions.Add(ProtocolVersion.Tls13);
@@ -225,44 +225,44 @@ internal static class TlsParameterExtensions {
 
 	private static readonly CipherSuite2[] all_cipher_suites =
 	{
-		CipherSuite2.TlsAes128GcmSha256,
-		CipherSuite2.TlsAes256GcmSha384,
-		CipherSuite2.TlsAes128CcmSha256,
-		CipherSuite2.TlsAes128Ccm8Sha256,
-		CipherSuite2.TlsChacha20Poly1305Sha256
+		CipherSuite2.Aes128GcmSha256,
+		CipherSuite2.Aes256GcmSha384,
+		CipherSuite2.Aes128CcmSha256,
+		CipherSuite2.Aes128Ccm8Sha256,
+		CipherSuite2.ChaCha20Poly1305Sha256
 	};
 
 	private static readonly NamedGroup[] all_named_groups =
 	{
-		NamedGroup.ffdhe2048,
-		NamedGroup.ffdhe3072,
-		NamedGroup.ffdhe4096,
-		NamedGroup.ffdhe6144,
-		NamedGroup.ffdhe8192,
-		NamedGroup.secp256r1,
-		NamedGroup.secp384r1,
-		NamedGroup.secp521r1,
-		NamedGroup.x448,
-		NamedGroup.x25519,
+		NamedGroup.Ffdhe2048,
+		NamedGroup.Ffdhe3072,
+		NamedGroup.Ffdhe4096,
+		NamedGroup.Ffdhe6144,
+		NamedGroup.Ffdhe8192,
+		NamedGroup.Secp256r1,
+		NamedGroup.Secp384r1,
+		NamedGroup.Secp521r1,
+		NamedGroup.X448,
+		NamedGroup.X25519,
 	};
 
 	private static readonly SignatureScheme[] all_signature_schemes =
 	{
-		SignatureScheme.rsa_pkcs1_sha1,
-		SignatureScheme.rsa_pkcs1_sha256,
-		SignatureScheme.rsa_pkcs1_sha384,
-		SignatureScheme.rsa_pkcs1_sha512,
-		SignatureScheme.ecdsa_sha1,
-		SignatureScheme.ecdsa_secp256r1_sha256,
-		SignatureScheme.ecdsa_secp384r1_sha384,
-		SignatureScheme.ecdsa_secp521r1_sha512,
-		SignatureScheme.rsa_pss_rsae_sha256,
-		SignatureScheme.rsa_pss_rsae_sha384,
-		SignatureScheme.rsa_pss_rsae_sha512,
-		SignatureScheme.rsa_pss_pss_sha256,
-		SignatureScheme.rsa_pss_pss_sha384,
-		SignatureScheme.rsa_pss_pss_sha512,
-		SignatureScheme.ed448,
-		SignatureScheme.ed25519
+		SignatureScheme.RsaPkcs1Sha1,
+		SignatureScheme.RsaPkcs1Sha256,
+		SignatureScheme.RsaPkcs1Sha384,
+		SignatureScheme.RsaPkcs1Sha512,
+		SignatureScheme.EcdsaSha1,
+		SignatureScheme.EcdsaSecp256r1Sha256,
+		SignatureScheme.EcdsaSecp384r1Sha384,
+		SignatureScheme.EcdsaSecp521r1Sha512,
+		SignatureScheme.RsaPssRsaeSha256,
+		SignatureScheme.RsaPssRsaeSha384,
+		SignatureScheme.RsaPssRsaeSha512,
+		SignatureScheme.RsaPssPssSha256,
+		SignatureScheme.RsaPssPssSha384,
+		SignatureScheme.RsaPssPssSha512,
+		SignatureScheme.Ed448,
+		SignatureScheme.Ed25519
 	};
 }

@@ -49,7 +49,7 @@ internal class TlsRecordDeserializer : IDeserializer {
 		}
 	}
 
-	public Tls13Result<DeserializeRecordResult> ReadRecord(ByteSegment<byte> recordBytes, Maybe<FragmentInfo> pendingHeader, Maybe<IHandshakeStream> reader, IReadRecordCounter readRecordCounter) {
+	public Tls13Result<DeserializeRecordResult> Deserialize(ByteSegment<byte> recordBytes, Maybe<FragmentInfo> pendingHeader, Maybe<IHandshakeStream> reader, IReadRecordCounter readRecordCounter) {
 		if (readRecordCounter == null) {
 			throw new System.ArgumentNullException("readRecordCounter");
 		}
@@ -99,13 +99,13 @@ internal class TlsRecordDeserializer : IDeserializer {
 			return (Tls13Result<DeserializedRecord>)new DeserializedRecord(cipherText, contentType, false);
 		}
 
-		AeadAdditionalData2 additionalData = RecordHeaderFactory.WriteHeader(cipherText.Length, contentType, reader.Flush());
+		AeadAdditionalData2 additionalData = RecordHeaderFactory.WriteHeader(cipherText.Count, contentType, reader.Flush());
 		reader.Initialize(additionalData);
-		AeadAuthTag authTag = new AeadAuthTag(cipherText.Slice(cipherText.Length - (int)reader.Cipher), reader.Cipher);
+		AeadAuthTag authTag = new AeadAuthTag(cipherText.Slice(cipherText.Count - (int)reader.Cipher), reader.Cipher);
 		reader.SetAuthTag(authTag);
 		reader.UpdateCounter(readCounter);
-		ByteSegment<byte> encrypted = cipherText.Slice(0, cipherText.Length - (int)reader.Cipher);
-		ByteSegment<byte> plain = encrypted.Copy();
+		ByteSegment<byte> encrypted = cipherText.Slice(0, cipherText.Count - (int)reader.Cipher);
+		ByteSegment<byte> plain = encrypted.ToArray();
 		try {
 			((ICipherStream)reader).Encrypt(plain, plain);
 		} catch (System.Exception ex) {
@@ -113,11 +113,11 @@ internal class TlsRecordDeserializer : IDeserializer {
 			return (Tls13Result<DeserializedRecord>)Tls13Error.BadRecordMacFromException((Maybe<System.Exception>)ex);
 		}
 
-		if (plain.Length > 16385) {
+		if (plain.Count > 16385) {
 			return (Tls13Result<DeserializedRecord>)Tls13Error.RecordOverflowWithMessage("RecordDeserializer/DecryptRecord - Tls inner plain text max size exceeded. The length MUST NOT exceed  2 ^ 14 + 1  bytes.");
 		}
 
-		int index = plain.Length - 1;
+		int index = plain.Count - 1;
 		while (index >= 0 && plain[index] == 0) {
 			index = index - 1;
 		}
@@ -127,9 +127,9 @@ internal class TlsRecordDeserializer : IDeserializer {
 		}
 
 		ByteSegment<byte> innerPlainText = plain.Slice(0, index + 1);
-		ContentType2 innerContentType = (ContentType2)innerPlainText[innerPlainText.Length - 1];
+		ContentType2 innerContentType = (ContentType2)innerPlainText[innerPlainText.Count - 1];
 		Tls13Result<Unit> contentTypeCheck = CheckContentType(innerContentType);
-		ByteSegment<byte> content = innerPlainText.Slice(0, innerPlainText.Length - 1);
+		ByteSegment<byte> content = innerPlainText.Slice(0, innerPlainText.Count - 1);
 		if (contentTypeCheck.HasError) {
 			return (Tls13Result<DeserializedRecord>)contentTypeCheck.Error;
 		}
@@ -157,12 +157,12 @@ internal class TlsRecordDeserializer : IDeserializer {
 		ReadRecordClosure closure = new ReadRecordClosure();
 		closure.readCounter = readCounter;
 		closure.recordBytes = recordBytes;
-		if (closure.recordBytes.Length < 5) {
-			DeserializeRecordResult incomplete = new DeserializeRecordResult(EndpointRole.NeedMoreData, ByteSegment<byte>.Empty, ByteSegment<byte>.Empty, closure.recordBytes, default(ContentType2), default(System.Nullable<bool>), Maybe<FragmentInfo>.None, 0);
+		if (closure.recordBytes.Count < 5) {
+			DeserializeRecordResult incomplete = new DeserializeRecordResult(EndpointRole.Pending, ByteSegment<byte>.Empty, ByteSegment<byte>.Empty, closure.recordBytes, default(ContentType2), default(System.Nullable<bool>), Maybe<FragmentInfo>.None, 0);
 			return (Tls13Result<DeserializeRecordResult>)incomplete;
 		}
 
-		if (pendingHeader.IsNone) {
+		if (!pendingHeader.HasValue) {
 			ByteWriter headerReader = new ByteWriter(closure.recordBytes);
 			ContentType2 contentType = (ContentType2)headerReader.ReadByte();
 			Tls13Result<Unit> contentTypeCheck = CheckContentType(contentType);
@@ -179,13 +179,13 @@ internal class TlsRecordDeserializer : IDeserializer {
 
 			closure.header = new FragmentInfo(contentType, version, length);
 		} else {
-			closure.header = pendingHeader.GetValue();
+			closure.header = pendingHeader.Value;
 		}
 
 		closure.payload = closure.recordBytes.Slice(5);
-		if (closure.payload.Length < closure.header.Size) {
-			int missingBytes = closure.header.Size - closure.payload.Length;
-			DeserializeRecordResult partial = new DeserializeRecordResult(EndpointRole.NeedMoreData, ByteSegment<byte>.Empty, ByteSegment<byte>.Empty, closure.recordBytes, closure.header.Category, default(System.Nullable<bool>), (Maybe<FragmentInfo>)closure.header, missingBytes);
+		if (closure.payload.Count < closure.header.Size) {
+			int missingBytes = closure.header.Size - closure.payload.Count;
+			DeserializeRecordResult partial = new DeserializeRecordResult(EndpointRole.Pending, ByteSegment<byte>.Empty, ByteSegment<byte>.Empty, closure.recordBytes, closure.header.Category, default(System.Nullable<bool>), (Maybe<FragmentInfo>)closure.header, missingBytes);
 			return (Tls13Result<DeserializeRecordResult>)partial;
 		}
 
@@ -234,7 +234,7 @@ internal class TlsRecordDeserializer : IDeserializer {
 
 	private static Tls13Result<DeserializedRecord> CheckMaxPlainTextSize(DeserializedRecord record) {
 		ByteSegment<byte> content = record.Content;
-		if (content.Length > 16384) {
+		if (content.Count > 16384) {
 			return (Tls13Result<DeserializedRecord>)Tls13Error.RecordOverflowWithMessage("RecordDeserializer/checkMaxPlainTextSize - Tls plain text max size exceeded. The length MUST NOT exceed 16384 bytes.");
 		}
 
@@ -282,12 +282,12 @@ internal class TlsRecordDeserializer : IDeserializer {
 		public Tls13Result<DeserializeRecordResult> BuildResult(RemainingDataPair<ContentTypeCheckPair<DeserializedContentPair<DeserializedRecord, DeserializedRecord>, DeserializedRecord>, ByteSegment<byte>> pair) {
 			DeserializedRecord record = pair.Identifier5Part.ContentTypeResult;
 			ByteSegment<byte> content = pair.Identifier5Part.ContentTypeResult.Content;
-			return TlsRecordDeserializer.CreateSuccessResult(record, header, pair.RemainingData, recordBytes.Slice(0, 5 + content.Length));
+			return TlsRecordDeserializer.CreateSuccessResult(record, header, pair.RemainingData, recordBytes.Slice(0, 5 + content.Count));
 		}
 
 		public DeserializeRecordResult IncrementReadCounter(DeserializeRecordResult result) {
 			if ((byte)result.ContentType != ChangeCipherSpecContentType) {
-				readCounter.NextReadSequence();
+				readCounter.NextSequenceNumber();
 			}
 
 			return result;

@@ -25,7 +25,7 @@ internal static class TlsRecordSending
             {
                 LogRecord(log, input);
                 var protocolVersion = SendDataRequestExtensions.DetermineSendResult(input, channelSettings);
-                var serializedRecord = recordSerializer.WriteRecord(input.Data, input.Settings, protocolVersion, input.PendingItems, input.ActiveContext);
+                var serializedRecord = recordSerializer.WriteRecord(input.Payload, input.Settings, protocolVersion, input.PendingItems, input.ActiveContext);
                 result = ObservableExtensions.Select(
                     serializedRecord,
                     (WrittenRecord serializerOutput) => input.WithBuffer(serializerOutput.Data));
@@ -46,11 +46,11 @@ internal static class TlsRecordSending
         }
         LogHelper.WriteData(log, Rebex.LogLevel.Verbose, "TLS",
             StringFormatter.Format("Sending TLS packet ({0}):", new object[] { TlsValueHelper.GetContentTypeName(input.Settings) }),
-            input.Data);
+            input.Payload);
         switch (input.Settings)
         {
-            case ContentType2.Alert:
-                var inputAsAlert = input.Values.GetValue(null) as TlsAlert;
+            case ContentType2.Alert2:
+                var inputAsAlert = input.Values.GetValueOrDefault() as TlsAlert;
                 if (inputAsAlert == null)
                 {
                     break;
@@ -58,7 +58,7 @@ internal static class TlsRecordSending
                 LogHelper.Write(log, Rebex.LogLevel.Verbose, "TLS", "Sending {0}.", new object[] { inputAsAlert });
                 break;
             case ContentType2.Handshake:
-                var inputAsHandshakeMessage = input.Values.GetValue(null) as HandshakeMessage;
+                var inputAsHandshakeMessage = input.Values.GetValueOrDefault() as HandshakeMessage;
                 if (inputAsHandshakeMessage != null)
                 {
                     LogHelper.Write(log, Rebex.LogLevel.Verbose, "TLS", "Sending {0}.", new object[] { inputAsHandshakeMessage });

@@ -1,4 +1,4 @@
-internal class TlsRecordSerializer : ISerializer {
+internal class TlsRecordSerializer : IRecordSerializer {
 	private const ushort DefaultRecordVersion = 771;
 	private static System.Func<ProtocolFragment, PlainTextPair<ProtocolFragment, ushort>> plainTextPairSelector;
 	private static System.Func<PlainTextPair<ProtocolFragment, ushort>, Tls13Result<KeyMaterial>> keyMaterialSelector;
@@ -41,12 +41,12 @@ internal class TlsRecordSerializer : ISerializer {
 		closure.writeCounterSource = writer;
 		closure.writeCounter = writeCounter;
 		closure.owner = this;
-		int chunkCount = data.Length / 16384 + 1;
+		int chunkCount = data.Count / 16384 + 1;
 		int bufferSize = chunkCount * 16640 + chunkCount * 5;
 		closure.buffer = BufferPool<byte>.Shared.Rent(bufferSize);
 		closure.writer = new ByteWriter(closure.buffer);
 		Tls13Result<WriteResult> result = CreateInitialResult(data, closure.writer);
-		closure.startSequence = closure.writeCounter.WriteCount;
+		closure.startSequence = closure.writeCounter.SequenceNumber;
 		while (result.HasValue && !result.Value.Data.IsEmpty) {
 			WriteCompletionClosure completion = new WriteCompletionClosure();
 			completion.closure = closure;
@@ -128,7 +128,7 @@ internal class TlsRecordSerializer : ISerializer {
 		}
 
 		public void AdvanceWriteCounter(WriteResult result) {
-			writeCounter.NextWriteSequence();
+			writeCounter.NextSequenceNumber();
 		}
 
 		public WrittenRecord BuildWrittenRecord(WriteResult result) {
@@ -139,7 +139,7 @@ internal class TlsRecordSerializer : ISerializer {
 				data = ArrayExtensions.SliceRange<byte>(buffer, 0, writer.Position);
 			}
 
-			ulong sequence = writeCounter.WriteCount - startSequence;
+			ulong sequence = writeCounter.SequenceNumber - startSequence;
 			return new WrittenRecord(data, sequence);
 		}
 	}
@@ -196,13 +196,13 @@ internal class TlsRecordSerializer : ISerializer {
 
 	private Tls13Result<ByteWriter> WriteEncryptedFragment(KeyMaterial keyMaterial, IMacStream macStream, Context context, ByteWriter writer) {
 		ByteSegment<byte> content = keyMaterial.First;
-		int innerLength = content.Length + 1;
+		int innerLength = content.Count + 1;
 		ByteSegment<byte> innerPlainText = ArrayExtensions.SliceRange<byte>(BufferPool<byte>.Shared.Rent(innerLength), 0, innerLength);
 		ByteWriter innerWriter = new ByteWriter(innerPlainText);
 		ByteWriterExtensions.WriteBytes(innerWriter, keyMaterial.First);
 		innerWriter.WriteByte((byte)keyMaterial.Kind);
 		macStream.SetNonce(context);
-		int recordLength = innerPlainText.Length + (int)macStream.Cipher;
+		int recordLength = innerPlainText.Count + (int)macStream.Cipher;
 		AeadAdditionalData2 additionalData = RecordHeaderFactory.WriteHeader(recordLength, ContentType2.ApplicationData2, macStream.Flush());
 		macStream.Initialize(additionalData);
 		((ICipherStream)macStream).Encrypt(innerPlainText, innerPlainText);
@@ -223,7 +223,7 @@ internal class TlsRecordSerializer : ISerializer {
 	}
 
 	private static Tls13Result<ProtocolFragment> CreateFragment(ByteSegment<byte> data, ContentType2 contentType, ProtocolVersion version) {
-		int size = System.Math.Min(data.Length, 16384);
+		int size = System.Math.Min(data.Count, 16384);
 		ProtocolFragment fragment = new ProtocolFragment(contentType, data.Slice(0, size), version);
 		return (Tls13Result<ProtocolFragment>)fragment;
 	}

@@ -45,9 +45,9 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		socket = context.Socket;
 		connectionFactory = context.EntryNodesFactory;
 		timeouts = new HandshakeTimeouts(TimeSpan.MaxValue);
-		counter = Maybe<IAsyncCounter>.Empty;
-		certificateReceiver = Maybe<ICertificateReceiver>.Empty;
-		cipherReceiver = Maybe<ICipherReceiver>.Empty;
+		counter = Maybe<IAsyncCounter>.None;
+		certificateReceiver = Maybe<ICertificateReceiver>.None;
+		cipherReceiver = Maybe<ICipherReceiver>.None;
 
 		tlsSocket = context.OldTlsSocket ?? new TlsSocket();
 		ownsTlsSocket = context.OldTlsSocket == null;
@@ -71,7 +71,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 
 	public bool Poll(int microSeconds, SocketSelectMode mode)
 	{
-		return session.MatchFunction(current => PollSession(current, microSeconds), () => PollSocket(microSeconds, mode));
+		return session.Match(current => PollSession(current, microSeconds), () => PollSocket(microSeconds, mode));
 	}
 
 	private bool PollSession(ChannelBase2 current, int microSeconds)
@@ -157,7 +157,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		ArgumentValidation.CheckRange(buffer, offset, size);
 		ByteSegment<byte> segment = ArrayExtensions.SliceRange(buffer, offset, size);
 
-		Task<int> send = session.MatchFunction(current => current.WriteSegmentAsync((ArraySegment<byte>)segment),	// secured connection
+		Task<int> send = session.Match(current => current.WriteSegmentAsync((ArraySegment<byte>)segment),	// secured connection
 			() => TaskExtensions2.Timeout(lowerLayer.WriteSegmentAsync((ArraySegment<byte>)segment), Timeout));	// plain connection
 
 		TaskExtensions2.WaitAndThrowFirst(send);
@@ -221,7 +221,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 
 		// create new context and try establishing TLS communication
 		HandshakeTimeouts handshakeTimeouts = new HandshakeTimeouts(Timeout, Timeout, DefaultTimeoutMs);
-		HandshakeSettings2 handshakeSettings = new HandshakeSettings2(VerificationMode.InitialNegotiation, handshakeTimeouts, TlsParameterExtensions.GetProtocolVersions(parameters));
+		HandshakeSettings2 handshakeSettings = new HandshakeSettings2(VerificationMode.Client, handshakeTimeouts, TlsParameterExtensions.GetProtocolVersions(parameters));
 		TlsChannel channel = new TlsChannel(lowerLayer, connectionFactory, logSink, handshakeSettings);
 
 		counter = channel;
@@ -235,7 +235,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		HandshakeSettings settings = CreateHandshakeSettings();
 		TaskExtensions2.WaitAndThrowFirst(channel.WriteAsync(settings));
 
-		LogHelper.Log(logSink, LogLevel.Info, "TLS", "Connection secured using cipher: {0}.", new object[] { Cipher });
+		LogHelper.Write(logSink, LogLevel.Info, "TLS", "Connection secured using cipher: {0}.", new object[] { Cipher });
 	}
 
 
@@ -247,13 +247,13 @@ internal class SecureSocket : ISecureSocket, IDisposable
 
 	public void Renegotiate()
 	{
-		if (!securedFlag.TryClear())
+		if (!securedFlag.TryReset())
 			throw new InvalidOperationException("Socket has not been secured yet.");
 
 		Maybe<ChannelBase2> previous = session;
 		ResetSession();
 
-		previous.MatchAction(current => current.Dispose(), () => { });
+		previous.Switch(current => current.Dispose(), () => { });
 	}
 
 	#endregion
@@ -297,14 +297,14 @@ internal class SecureSocket : ISecureSocket, IDisposable
 	// Disables communication on a socket.
 	public void Shutdown(SocketShutdown how)
 	{
-		session.MatchAction(current => TaskExtensions2.WaitAndThrowFirst(current.CloseAsync()), () => socket.Shutdown(how));
+		session.Switch(current => TaskExtensions2.WaitAndThrowFirst(current.CloseAsync()), () => socket.Shutdown(how));
 	}
 
 
 	public void Close()
 	{
 		ResetSession();
-		closableSession.MatchAction(current => current.Dispose(), () => socket.Close());
+		closableSession.Switch(current => current.Dispose(), () => socket.Close());
 		if (ownsTlsSocket)
 			tlsSocket.Close();
 	}
@@ -399,9 +399,9 @@ internal class SecureSocket : ISecureSocket, IDisposable
 
 
 
-	public SocketInformation Information
+	public Rebex.Net.SocketInformation Information
 	{
-		get { return new SocketInformation(socket); }
+		get { return new Rebex.Net.SocketInformation(socket); }
 	}
 
 
@@ -417,7 +417,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 	{
 		get
 		{
-			return session.MatchFunction<TlsSession>(GetNegotiatedSession, () => null);
+			return session.Match<TlsSession>(GetNegotiatedSession, () => null);
 		}
 	}
 
@@ -428,7 +428,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 	{
 		get
 		{
-			return cipherReceiver.MatchFunction(receiver => receiver.GetNegotiatedCipherAsync().Result.GetValueOrDefault(TlsCipher.None),
+			return cipherReceiver.Match(receiver => receiver.GetNegotiatedCipherAsync().Result.ValueOr(TlsCipher.None),
 			() => TlsCipher.None);
 		}
 	}
@@ -442,7 +442,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		{
 			if (Parameters.Entity != TlsConnectionEnd.Server)
 			{
-				return certificateReceiver.MatchFunction<CertificateChain>(receiver => receiver.GetCertificateChainAsync().Result.GetValueOrDefault(null), () => null);
+				return certificateReceiver.Match<CertificateChain>(receiver => receiver.GetCertificateChainAsync().Result.GetValueOrDefault(), () => null);
 			}
 
 			return Parameters.Certificate;
@@ -458,7 +458,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		{
 			if (Parameters.Entity != TlsConnectionEnd.Client)
 			{
-				return certificateReceiver.MatchFunction<CertificateChain>(receiver => receiver.GetCertificateChainAsync().Result.GetValueOrDefault(null), () => null);
+				return certificateReceiver.Match<CertificateChain>(receiver => receiver.GetCertificateChainAsync().Result.GetValueOrDefault(), () => null);
 			}
 
 			return null;
@@ -470,7 +470,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 	// TLS-specific property
 	public bool IsSecure
 	{
-		get { return session.HasContent; }
+		get { return session.HasValue; }
 	}
 
 
@@ -582,7 +582,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		if (endOfStreamFlag.IsSet)
 			return 0;
 
-		Task<int> receive = session.MatchFunction(current => current.ReadSomeAsync((ArraySegment<byte>)segment), //secured connection
+		Task<int> receive = session.Match(current => current.ReadSomeAsync((ArraySegment<byte>)segment), //secured connection
 			() => TaskExtensions2.FromResult(socket.Receive(buffer, offset, size, SocketFlags.None))); //plain connection
 
 		TaskExtensions2.WaitAndThrowFirst(receive);
@@ -607,8 +607,8 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		SignatureScheme[] schemes = TlsParameterExtensions.GetSignatureAlgorithms(parameters);
 		ProtocolVersion[] versions = TlsParameterExtensions.GetProtocolVersions(parameters);
 
-		ByteSegment<ResumableSession> sessions = parameters.Session != null && parameters.Session.CanResume
-			? (ByteSegment<ResumableSession>)new[] { parameters.Session.Resumable.GetValue() }
+		ByteSegment<ResumableSession> sessions = parameters.Session != null && parameters.Session.HasPskTicket
+			? (ByteSegment<ResumableSession>)new[] { parameters.Session.PskSessionTicket.Value }
 			: ByteSegment<ResumableSession>.Empty;
 
 		HandshakeSettings settings = new HandshakeSettings((ByteSegment<CipherSuite2>)cipherSuites, (ByteSegment<NamedGroup>)groups, (ByteSegment<SignatureScheme>)schemes);
@@ -626,8 +626,8 @@ internal class SecureSocket : ISecureSocket, IDisposable
 
 	private void ResetSession()
 	{
-		session = Maybe<ChannelBase2>.Empty;
-		counter = Maybe<IAsyncCounter>.Empty;
+		session = Maybe<ChannelBase2>.None;
+		counter = Maybe<IAsyncCounter>.None;
 	}
 
 
@@ -654,7 +654,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 	{
 		WaitForHandshake(current);
 
-		return counter.MatchFunction(available => available.CountAsync().Result, CountNullChannel);
+		return counter.Match(available => available.CountAsync().Result, CountNullChannel);
 	}
 
 
@@ -670,14 +670,14 @@ internal class SecureSocket : ISecureSocket, IDisposable
 	// no handling of negotiation, works equally for plain and secured socket
 	private T WithSocketExt<T>(Func<ISocketExt, T> action)
 	{
-		return socketExtProvider().MatchFunction(action, ThrowNotSupported<T>);
+		return socketExtProvider().Match(action, ThrowNotSupported<T>);
 	}
 
 
 
 	private int AvailableInternal()
 	{
-		return session.MatchFunction(AvailableInSession, AvailableOnSocket);
+		return session.Match(AvailableInSession, AvailableOnSocket);
 	}
 
 	private int AvailableOnSocket()
@@ -779,7 +779,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		ArgumentValidation.CheckRange(buffer, offset, size);
 		ByteSegment<byte> segment = ArrayExtensions.SliceRange(buffer, offset, size);
 
-		Task<int> send = session.MatchFunction(current => current.WriteSegmentAsync((ArraySegment<byte>)segment),	// secured connection
+		Task<int> send = session.Match(current => current.WriteSegmentAsync((ArraySegment<byte>)segment),	// secured connection
 		() => TaskExtensions2.Timeout(lowerLayer.WriteSegmentAsync((ArraySegment<byte>)segment), Timeout));		// plain connection
 
 		return ToAsyncResult(callback, state, send);
@@ -801,7 +801,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		ArgumentValidation.CheckRange(buffer, offset, size);
 		ByteSegment<byte> segment = ArrayExtensions.SliceRange(buffer, offset, size);
 
-		Task<int> receive = session.MatchFunction(current => current.ReadSomeAsync((ArraySegment<byte>)segment),	// secured connection
+		Task<int> receive = session.Match(current => current.ReadSomeAsync((ArraySegment<byte>)segment),	// secured connection
 		() => TaskExtensions2.Timeout(lowerLayer.ReadSomeAsync((ArraySegment<byte>)segment), Timeout));		// plain connection
 
 		return ToAsyncResult(callback, state, receive);

@@ -73,21 +73,21 @@ internal static class TlsValueHelper
         int keySize = 0;
         switch (cipherSuite)
         {
-            case CipherSuite2.TlsAes128GcmSha256:
+            case CipherSuite2.Aes128GcmSha256:
                 bulkCipherAlgorithm = TlsBulkCipherAlgorithm.AES;
                 bulkCipherMode = TlsBulkCipherMode.GCM;
                 keySize = 16;
                 break;
-            case CipherSuite2.TlsAes256GcmSha384:
+            case CipherSuite2.Aes256GcmSha384:
                 bulkCipherAlgorithm = TlsBulkCipherAlgorithm.AES;
                 bulkCipherMode = TlsBulkCipherMode.GCM;
                 keySize = 32;
                 break;
-            case CipherSuite2.TlsAes128CcmSha256:
+            case CipherSuite2.Aes128CcmSha256:
                 bulkCipherAlgorithm = TlsBulkCipherAlgorithm.AES;
                 keySize = 16;
                 break;
-            case CipherSuite2.TlsAes128Ccm8Sha256:
+            case CipherSuite2.Aes128Ccm8Sha256:
                 bulkCipherAlgorithm = TlsBulkCipherAlgorithm.AES;
                 keySize = 16;
                 break;
@@ -187,7 +187,7 @@ internal static class TlsValueHelper
             case MessageKind.Unknown:
             case MessageKind.Hello:
             case MessageKind.BadRecordMac:
-            case MessageKind.RecordOverflow:
+            case MessageKind.Finished:
             case MessageKind.HandshakeFailure:
             case MessageKind.BadCertificate:
             case MessageKind.UnsupportedCertificate:
@@ -254,9 +254,9 @@ internal static class TlsValueHelper
         switch (contentType)
         {
             case ContentType2.ChangeCipherSpec:
-            case ContentType2.Alert:
+            case ContentType2.Alert2:
             case ContentType2.Handshake:
-            case ContentType2.ApplicationData:
+            case ContentType2.ApplicationData2:
                 return true;
             default:
                 return false;
@@ -308,8 +308,8 @@ internal static class TlsValueHelper
             case ContentType.CertificateVerify:
             case ContentType.Finished:
             case ContentType.KeyUpdate:
-            case ContentType.PseudoClientStartHandshake:
-            case ContentType.PseudoClientDisconnect:
+            case ContentType.Internal1:
+            case ContentType.Internal2:
             case ContentType.MessageHash:
                 return;
             default:
@@ -326,8 +326,8 @@ internal static class TlsValueHelper
     {
         switch (request)
         {
-            case KeyUpdateRequest.UpdateNotRequested:
-            case KeyUpdateRequest.UpdateRequested:
+            case KeyUpdateRequest.NotRequested:
+            case KeyUpdateRequest.Requested:
                 return;
             default:
                 string format = "The value is not defined (0x{0:X}).";
@@ -343,11 +343,11 @@ internal static class TlsValueHelper
     {
         switch (cipherSuite)
         {
-            case CipherSuite2.TlsAes128GcmSha256:
-            case CipherSuite2.TlsAes256GcmSha384:
-            case CipherSuite2.TlsChaCha20Poly1305Sha256:
-            case CipherSuite2.TlsAes128CcmSha256:
-            case CipherSuite2.TlsAes128Ccm8Sha256:
+            case CipherSuite2.Aes128GcmSha256:
+            case CipherSuite2.Aes256GcmSha384:
+            case CipherSuite2.ChaCha20Poly1305Sha256:
+            case CipherSuite2.Aes128CcmSha256:
+            case CipherSuite2.Aes128Ccm8Sha256:
                 return;
             default:
                 string format = "The value is not defined (0x{0:X}).";
@@ -363,9 +363,9 @@ internal static class TlsValueHelper
     {
         switch (request)
         {
-            case KeyUpdateRequest.UpdateNotRequested:
+            case KeyUpdateRequest.NotRequested:
                 return "UpdateNoRequested";
-            case KeyUpdateRequest.UpdateRequested:
+            case KeyUpdateRequest.Requested:
                 return "UpdateRequested";
             default:
                 return "Unknown";
@@ -396,11 +396,11 @@ internal static class TlsValueHelper
                 return "Finished";
             case ContentType.KeyUpdate:
                 return "KeyUpdate";
-            case ContentType.PseudoClientStartHandshake:
+            case ContentType.Internal1:
                 return "PseudoClientStartHandshake";
-            case ContentType.PseudoClientDisconnect:
+            case ContentType.Internal2:
                 return "PseudoClientDisconnect";
-            case ContentType.PseudoEmpty:
+            case ContentType.Internal3:
                 return "PseudoEmpty";
             case ContentType.MessageHash:
                 return "MessageHash";
@@ -413,7 +413,7 @@ internal static class TlsValueHelper
     {
         switch (method)
         {
-            case CompressionMethod.Null:
+            case CompressionMethod.None:
                 return "null";
             case CompressionMethod.Deflate:
                 return "deflate";
@@ -449,11 +449,11 @@ internal static class TlsValueHelper
         }
         switch ((ErrorReason)group)
         {
-            case ErrorReason.BrainpoolP256r1:
+            case ErrorReason.Authentication:
                 return "brainpoolp256r1";
-            case ErrorReason.BrainpoolP384r1:
+            case ErrorReason.Canceled:
                 return "brainpoolp384r1";
-            case ErrorReason.BrainpoolP512r1:
+            case ErrorReason.Internal:
                 return "brainpoolp512r1";
             default:
                 return TlsValueHelper.FormatHex((int)((ushort)group), 2);
@@ -464,15 +464,15 @@ internal static class TlsValueHelper
     {
         switch (cipherSuite)
         {
-            case CipherSuite2.TlsAes128GcmSha256:
+            case CipherSuite2.Aes128GcmSha256:
                 return "TLS_AES_128_GCM_SHA256";
-            case CipherSuite2.TlsAes256GcmSha384:
+            case CipherSuite2.Aes256GcmSha384:
                 return "TLS_AES_256_GCM_SHA384";
-            case CipherSuite2.TlsChaCha20Poly1305Sha256:
+            case CipherSuite2.ChaCha20Poly1305Sha256:
                 return "TLS_CHACHA20_POLY1305_SHA256";
-            case CipherSuite2.TlsAes128CcmSha256:
+            case CipherSuite2.Aes128CcmSha256:
                 return "TLS_AES_128_CCM_SHA256";
-            case CipherSuite2.TlsAes128Ccm8Sha256:
+            case CipherSuite2.Aes128Ccm8Sha256:
                 return "TLS_AES_128_CCM_8_SHA256";
             default:
                 return TlsValueHelper.FormatHex((int)((ushort)cipherSuite), 2);
@@ -483,15 +483,15 @@ internal static class TlsValueHelper
     {
         switch (cipherSuite)
         {
-            case CipherSuite2.TlsAes128GcmSha256:
+            case CipherSuite2.Aes128GcmSha256:
                 return "AES with 128-bit key in GCM mode, SHA256";
-            case CipherSuite2.TlsAes256GcmSha384:
+            case CipherSuite2.Aes256GcmSha384:
                 return "AES with 256-bit key in GCM mode, SHA384";
-            case CipherSuite2.TlsChaCha20Poly1305Sha256:
+            case CipherSuite2.ChaCha20Poly1305Sha256:
                 return "ChaCha20-Poly1305, SHA256";
-            case CipherSuite2.TlsAes128CcmSha256:
+            case CipherSuite2.Aes128CcmSha256:
                 return "AES with 128-bit key in CCM mode, SHA256";
-            case CipherSuite2.TlsAes128Ccm8Sha256:
+            case CipherSuite2.Aes128Ccm8Sha256:
                 return "AES with 128-bit key in CCM-8 mode, SHA256";
             default:
                 return "Unknown";
@@ -643,7 +643,7 @@ internal static class TlsValueHelper
                 return "KeyShare";
         }
         ExtensionFlag extensionFlag = (ExtensionFlag)extension;
-        if (extensionFlag == ExtensionFlag.EcPointFormats)
+        if (extensionFlag == ExtensionFlag.PointFormats)
         {
             return "ECPointFormats";
         }
@@ -664,7 +664,7 @@ internal static class TlsValueHelper
                 return "UnexpectedMessage";
             case MessageKind.BadRecordMac:
                 return "BadRecordMac";
-            case MessageKind.RecordOverflow:
+            case MessageKind.Finished:
                 return "RecordOverflow";
             case MessageKind.HandshakeFailure:
                 return "HandshakeFailure";
@@ -736,11 +736,11 @@ internal static class TlsValueHelper
 
     internal static string GetEndpointName(ValueKind endpoint)
     {
-        if (endpoint == ValueKind.Local)
+        if (endpoint == ValueKind.Primary)
         {
             return "Local";
         }
-        if (endpoint != ValueKind.Remote)
+        if (endpoint != ValueKind.Secondary)
         {
             return "Unknown";
         }
@@ -753,11 +753,11 @@ internal static class TlsValueHelper
         {
             case ContentType2.ChangeCipherSpec:
                 return "ChangeCipherSpec";
-            case ContentType2.Alert:
+            case ContentType2.Alert2:
                 return "Alert";
             case ContentType2.Handshake:
                 return "Handshake";
-            case ContentType2.ApplicationData:
+            case ContentType2.ApplicationData2:
                 return "ApplicationData";
             default:
                 return "Unknown";

@@ -26,6 +26,21 @@ internal class TypedExtension<TExtension> : Extension where TExtension : struct
 		valueGetter = extension => value;
 	}
 
+	public TypedExtension(
+		ExtensionType extensionType,
+		ByteSegment<byte> data,
+		ContentType state,
+		Func<Extension, TExtension> parser)
+		: base(extensionType, data, state)
+	{
+		if (parser == null)
+		{
+			throw new ArgumentNullException("parser");
+		}
+
+		valueGetter = parser;
+	}
+
 	public TExtension GetValue()
 	{
 		return valueGetter.Invoke(this);

@@ -14,7 +14,7 @@ internal class UserAuthBannerPacket : SshPacket
 		byte b = reader.qaea();
 		if (b != 53)
 		{
-			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.kduj("Unexpected packet {0}.", new object[] { b }));
+			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.Format("Unexpected packet {0}.", new object[] { b }));
 		}
 		string text = reader.qaej();
 		System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();

@@ -22,7 +22,7 @@ internal class UserAuthFailurePacket : SshPacket
 		byte b = reader.qaea();
 		if (b != 51)
 		{
-			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.kduj("Unexpected packet {0}.", new object[] { b }));
+			throw new Rebex.Net.SshException(ResultCode2.ProtocolError, StringFormatter.Format("Unexpected packet {0}.", new object[] { b }));
 		}
 		this.allowedMethods = reader.qaek();
 		this.partialSuccess = reader.qaeb();

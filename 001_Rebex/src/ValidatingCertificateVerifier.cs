@@ -58,7 +58,7 @@ internal class ValidatingCertificateVerifier : ICertificateVerifier
             // For the default verifier the static chain check is called instead, so the settings'
             // validation options and key-usage strictness apply.
             if (verifier == CertificateVerifier.Default)
-                result = CertificateVerifier.VerifyChain(socket, commonName, certificateChain, options, sp.SslStrictKeyUsageValidation ? CloseReason.Strict : CloseReason.Basic);
+                result = CertificateVerifier.VerifyChain(socket, commonName, certificateChain, options, sp.SslStrictKeyUsageValidation);
             else
                 result = verifier.Verify(socket, commonName, certificateChain);
         }

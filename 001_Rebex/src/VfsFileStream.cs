@@ -3,7 +3,7 @@ using System.IO;
 using Rebex.IO.FileSystem;
 using Rebex.IO.FileSystem.Internal;
 
-internal class VfsFileStream : VfsStreamBase
+internal class VfsFileStream : BaseStream
 {
     private readonly object syncRoot;
     private readonly NodeContent content;
@@ -103,7 +103,7 @@ internal class VfsFileStream : VfsStreamBase
         return base.BeginWrite(buffer, offset, count, callback, state);
     }
 
-    protected override void CloseCore()
+    protected override void ReleaseResources()
     {
         lock (syncRoot)
         {
@@ -121,7 +121,7 @@ internal class VfsFileStream : VfsStreamBase
             }
 
             innerStream.Dispose();
-            base.CloseCore();
+            base.ReleaseResources();
         }
         finally
         {

@@ -12,7 +12,7 @@ internal class HandlerRouter : CipherSuite
 		this.handlers = handlers;
 	}
 
-	public ByteSegment<byte> Route(HandshakeMessage message)
+	public ByteSegment<byte> Serialize(HandshakeMessage message)
 	{
 		if (ReferenceEquals(null, message))
 		{
@@ -25,7 +25,7 @@ internal class HandlerRouter : CipherSuite
 		ContentType contentType = message.Header.MessageType;
 		CipherSuite handler;
 		handlers.TryGetValue(contentType, out handler);
-		return handler.Route(message);
+		return handler.Serialize(message);
 	}
 
 	private readonly ConcurrentDictionary<ContentType, CipherSuite> handlers;

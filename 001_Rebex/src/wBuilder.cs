@@ -9,6 +9,15 @@ internal class SegmentBuffer : Cancellation
     private Maybe<IHandshakeStream> pendingResult;
     private IReadRecordCounter replyTarget;
     private int? limit;
+
+    public SegmentBuffer(ByteSegment<byte> buffer, int connectionId, int requestId, Maybe<CipherSuiteDescriptor> keySchedule, Counted<int> completion, System.Threading.CancellationToken cancellationToken, System.Threading.CancellationTokenSource cancellationSource, int timeout)
+        : base(RetryMode.Linear, buffer, completion, connectionId, requestId, cancellationToken, cancellationSource, TimeSpan.FromMilliseconds(timeout))
+    {
+        segments = new List<DeserializeRecordResult>();
+        PendingResult = MaybeExtensions.SelectMany(keySchedule, descriptor => descriptor.Outputs);
+        ReplyTarget = keySchedule.Match<IReadRecordCounter>(descriptor => descriptor.Parameters, () => new RecordCounters());
+    }
+
     public Maybe<IHandshakeStream> PendingResult
     {
         get
@@ -74,7 +83,7 @@ internal class SegmentBuffer : Cancellation
             }
             if (!a)
             {
-                return segments.All((DeserializeRecordResult s) => s.RecordType == EndpointRole.hqao);
+                return segments.All((DeserializeRecordResult s) => s.RecordType == EndpointRole.Success);
             }
             return false;
         }
@@ -83,7 +92,7 @@ internal class SegmentBuffer : Cancellation
     {
         get
         {
-            return segments.Any((DeserializeRecordResult s) => s.FragmentStart.wjtn > 0 || s.ContentBytes.wjtn > 0);
+            return segments.Any((DeserializeRecordResult s) => s.FragmentStart.Count > 0 || s.ContentBytes.Count > 0);
         }
     }
 
@@ -131,10 +140,10 @@ internal class SegmentBuffer : Cancellation
                     DeserializeRecordResult last = this.Segments.Last<DeserializeRecordResult>();
                     if (last.IsKnownFragmentedHandshakeRecord)
                     {
-                        ArrayUtils.wyhq<byte[]>(this.Segments.SelectMany((DeserializeRecordResult s) => ByteBufferExtensions.GetLeafBuffers(s.ContentBytes)).Except(from s in this.Segments
+                        ArrayUtils.ForEach<byte[]>(this.Segments.SelectMany((DeserializeRecordResult s) => ByteBufferExtensions.GetLeafBuffers(s.ContentBytes)).Except(from s in this.Segments
                                                                                                                                                           where s.IsKnownFragmentedHandshakeRecord
                                                                                                                                                           from b in ByteBufferExtensions.GetLeafBuffers(s.ContentBytes)
-                                                                                                                                                          select b), new Action<byte[]>(BufferPool<byte>.hfos.fslt));
+                                                                                                                                                          select b), new Action<byte[]>(BufferPool<byte>.Shared.Return));
                     }
                     else
                     {
@@ -145,7 +154,7 @@ internal class SegmentBuffer : Cancellation
         }
         finally
         {
-            abnv();
+            MarkFlushed();
         }
     }
 }
@@ -198,11 +207,11 @@ internal class AsyncActionWrapper : ChannelMessage
         try
         {
             await Operation().ConfigureAwait(false);
-            Throttle.icnj(-1);
+            Throttle.TrySetResult(-1);
         }
         catch (Exception ex)
         {
-            Throttle.icnf(ex);
+            Throttle.TrySetException(ex);
         }
     }
 
@@ -227,7 +236,7 @@ internal class PayloadEnvelope
     private ContentType2 source;
     private Maybe<object> state;
 
-    public PayloadEnvelope(ArraySegment<byte> payload, ContentType2 source) : this((ByteSegment<byte>)payload, source, Maybe<object>.bais, false)
+    public PayloadEnvelope(ArraySegment<byte> payload, ContentType2 source) : this((ByteSegment<byte>)payload, source, Maybe<object>.None, false)
     {
     }
 
@@ -239,7 +248,7 @@ internal class PayloadEnvelope
     {
         Payload = payload;
         Source = source;
-        State = ((state == null) ? MaybeFactory.ipwn<object>() : state);
+        State = ((state == null) ? MaybeFactory.None<object>() : state);
         IsFinal = isFinal;
     }
 

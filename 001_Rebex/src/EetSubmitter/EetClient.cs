@@ -214,7 +214,7 @@ namespace EetSubmitter
                             Directory.CreateDirectory(EetClient.XMLVstup);
                             EetClient.TestTisk(" Vytvoření vstupního adresáře.");
                         }
-                        EetClient.XMLVstupD = Conversions.ToString(Operators.AddObject((object)EetClient.XMLVstup, Interaction.IIf(!EetClient.XMLVstup.EndsWith("\\"), (object)"\\", (object)"")));
+                        EetClient.XMLVstupD = Conversions.ToString(Operators.AddObject((object)EetClient.XMLVstup, Interaction.IIf(!EetClient.XMLVstup.EndsWith(Path.DirectorySeparatorChar.ToString()), (object)Path.DirectorySeparatorChar.ToString(), (object)"")));
                         EetClient.XMLVstup = "";
                         if (!Directory.Exists(EetClient.UloXml))
                         {
@@ -222,7 +222,7 @@ namespace EetSubmitter
                             Directory.CreateDirectory(EetClient.UloXml);
                             EetClient.TestTisk(" Vytvoření výstupního adresáře.");
                         }
-                        EetClient.UloXmlD = Conversions.ToString(Operators.AddObject((object)EetClient.UloXml, Interaction.IIf(!EetClient.UloXml.EndsWith("\\"), (object)"\\", (object)"")));
+                        EetClient.UloXmlD = Conversions.ToString(Operators.AddObject((object)EetClient.UloXml, Interaction.IIf(!EetClient.UloXml.EndsWith(Path.DirectorySeparatorChar.ToString()), (object)Path.DirectorySeparatorChar.ToString(), (object)"")));
                         EetClient.UloXml = "";
                         if (!string.IsNullOrEmpty(EetClient.UloZprava))
                         {
@@ -232,7 +232,7 @@ namespace EetSubmitter
                                 Directory.CreateDirectory(EetClient.UloZprava);
                                 EetClient.TestTisk(" Vytvoření adresáře pro kopie zpráv.");
                             }
-                            EetClient.UloZpravaD = Conversions.ToString(Operators.AddObject((object)EetClient.UloZprava, Interaction.IIf(!EetClient.UloZprava.EndsWith("\\"), (object)"\\", (object)"")));
+                            EetClient.UloZpravaD = Conversions.ToString(Operators.AddObject((object)EetClient.UloZprava, Interaction.IIf(!EetClient.UloZprava.EndsWith(Path.DirectorySeparatorChar.ToString()), (object)Path.DirectorySeparatorChar.ToString(), (object)"")));
                             EetClient.UloZprava = "";
                         }
                     }

@@ -186,7 +186,7 @@ namespace Rebex.IO
 			DirectoryEnumerator enumerator = null;
 			try
 			{
-				if (!ArgumentValidation.UseEagerListing)
+				if (ArgumentValidation.UseSystemDefaults)
 					enumerator = new DirectoryEnumerator(info0, info1, Directory.EnumerateFileSystemEntries(path, mask));
 				else
 					enumerator = new DirectoryEnumerator(info0, info1, Directory.GetFileSystemEntries(path, mask));
@@ -366,7 +366,7 @@ namespace Rebex.IO
 		{
 			bool result;
 			result = true;
-			return new PathSyntax(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar, Path.VolumeSeparatorChar, false, result, ArgumentValidation.GetCaseComparer());
+			return new PathSyntax(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar, Path.VolumeSeparatorChar, false, result, Path.GetInvalidPathChars());
 		}
 		private static FileInfo GetFileInfo(string path)
 		{

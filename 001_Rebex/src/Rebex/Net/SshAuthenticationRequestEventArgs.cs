@@ -7,7 +7,6 @@
  */
 using System;
 using Rebex.Net;
-using Rebex.Net.Ssh;
 
 namespace Rebex.Net {
     //**********************************************************************************************

@@ -11,7 +11,6 @@ using System.Globalization;
 using Rebex;
 using Rebex.Security.Cryptography;
 using Rebex.Security.Certificates;
-using Rebex.Net.Ssh;
 
 namespace Rebex.Net {
     //**********************************************************************************************

@@ -143,6 +143,13 @@ namespace Rebex.Net
         /// </summary>
         public bool IsCloseNotify { get { return _description == 0; } }
 
+        public Alert(byte level, byte description)
+            : base(TlsContentType.Alert)
+        {
+            _level = level;
+            _description = description;
+        }
+
         public override int Length
         {
             get

@@ -116,7 +116,7 @@ namespace Rebex.Net
 		{ }
 
 		internal TlsException(AlertDescription description, Exception innerException)
-			: this(SignatureKind.Fatal, description, GetMessage(description), innerException)
+			: this(SignatureKind.Dsa, description, GetMessage(description), innerException)
 		{ }
 
 		internal TlsException(AlertDescription description)
@@ -124,7 +124,7 @@ namespace Rebex.Net
 		{ }
 
 		internal TlsException(AlertDescription description, string message)
-			: this(SignatureKind.Fatal, description, message, null)
+			: this(SignatureKind.Dsa, description, message, null)
 		{ }
 
 		public TlsException(string message) : this(message, null) { }
@@ -138,7 +138,7 @@ namespace Rebex.Net
         internal TlsException(SignatureKind level, AlertDescription description, string message, Exception innerException)
             : base(message, innerException)
         {
-            AlertDetails = new Alert(level, description);
+            AlertDetails = new Alert((byte)level, (byte)description);
             IsRemote = false;
         }
 

@@ -22,8 +22,8 @@ namespace Rebex.Net
 
 		private byte[] _ID;
 		private byte[] _masterSecret;
-		private CertificateMessage2 _clientCertificate;
-		private CertificateMessage2 _serverCertificate;
+		private CertificateMessage _clientCertificate;
+		private CertificateMessage _serverCertificate;
 
 		private int _useCount;
 
@@ -137,7 +137,7 @@ namespace Rebex.Net
 						// remove all sessions older than 24h
 						remove.Add(entry.Key);
 					}
-					else if (session.PskSessionTicket.kjqu(ss => ss.IsExpired, () => false))
+					else if (session.PskSessionTicket.Match(ss => ss.IsExpired, () => false))
 					{
 						remove.Add(entry.Key);
 					}
@@ -152,11 +152,11 @@ namespace Rebex.Net
 		}
 		internal byte[] IdBytes { get { return _ID; } }
 		internal byte[] MasterSecret { get { return _masterSecret; } }
-		internal CertificateMessage2 ClientCertificate { get { return _clientCertificate; } }
-		internal CertificateMessage2 ServerCertificate { get { return _serverCertificate; } }
+		internal CertificateMessage ClientCertificate { get { return _clientCertificate; } }
+		internal CertificateMessage ServerCertificate { get { return _serverCertificate; } }
 		internal int UseCount { get { return _useCount; } }
 
-		internal TlsSession(string id, byte[] idBytes, byte[] masterSecret, CertificateMessage2 serverCertificate, CertificateMessage2 clientCertificate)
+		internal TlsSession(string id, byte[] idBytes, byte[] masterSecret, CertificateMessage serverCertificate, CertificateMessage clientCertificate)
 		{
 			_id = id;
 			// Both ticks start equal, and a zero use count puts a new session under the 5-minute
@@ -169,9 +169,14 @@ namespace Rebex.Net
 			_clientCertificate = clientCertificate;
 			_useCount = 0;
 
-			_pskSessionTicket = Maybe<ResumableSession>.bais;
+			_pskSessionTicket = Maybe<ResumableSession>.None;
+		}
+		internal TlsSession(ResumableSession pskSessionTicket)
+			: this(null, null, null, null, null)
+		{
+			_pskSessionTicket = pskSessionTicket;
 		}
 		internal Maybe<ResumableSession> PskSessionTicket { get { return _pskSessionTicket; } }
-		internal bool HasPskTicket { get { return PskSessionTicket.ckux; } }
+		internal bool HasPskTicket { get { return PskSessionTicket.HasValue; } }
 	}
 }

@@ -20,14 +20,14 @@ namespace Rebex.IO.FileSystem
         /// Holds the current immutable-by-convention snapshot; the private constructor relies on
         /// this initializer, since it only calls Set on it.
         /// </summary>
-        private readonly AtomicHolder<SettingsData> _settings = new AtomicHolder<SettingsData>();
+        private readonly AtomicReference<SettingsData> _settings = new AtomicReference<SettingsData>();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="FileSystemProviderSettings"/> class.
         /// </summary>
         public FileSystemProviderSettings()
         {
-            _settings = new AtomicHolder<SettingsData>();
+            _settings = new AtomicReference<SettingsData>();
 
             // All flags start off and no log writer is set, which matches the defaults stated on
             // the public properties.
@@ -172,7 +172,7 @@ namespace Rebex.IO.FileSystem
         /// <summary>
         /// Created once per AppDomain with the unlocked defaults from the public constructor.
         /// </summary>
-        private static readonly AtomicHolder<FileSystemProviderSettings> ThisSettings = new AtomicHolder<FileSystemProviderSettings>(new FileSystemProviderSettings());
+        private static readonly AtomicReference<FileSystemProviderSettings> ThisSettings = new AtomicReference<FileSystemProviderSettings>(new FileSystemProviderSettings());
 
         /// <summary>
         /// Gets or sets a value specifying the default settings applied to every new instances of FileSystemProvider.
@@ -235,7 +235,7 @@ namespace Rebex.IO.FileSystem
             // The condition compares by reference with the snapshot read at the start. A snapshot
             // swapped in by another setter in between makes it false, so the held snapshot can
             // never be replaced by an update built on stale values.
-            _settings.UpdateIf(tempSettings, (x, y) => ReferenceEquals(x, oldSettings));
+            _settings.TrySetIf(tempSettings, (x, y) => ReferenceEquals(x, oldSettings));
         }
 
         /// <summary>

@@ -31,7 +31,7 @@ namespace Rebex.IO.FileSystem
         /// Can be replaced after construction: by the node stream when VfsNode is set, and by null
         /// when AsReadOnly hands the stream to a new instance.
         /// </summary>
-        private AtomicHolder<Stream> _stream;
+        private AtomicReference<Stream> _stream;
 
         private IVfsNode _node;
 
@@ -50,7 +50,7 @@ namespace Rebex.IO.FileSystem
 
             // Only ReadOnly mode is wrapped; the two wrappers are passed true, so disposing the
             // outer wrapper is meant to reach the caller's stream.
-            _stream = new AtomicHolder<Stream>(contentType != ContentMode.ReadOnly ? stream : new ReadOnlyStream(new ReadOnlyStream2(stream, true), true));
+            _stream = new AtomicReference<Stream>(contentType != ContentMode.ReadOnly ? stream : new ReadOnlyStream(new ReadOnlyStream2(stream, true), true));
 
             _contentType = contentType;
             _disposed = false;

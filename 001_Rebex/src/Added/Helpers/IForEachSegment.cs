@@ -1,0 +1,13 @@
+using System;
+
+namespace Rebex.Utils
+{
+	/// <summary>
+	/// Content that hands itself out as a sequence of array segments, one call of the action per
+	/// segment, in order.
+	/// </summary>
+	internal interface IForEachSegment<T>
+	{
+		void ForEachSegment(Action<ArraySegment<T>> action);
+	}
+}

@@ -1,0 +1,34 @@
+/*
+ * TLS extension type codes (the 16-bit "extension_type" of an Extension structure, RFC 8446 4.2).
+ */
+namespace Rebex.Net.Tls13.HandshakeProtocol.Extensions
+{
+	/// <summary>
+	/// 16-bit extension type codes of the TLS handshake messages.
+	/// </summary>
+	internal enum ExtensionType : ushort
+	{
+		ServerName = 0,
+		MaxFragmentLength = 1,
+		StatusRequest = 5,
+		SupportedGroups = 10,
+		SignatureAlgorithms = 13,
+		UseSrtp = 14,
+		Heartbeat = 15,
+		ApplicationLayerProtocolNegotiation = 16,
+		SignedCertificateTimestamp = 18,
+		ClientCertificateType = 19,
+		ServerCertificateType = 20,
+		Padding = 21,
+		PreSharedKey = 41,
+		EarlyData = 42,
+		SupportedVersions = 43,
+		Cookie = 44,
+		PskKeyExchangeModes = 45,
+		CertificateAuthorities = 47,
+		OidFilters = 48,
+		PostHandshakeAuth = 49,
+		SignatureAlgorithmsCert = 50,
+		KeyShare = 51,
+	}
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Rebex.Net
+{
+	public partial class TlsException
+	{
+		public TlsException(string message, Exception innerException)
+			: base(message, innerException)
+		{
+			IsRemote = false;
+		}
+	}
+}
