@@ -32,7 +32,19 @@ internal static class HttpConnection
 			secure.Timeout = timeout;
 			secure.Connect(uri.Host, uri.Port);
 			secure.Reconnect();
-			return new BufferedStream(OverSocket(secure.Receive, secure.Send, secure.Close));
+			// After the server's close_notify the channel refuses further reads: that is the end of the stream.
+			Func<byte[], int, int, SocketFlags, int> receive = (buffer, offset, count, flags) =>
+			{
+				try
+				{
+					return secure.Receive(buffer, offset, count, flags);
+				}
+				catch (TlsException error) when (error.InnerException is ChannelClosedException)
+				{
+					return 0;
+				}
+			};
+			return new BufferedStream(OverSocket(receive, secure.Send, secure.Close));
 		}
 		catch
 		{
