@@ -74,14 +74,14 @@ internal class KeySize : IComparable<KeySize>, IComparable
     static KeySize()
     {
         Func<Func<string, Tuple<bool, int?>>, Func<string, string>, Func<int, bool>, string, KeySize> parse = Parse;
-        var numberParser = AsyncHelper.squi(parse, new Func<string, Tuple<bool, int?>>(ParseNumber));
+        var numberParser = AsyncHelper.Bind(parse, new Func<string, Tuple<bool, int?>>(ParseNumber));
         var rsaParser =
-            AsyncHelper.squg(
-                AsyncHelper.squh(numberParser, new Func<string, string>(StripRsaPrefix)),
+            AsyncHelper.Bind(
+                AsyncHelper.Bind(numberParser, new Func<string, string>(StripRsaPrefix)),
                 new Func<int, bool>(IsValidRsaSize));
         var dsaParser =
-            AsyncHelper.squg(
-                AsyncHelper.squh(numberParser, new Func<string, string>(StripDsaPrefix)),
+            AsyncHelper.Bind(
+                AsyncHelper.Bind(numberParser, new Func<string, string>(StripDsaPrefix)),
                 new Func<int, bool>(IsValidDsaSize));
 
         parsers =

@@ -15,7 +15,7 @@ internal class PooledBuffer<T> : IDisposable
 
 		public PooledBuffer<T> Owner;
 
-		public AsyncSegmentConsumer<T> Consumer;
+		public AsyncSegmentHandler<T> Consumer;
 
 		public ArraySegment<T> Segment;
 
@@ -36,7 +36,7 @@ internal class PooledBuffer<T> : IDisposable
 					{
 						State = 0;
 						pendingAwaiter = awaiter;
-						Builder.AwaitOnCompleted<ValueAwaiter<int>, PooledBuffer<T>.ConsumeStateMachine>(ref awaiter, ref this);
+						Builder.AwaitOnCompleted<PooledBuffer<T>.ConsumeStateMachine>(ref this);
 						return;
 					}
 				}
@@ -96,7 +96,7 @@ internal class PooledBuffer<T> : IDisposable
 					{
 						State = 0;
 						pendingAwaiter = awaiter;
-						Builder.AwaitOnCompleted<ValueAwaiter<int>, PooledBuffer<T>.ProduceStateMachine>(ref awaiter, ref this);
+						Builder.AwaitOnCompleted<PooledBuffer<T>.ProduceStateMachine>(ref this);
 						return;
 					}
 				}
@@ -246,7 +246,7 @@ internal class PooledBuffer<T> : IDisposable
 	}
 
 	[AsyncStateMachine(typeof(PooledBuffer<>.ConsumeStateMachine))]
-	public void ConsumeAsync(AsyncSegmentConsumer<T> consumer)
+	public void ConsumeAsync(AsyncSegmentHandler<T> consumer)
 	{
 		ConsumeStateMachine stateMachine = default(ConsumeStateMachine);
 		stateMachine.Owner = this;
@@ -254,7 +254,7 @@ internal class PooledBuffer<T> : IDisposable
 		stateMachine.Builder = AsyncVoidBuilder.Create();
 		stateMachine.State = -1;
 		AsyncVoidBuilder builder = stateMachine.Builder;
-		builder.Start<PooledBuffer<T>.ConsumeStateMachine>(ref stateMachine);
+		builder.AwaitOnCompleted<PooledBuffer<T>.ConsumeStateMachine>(ref stateMachine);
 	}
 
 	public int ProduceWith(SegmentCallback<T> writer)
@@ -274,7 +274,7 @@ internal class PooledBuffer<T> : IDisposable
 		stateMachine.Builder = AsyncTaskBuilder2<int>.Create();
 		stateMachine.State = -1;
 		AsyncTaskBuilder2<int> builder = stateMachine.Builder;
-		builder.Start<PooledBuffer<T>.ProduceStateMachine>(ref stateMachine);
+		builder.AwaitOnCompleted<PooledBuffer<T>.ProduceStateMachine>(ref stateMachine);
 		return stateMachine.Builder.Task;
 	}
 
