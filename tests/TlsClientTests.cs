@@ -10,10 +10,11 @@ namespace Tests
     // The library's HTTPS client (HttpRequestCreator over the TLS 1.3 engine) against local TLS servers.
     public class TlsClientTests
     {
-        private static WebResponse Get(string url, TlsVersion versions = TlsVersion.TLS13)
+        private static WebResponse Get(string url, TlsVersion versions = TlsVersion.TLS13, Action<HttpRequestCreator> configure = null)
         {
             var creator = new HttpRequestCreator();
             creator.Settings.SslAllowedVersions = versions;
+            configure?.Invoke(creator);
             WebRequest request = creator.Create(new Uri(url));
             request.Timeout = 20000;
             return request.GetResponse();
@@ -59,6 +60,23 @@ namespace Tests
                 var error = Assert.Throws<WebException>(() => Get($"https://{host}:{server.Port}/"));
                 Assert.Equal(WebExceptionStatus.ConnectFailure, error.Status);
                 Assert.IsAssignableFrom<TlsException>(error.InnerException);
+            }
+        }
+
+        [Fact]
+        public void The_caller_may_accept_a_certificate_that_the_chain_check_refuses()
+        {
+            using (var server = new OpensslServer("tls-rogue", "-tls1_3"))
+            {
+                string url = $"https://localhost:{server.Port}/";
+                string seen = null;
+                Body(Get(url, configure: creator => creator.ValidatingCertificate += (sender, e) =>
+                {
+                    seen = e.ServerName;
+                    e.Result = TlsCertificateAcceptance.Accept;
+                }));
+                Assert.Equal("localhost", seen);
+                Assert.Contains("TLSv1.3", Body(Get(url, configure: creator => creator.Settings.SslAcceptAllCertificates = true)));
             }
         }
 

@@ -27,6 +27,7 @@ internal static class HttpConnection
 			var tlsSocket = new TlsSocket();
 			tlsSocket.Parameters.Version = creator.Settings.SslAllowedVersions;
 			tlsSocket.Parameters.CommonName = uri.Host;
+			tlsSocket.Parameters.CertificateVerifier = creator.CertificateVerifier;
 			var context = new TlsTransportContext(new RebexSocketChannel(socket), socket, tlsSocket, TlsHandshakeChannel.Instance);
 			var secure = new SecureSocket(context, logSink);
 			secure.Timeout = timeout;

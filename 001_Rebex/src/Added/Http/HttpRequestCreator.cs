@@ -6,15 +6,33 @@ namespace Rebex.Net
 	/// <summary>
 	/// Creates the library's HTTP requests, and serves them to System.Net.WebRequest once registered.
 	/// </summary>
-	public class HttpRequestCreator
+	public class HttpRequestCreator : IValidatingCertificateEvent
 	{
 		public HttpRequestCreator()
 		{
-			Settings = new HttpSettings();
+			Settings = new SslSettings();
 			Proxy = new Proxy();
+			CertificateVerifier = new ValidatingCertificateVerifier(this, null);
 		}
 
-		public HttpSettings Settings { get; }
+		public SslSettings Settings { get; }
+
+		/// <summary>
+		/// Raised to let the caller decide on a server's certificate; left undecided, the settings' verifier decides.
+		/// </summary>
+		public event EventHandler<SslCertificateValidationEventArgs> ValidatingCertificate;
+
+		/// <summary>
+		/// Checks the servers' certificates of this creator's connections.
+		/// </summary>
+		internal ICertificateVerifier CertificateVerifier { get; }
+
+		bool IValidatingCertificateEvent.HasValidatingCertificate => ValidatingCertificate != null;
+
+		void IValidatingCertificateEvent.CallValidatingCertificateEvent(SslCertificateValidationEventArgs e)
+		{
+			ValidatingCertificate?.Invoke(this, e);
+		}
 
 		public Proxy Proxy { get; }
 
@@ -49,22 +67,6 @@ namespace Rebex.Net
 				return;
 			writer.Write(level, typeof(HttpRequestCreator), 0, area, args.Length == 0 ? format : string.Format(format, args));
 		}
-	}
-
-	/// <summary>
-	/// Settings of the creator's connections.
-	/// </summary>
-	public class HttpSettings
-	{
-		public HttpSettings()
-		{
-			SslAllowedVersions = TlsVersion.TLS12 | TlsVersion.TLS13;
-		}
-
-		/// <summary>
-		/// TLS versions that https:// connections may use.
-		/// </summary>
-		public TlsVersion SslAllowedVersions { get; set; }
 	}
 
 	public enum ProxyType

@@ -1,7 +1,7 @@
 /*
  * How a server's certificate is checked during a secure-transport handshake: accept every
  * certificate, or verify the chain with a verifier (by default the platform's trusted roots), with
- * some checks skipped and key usage checked strictly or not.
+ * some checks skipped and key usage checked strictly or not; and the TLS versions a connection may use.
  */
 using Rebex.Security.Certificates;
 
@@ -16,6 +16,13 @@ namespace Rebex.Net
 		private ValidationOptions validationOptions;
 		private ICertificateVerifier verifier = CertificateVerifier.Default;
 		private bool strictKeyUsageValidation;
+		private TlsVersion allowedVersions = TlsVersion.TLS12 | TlsVersion.TLS13;
+
+		public TlsVersion SslAllowedVersions
+		{
+			get { return allowedVersions; }
+			set { allowedVersions = value; }
+		}
 
 		/// <summary>
 		/// Gets or sets a value indicating whether every server certificate is accepted unchecked.
