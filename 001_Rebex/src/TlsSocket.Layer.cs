@@ -585,7 +585,16 @@ internal class SecureSocket : ISecureSocket, IDisposable
 		Task<int> receive = session.Match(current => current.ReadSomeAsync((ArraySegment<byte>)segment), //secured connection
 			() => TaskExtensions2.FromResult(socket.Receive(buffer, offset, size, SocketFlags.None))); //plain connection
 
-		TaskExtensions2.WaitAndThrowFirst(receive);
+		try
+		{
+			TaskExtensions2.WaitAndThrowFirst(receive);
+		}
+		catch (TlsException error) when (error.InnerException is ChannelClosedException)
+		{
+			// the peer has closed the connection (close_notify): the end of the stream
+			endOfStreamFlag.TrySet();
+			return 0;
+		}
 
 		return receive.Result;
 	}

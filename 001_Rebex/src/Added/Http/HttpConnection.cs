@@ -33,19 +33,7 @@ internal static class HttpConnection
 			secure.Timeout = timeout;
 			secure.Connect(uri.Host, uri.Port);
 			secure.Reconnect();
-			// After the server's close_notify the channel refuses further reads: that is the end of the stream.
-			Func<byte[], int, int, SocketFlags, int> receive = (buffer, offset, count, flags) =>
-			{
-				try
-				{
-					return secure.Receive(buffer, offset, count, flags);
-				}
-				catch (TlsException error) when (error.InnerException is ChannelClosedException)
-				{
-					return 0;
-				}
-			};
-			return new BufferedStream(OverSocket(receive, secure.Send, secure.Close));
+			return new BufferedStream(OverSocket(secure.Receive, secure.Send, secure.Close));
 		}
 		catch
 		{
@@ -70,13 +58,13 @@ internal static class HttpConnection
 		}
 		else if (host.IndexOf(':') > 0 && host.IndexOf(':') == host.LastIndexOf(':'))
 		{
-			port = int.Parse(host.Substring(host.IndexOf(':') + 1));
-			host = host.Substring(0, host.IndexOf(':'));
+			int colon = host.IndexOf(':');
+			port = int.Parse(host.Substring(colon + 1));
+			host = host.Substring(0, colon);
 		}
 
-		NetworkCredential credentials = proxy.AuthenticationMethod == ProxyAuthentication.Ntlm
-			? CredentialCache.DefaultNetworkCredentials
-			: new NetworkCredential(proxy.UserName, proxy.Password);
+		// NTLM uses the current user's own credentials (SSPI), not these.
+		var credentials = new NetworkCredential(proxy.UserName, proxy.Password);
 		return new ProxySocket(new HttpProxyTransport(host, port, credentials, proxy.AuthenticationMethod));
 	}
 
