@@ -21,7 +21,7 @@ internal class AeadCipherRegistry : HashProvider, IRsaSessionSource, IEcdsaSessi
 		{
 			{ CipherSuite2.Aes128GcmSha256, aeadInfo }, { CipherSuite2.Aes256GcmSha384, aeadInfo },
 		};
-		var nonceLength = new NonceLength(16);
+		var nonceLength = new NonceLength(12);
 		this.nonceLengths = new Dictionary<CipherSuite2, NonceLength>
 		{
 			{ CipherSuite2.Aes128GcmSha256, nonceLength }, { CipherSuite2.Aes256GcmSha384, nonceLength },
