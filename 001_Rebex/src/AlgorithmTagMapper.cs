@@ -90,11 +90,11 @@ internal static class AlgorithmTagMapper {
         Dictionary<ConstantTag, ConstantTag> second = new Dictionary<ConstantTag, ConstantTag>();
         second.Add(ConstantTag.Zero, ConstantTag.Zero);
         second.Add(ConstantTag.Tag7, ConstantTag.Tag3);
-        second.Add(ConstantTag.Tag8, ConstantTag.Tag6);
+        second.Add(ConstantTag.Tag8, ConstantTag.Tag5);
         second.Add(ConstantTag.Tag3, ConstantTag.Tag3);
         second.Add(ConstantTag.Tag4, ConstantTag.Tag3);
-        second.Add(ConstantTag.Tag5, ConstantTag.Tag6);
-        second.Add(ConstantTag.Tag6, ConstantTag.Tag6);
+        second.Add(ConstantTag.Tag5, ConstantTag.Tag5);
+        second.Add(ConstantTag.Tag6, ConstantTag.Tag5);
         second.Add(ConstantTag.Tag2, ConstantTag.Tag2);
         second.Add(ConstantTag.Tag1, ConstantTag.Tag1);
         secondVariants = second;
@@ -127,7 +127,7 @@ internal static class AlgorithmTagMapper {
         return firstVariants[tag];
     }
     /// <summary>
-    /// Tag7, Tag3 and Tag4 become Tag3, while Tag8, Tag5 and Tag6 become Tag6; Tag1, Tag2 and Zero
+    /// Tag7, Tag3 and Tag4 become Tag3, while Tag8, Tag5 and Tag6 become Tag5; Tag1, Tag2 and Zero
     /// are unchanged.
     /// </summary>
     public static ConstantTag GetSecondVariant(this ConstantTag tag) {
