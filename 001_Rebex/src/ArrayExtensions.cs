@@ -57,15 +57,16 @@ internal static class ArrayExtensions
 		{
 			throw new ArgumentException("At least one argument is required.", "values");
 		}
+		int num2 = -1;
 		for (int i = 0; i < values.Length; i++)
 		{
 			T value = values[i];
 			int num = Array.IndexOf<T>(array, value, startIndex, count);
-			if (num >= 0)
+			if (num >= 0 && (num2 < 0 || num < num2))
 			{
-				return num;
+				num2 = num;
 			}
 		}
-		return -1;
+		return num2;
 	}
 }
