@@ -224,6 +224,11 @@ internal abstract partial class AsymmetricAlgorithmBase : IDisposable, IKeyExpor
 	public virtual void ImportPublicKey(PublicKeyInfo publicKeyInfo)
 	{
 		ThrowIfDisposed();
+		if (HasKey())
+		{
+			ThrowKeyAlreadyPresent();
+		}
+
 		byte[] publicKeyBits = this.KeyEncoder.DecodePublicKey(publicKeyInfo);
 		SetKeyData(publicKeyBits);
 	}
@@ -499,6 +504,11 @@ internal abstract partial class AsymmetricAlgorithmBase : IDisposable, IKeyExpor
 			byte[] output = new byte[resultSize];
 			status = transform(phandle, input, input.Length, paddingInfo, null, 0, output, resultSize, out resultSize, flags);
 			BCryptNative.ValidateStatus(status);
+			if (resultSize < output.Length)
+			{
+				Array.Resize(ref output, resultSize);
+			}
+
 			return output;
 		}
 	}
@@ -657,7 +667,7 @@ internal abstract partial class AsymmetricAlgorithmBase : IDisposable, IKeyExpor
 		SshAlgorithm algorithm = SshAlgorithm.Lookup(key.KeyName);
 		if (algorithm != null)
 		{
-			return algorithm.IsFipsExcluded;
+			return !algorithm.IsFipsExcluded;
 		}
 
 		return false;
