@@ -22,7 +22,7 @@ internal class AsymmetricKeyFactory : IPrivateKeyProvider, IDisposable
         {
             if (!DiffieHellmanGroups.IsSupportedGroup(group))
             {
-
+                algorithm.Dispose();
                 throw new Tls13Exception2("Unsupported group.");
             }
             algorithm.ImportKey(DiffieHellmanGroups.GetGroupParameters(group));
@@ -31,7 +31,12 @@ internal class AsymmetricKeyFactory : IPrivateKeyProvider, IDisposable
         {
             algorithm.GenerateKey(algorithmId, (string) info.KeyInfo);
         }
-        return new AsymmetricKeyHolder(algorithm.Algorithm, !algorithm.PublicOnly ? ((Maybe<AsymmetricKeyAlgorithm>) algorithm) : Maybe<AsymmetricKeyAlgorithm>.None, algorithm.ExportPublicKeyBytes());
+        AsymmetricKeyHolder holder = new AsymmetricKeyHolder(algorithm.Algorithm, !algorithm.PublicOnly ? ((Maybe<AsymmetricKeyAlgorithm>) algorithm) : Maybe<AsymmetricKeyAlgorithm>.None, algorithm.ExportPublicKeyBytes());
+        if (algorithm.PublicOnly)
+        {
+            algorithm.Dispose();
+        }
+        return holder;
     }
 
     public void Dispose()
