@@ -305,7 +305,7 @@ internal sealed class AesGcmNativeInfo : IDisposable
 
         var info = this.GetStructure();
 
-        if (!this.IsStructAllocated() && (info.dwFlags & AuthModeChainCallsFlag) == 0)
+        if (!this.IsStructAllocated() || (info.dwFlags & AuthModeChainCallsFlag) == 0)
             return;
 
         var token = this.GetUnmanagedStructure();
