@@ -42,7 +42,7 @@ internal class BlockCipherEncryptor2 : RecordMacBase
                 case TlsProtocol.TLS12:
                     // TLS 1.1 and 1.2 move the body and MAC up by one block and fill the gap at
                     // offset 5 with a random IV; every padding byte holds the padding value.
-                    Array.Copy(output, 5, output, 5 + blockSize, length + hmac.Length);
+                    Array.Copy(output, 5, output, 5 + blockSize, length - 5 + hmac.Length);
                     length += blockSize;
                     length2 += blockSize;
                     SecureRandom.FillRandom(output, 5, blockSize);
