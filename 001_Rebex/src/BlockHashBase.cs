@@ -53,7 +53,7 @@ internal abstract class BlockHashBase : IHashTransform, IDisposable {
 	public void Process(byte[] buffer, int offset, int count) {
 		if (count == 0)
 			return;
-		BitCount += count << 3;
+		BitCount += (long)count << 3;
 		// Leftover bytes are topped up first: with 60 buffered and 10 new bytes, 4 complete the
 		// block, that block is processed, and the remaining 6 go to the start of the buffer.
 		if (BufferedCount > 0) {
