@@ -35,7 +35,8 @@ internal class BlockingPipe
   /// </summary>
   private readonly ManualResetEvent dataAvailable;
   /// <summary>
-  /// Set when a read starts on a full buffer or by Shutdown; writers reset it under syncRoot just
+  /// Set when a read starts on a full buffer, when the reader closes or by Shutdown; writers reset
+  /// it under syncRoot just
   /// before they wait.
   /// </summary>
   private readonly ManualResetEvent spaceAvailable;
@@ -115,7 +116,7 @@ internal class BlockingPipe
       {
         lock (syncRoot)
         {
-          if (writerClosed)
+          if (writerClosed || readerClosed)
             throw new ObjectDisposedException("Stream");
 
           // Writes as much as fits, for example capacity 4, an empty buffer and 10 bytes give 4
@@ -279,6 +280,8 @@ internal class BlockingPipe
     lock (syncRoot)
     {
       readerClosed = true;
+      // Wakes any writer blocked on a full buffer so it can see the closed reader.
+      spaceAvailable.Set();
     }
   }
 
