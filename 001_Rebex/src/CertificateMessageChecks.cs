@@ -71,12 +71,6 @@ internal static class CertificateMessageChecks
         var certificateMessage = new CertificateMessage(msg.RequestContext, certificateEntries);
         steps.Add(new HandshakeStep(certificateMessage, suite));
 
-        if (msg.HasRequestContext())
-        {
-            transcriptHash.Update(msg.Encoded);
-            transcriptHash.Update(certificateMessage.Encoded);
-        }
-
         var processed = ObservableExtensions.SelectManyWithResult(
             state.SerializeMessage(certificateMessage),
             message => state.ProcessHandshakeMessage(message),
