@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -402,6 +403,10 @@ internal static class ChannelExtensions
 						}
 					}
 					written = currentAwaiter.GetResult();
+					if (written == 0)
+					{
+						throw new EndOfStreamException();
+					}
 					remaining = remaining - written;
 				}
 			}
