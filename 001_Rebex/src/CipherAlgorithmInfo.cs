@@ -148,7 +148,8 @@ internal class CipherAlgorithmInfo {
 		return a;
 	}
 	void InitializeBlockSize() {
-		blockSize = BCryptHelper.GetIntProperty("BlockLength", (BCryptNative.AlgorithmHandle)CreateHandle());
+		using (AlgorithmProvider h = CreateHandle())
+			blockSize = BCryptHelper.GetIntProperty("BlockLength", (BCryptNative.AlgorithmHandle)h);
 		LegalKeySizes = new KeySizes[] { new KeySizes(blockSize, blockSize, 0) };
 	}
 	void InitializeKeySizes() {
