@@ -47,7 +47,7 @@ internal class ClientHello : HelloMessage {
     }
     public System.Nullable<ErrorReason> SelectSupportedVersion(Rebex.Net.TlsParameters parameters, Rebex.Net.TlsProtocol protocol) {
         byte[] data = GetExtensionData(ExtensionFlag.rdew);
-        if (data.Length < 2) {
+        if (data == null || data.Length < 2) {
             return null;
         }
         // Entries follow a two-byte big-endian length, so for data 00 04 03 04 03 03 the end is 6
