@@ -5,7 +5,7 @@
  * import a PKCS#8 private key or a public key, and they always pass ownership of the new algorithm
  * object. Public keys are exported as an ECC public blob and tagged with the curve OID. Private
  * keys are exported as PKCS#8 only when the key's policy allows plaintext export. Key agreement
- * hands the ECDH object and an imported peer key to a nested deriver.
+ * hands a new ECDH object over the same key and an imported peer key to a nested deriver.
  */
 using System;
 using System.IO;
@@ -126,9 +126,9 @@ internal partial class CngAsymmetricKey2 : PermanentBinder, IKeyDeriverFactory
     ECDiffieHellmanCng dhCng = this.xpdp as ECDiffieHellmanCng;
     // The peer's encoded public key goes through imxp with ConstantTag.Tag2 and this key's
     // coordinate size, and is imported as an ECC public blob into the same provider as this key;
-    // the deriver receives both the ECDH object and the new peer key.
+    // the deriver receives both a new ECDH object over this key and the new peer key.
     if (dhCng != null)
-      return (KeyMaterialDeriver) new CngAsymmetricKey2.EcdhKeyMaterialDeriver(dhCng, CngKey.Import(AlgorithmTagMapper.imxp(otherPublicKey.ToBytes(), ConstantTag.Tag2, this.coordinateSize), CngKeyBlobFormat.EccPublicBlob, this.key.Provider));
+      return (KeyMaterialDeriver) new CngAsymmetricKey2.EcdhKeyMaterialDeriver(new ECDiffieHellmanCng(dhCng.Key), CngKey.Import(AlgorithmTagMapper.imxp(otherPublicKey.ToBytes(), ConstantTag.Tag2, this.coordinateSize), CngKeyBlobFormat.EccPublicBlob, this.key.Provider));
     // ECDsa keys and all other algorithms cannot derive key material here.
     throw new CryptographicException("Not supported for this key algorithm.");
   }
