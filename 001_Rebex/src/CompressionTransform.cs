@@ -473,8 +473,8 @@ internal class GcmEncryptor : CompressionTransform {
 	private readonly byte[] aad;
 
 	/// <summary>
-	/// Counts packets sent by this instance from zero; it is separate from the inherited
-	/// SequenceNumber and only feeds the IV.
+	/// Invocation counter taken from IV bytes 4 to 11 and advanced per packet; it is separate from
+	/// the inherited SequenceNumber and only feeds the IV.
 	/// </summary>
 	private long currentPacketNumber;
 
@@ -483,6 +483,9 @@ internal class GcmEncryptor : CompressionTransform {
 		this.transform = transform;
 		this.packetMinSize = packetMinSize;
 		this.iv = iv;
+		for (int i = 4; i < 12; i++) {
+			currentPacketNumber = (currentPacketNumber << 8) | iv[i];
+		}
 		aad = new byte[4];
 	}
 
@@ -500,8 +503,8 @@ internal class GcmEncryptor : CompressionTransform {
 
 		// integrity
 		ByteArrayHelper.WriteInt64(iv, 4, currentPacketNumber);
-		// The IV takes the value from before the increment, so the first packet uses 0 and the
-		// next uses 1.
+		// The IV takes the value from before the increment, so the first packet uses the initial
+		// counter and the next uses one more.
 		currentPacketNumber++;
 		transform.SetIV(iv);
 		// Copied only after WriteHeader has run, since it must hold this packet's length.
