@@ -356,6 +356,7 @@ internal class TlsCertificateHandler : ICertificateValidator, IDisposable
 			case SignatureScheme.RsaPkcs1Sha256:
 			case SignatureScheme.RsaPkcs1Sha384:
 			case SignatureScheme.RsaPkcs1Sha512:
+				return SignaturePaddingScheme.Default;
 			case SignatureScheme.RsaPssRsaeSha256:
 			case SignatureScheme.RsaPssRsaeSha384:
 			case SignatureScheme.RsaPssRsaeSha512:
