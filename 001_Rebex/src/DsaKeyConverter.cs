@@ -72,6 +72,7 @@ internal class DsaKeyConverter : IKeyCodec, IPrivateKeyCodec, IPublicKeyCodec
         {
             writer.WriteUInt32(parameters.Seed.Length);
             writer.WriteInt32(groupSize);
+            writer.WriteBytes(new byte[] { (byte)(parameters.Counter >> 24), (byte)(parameters.Counter >> 16), (byte)(parameters.Counter >> 8), (byte)parameters.Counter });
             writer.WriteBytes(parameters.Seed);
         }
         else
@@ -87,7 +88,10 @@ internal class DsaKeyConverter : IKeyCodec, IPrivateKeyCodec, IPublicKeyCodec
 
         if (includePrivate)
         {
-            writer.Skip(keySize);
+            if (parameters.Y != null)
+                writer.WriteBytes(parameters.Y);
+            else
+                writer.Skip(keySize);
             writer.WriteBytes(parameters.X);
         }
         else
