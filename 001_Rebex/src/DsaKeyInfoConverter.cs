@@ -79,7 +79,10 @@ internal class DsaKeyInfoConverter : IKeyCodec, IPrivateKeyCodec, IPublicKeyCode
 
         if (isPrivate)
         {
-            w.gpjp(length);
+            if (parameters.Y != null)
+                w.gpjv(parameters.Y);
+            else
+                w.gpjp(length);
             w.gpjv(parameters.X);
         }
         else
