@@ -25,11 +25,17 @@ internal class EcdhKeyExchange : KeyExchange
 		session.LogMessage(LogLevel.Debug, "Negotiating key.");
 
 		AsymmetricKeyAlgorithm algorithm = new AsymmetricKeyAlgorithm();
+		byte[] clientValue;
+		byte[] serverHostKey;
+		byte[] serverValue;
+		byte[] signature;
+		try
+		{
 
 		algorithm.GenerateKey(AsymmetricKeyAlgorithmId.ECDiffieHellman, this.curveName, 0);
 
 		// generate key
-		byte[] clientValue = algorithm.GetKeyExchangeValue();
+		clientValue = algorithm.GetKeyExchangeValue();
 		// The client value is sent unchanged, without the EnsurePositive step used in the classic
 		// exchange.
 		DhInitRawPacket initPacket = new DhInitRawPacket(clientValue);
@@ -38,9 +44,9 @@ internal class EcdhKeyExchange : KeyExchange
 		// get key reply
 		byte[] reply = session.ReceivePacket(ConnectionMode.Client);
 		KexReplyPacket replyPacket = new KexReplyPacket(reply, 0, reply.Length, EncodingTools.ASCII);
-		byte[] serverHostKey = replyPacket.GetHostKey();
-		byte[] serverValue = replyPacket.GetPublicValue();
-		byte[] signature = replyPacket.GetSignature();
+		serverHostKey = replyPacket.GetHostKey();
+		serverValue = replyPacket.GetPublicValue();
+		signature = replyPacket.GetSignature();
 
 		// compute shared secret
 		byte[] sharedSecret = algorithm.ComputeRawSharedSecret(serverValue);
@@ -59,6 +65,13 @@ internal class EcdhKeyExchange : KeyExchange
 			// Clearing the local hands the algorithm to the KeyMaterialHash, so it is not disposed
 			// here.
 			algorithm = null;
+		}
+		}
+		catch
+		{
+			if (algorithm != null)
+				algorithm.Dispose();
+			throw;
 		}
 
 		session.LogMessage(LogLevel.Debug, "Validating signature.");
