@@ -151,14 +151,20 @@ namespace EetSubmitter
                                     break;
                                 case "CREDENTIALS":
                                     EetClient._DefCred = true;
+                                    if (!string.IsNullOrEmpty(EetClient._ProxyStr))
+                                        EetClient.creator.Proxy.AuthenticationMethod = ProxyAuthentication.Ntlm;
                                     EetClient.TestTisk(" Nastavení Credentials na Default");
                                     break;
                                 case "PROXYUSER":
                                     EetClient._ProxyUser = Strings.Right(str, checked(str.Length - num - 1));
+                                    if (!string.IsNullOrEmpty(EetClient._ProxyStr) && !EetClient._DefCred)
+                                        EetClient.creator.Proxy.UserName = EetClient._ProxyUser;
                                     EetClient.TestTisk(" Nastavení proxy uživatel na " + Strings.Right(str, checked(str.Length - num - 1)));
                                     break;
                                 case "PROXYPWD":
                                     EetClient._ProxyPwd = Strings.Right(str, checked(str.Length - num - 1));
+                                    if (!string.IsNullOrEmpty(EetClient._ProxyStr) && !EetClient._DefCred)
+                                        EetClient.creator.Proxy.Password = EetClient._ProxyPwd;
                                     EetClient.TestTisk(" Nastavení proxy heslo na ***");
                                     break;
                                 case "CERTPATH":
@@ -282,6 +288,13 @@ namespace EetSubmitter
                                         string Kam = EetClient.UloXml;
                                         string Retez = EetClient.XmlErr.Replace("*err*", EetClient.RemoveAsc(exception.Message.ToString().Replace("\r\n", "")));
                                         EetClient.Vystup(ref Kam, ref Retez);
+                                        try
+                                        {
+                                            File.Delete(EetClient.XMLVstup);
+                                        }
+                                        catch (Exception)
+                                        {
+                                        }
                                         ProjectData.ClearProjectError();
                                     }
                                 }
@@ -385,6 +398,8 @@ namespace EetSubmitter
             requestStream = _Response.GetResponseStream();
             StreamReader streamReader = new StreamReader(requestStream);
             string Retez = streamReader.ReadToEnd();
+            streamReader.Close();
+            _Response.Close();
             EetClient.TestTisk(" Odpověď.");
             EetClient.TestTisk(" Uložení odpovědi.");
             EetClient.Vystup(ref EetClient.UloXml, ref Retez);
@@ -417,7 +432,13 @@ namespace EetSubmitter
                 Exception exception = ex;
                 EetClient.XmlErr = EetClient.XmlErr.Replace("*err*", exception.Message);
                 string Kam1 = "Výstup.xml";
-                EetClient.Vystup(ref Kam1, ref EetClient.XmlErr);
+                try
+                {
+                    File.WriteAllText(Kam1, EetClient.XmlErr);
+                }
+                catch (Exception)
+                {
+                }
                 ProjectData.ClearProjectError();
             }
         }
@@ -515,6 +536,8 @@ namespace EetSubmitter
                 ProjectData.SetProjectError(ex);
                 Exception exception = ex;
                 ProjectData.ClearProjectError();
+                xmlTextReader.Close();
+                throw;
             }
             xmlTextReader.Close();
             return str1 + "|" + str2 + "|" + str3 + "|" + str4 + "|" + str5 + "|" + str6;
