@@ -72,11 +72,12 @@ namespace EetSubmitter {
             signedXml.AddReference(refId);
 
             signedXml.ComputeSignature();
+            key2.Dispose();
             XmlElement xmlDigitalSignature = signedXml.GetXml();
 
 
             XmlElement wsSecurity = soapDoc.CreateElement("wss", "Security", STR_SOAPSEC_NS);
-            wsSecurity.SetAttribute("MustUnderstand", STR_SOAP_NS, "1");
+            wsSecurity.SetAttribute("mustUnderstand", STR_SOAP_NS, "1");
             wsSecurity.AppendChild(xmlDigitalSignature);
 
 
