@@ -187,7 +187,7 @@ internal class KeyBlobDescriptor
             privateBlobId,
             publicBlobId,
             keySize,
-            null,
+            keyFormat,
             null);
     }
 
