@@ -21,7 +21,7 @@ abstract class KeyExchange
     protected static void WriteLengthPrefixed(System.IO.Stream stream, byte[] data)
     {
         byte[] bytes = System.BitConverter.GetBytes(data.Length);
-        if (!System.BitConverter.IsLittleEndian)
+        if (System.BitConverter.IsLittleEndian)
         {
             System.Array.Reverse(bytes, 0, bytes.Length);
         }
@@ -32,7 +32,7 @@ abstract class KeyExchange
     protected static void WriteUInt32(System.IO.Stream stream, int value)
     {
         byte[] bytes = System.BitConverter.GetBytes(value);
-        if (!System.BitConverter.IsLittleEndian)
+        if (System.BitConverter.IsLittleEndian)
         {
             System.Array.Reverse(bytes, 0, bytes.Length);
         }
