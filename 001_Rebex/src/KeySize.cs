@@ -274,7 +274,7 @@ internal class KeySize : IComparable<KeySize>, IComparable
         var suffix = suffixExtractor(name);
 
         var parseResult = numberParser(suffix);
-        if (!parseResult.Item1)
+        if (!parseResult.Item1 || !parseResult.Item2.HasValue)
             return null;
 
         var value = (int) parseResult.Item2;
