@@ -205,7 +205,7 @@ internal class PathSyntax
                 continue;
             }
 
-            if (text4 == ".." && i > 1)
+            if (text4 == ".." && i > (rooted ? 1 : 0))
             {
                 list.RemoveRange(i - 1, 2);
                 i -= 2;
