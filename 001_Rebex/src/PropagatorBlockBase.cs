@@ -150,6 +150,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
         } catch (System.Exception error) {
             // Fault the completion task only in case it has not been completed yet
             this.drainSource.TrySetException(error);
+            throw;
         } finally {
             // Succeed the completion task only in case it has not been faulted/cancelled yet
             this.drainSource.TrySetResult(null);
@@ -317,7 +318,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
             return true;
         }
         if (remaining < 0) {
-            System.Threading.Interlocked.CompareExchange(ref this.startCount, remaining, 0);
+            System.Threading.Interlocked.CompareExchange(ref this.startCount, 0, remaining);
             throw new System.InvalidOperationException(CannotStopNodeMessage + this.Label);
         }
         if (remaining != 0) {
