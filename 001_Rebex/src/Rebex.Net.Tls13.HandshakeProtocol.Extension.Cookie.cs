@@ -85,7 +85,7 @@ internal struct CookieExtension : IEquatable<CookieExtension>
 
 		// Read the length of the rest of the data in the extension.
 		ushort length = reader.ReadUInt16();
-		if (length < sizeof(ushort) * 2)
+		if (length < sizeof(ushort) + MinCookieLength)
 			throw new DecodeErrorException("Invalid raw (byte[]) data for extension.");
 
 		// Read the length of the cookie.
