@@ -229,7 +229,10 @@ namespace Rebex.IO.FileSystem
         {
             if (disposing)
             {
-                _stream.Value.Dispose();
+                if (_stream != null)
+                {
+                    _stream.Value.Dispose();
+                }
             }
         }
 
