@@ -33,7 +33,7 @@ namespace Rebex.IO.FileSystem
 		private DateTime EnsureUtcTimeKind(DateTime time)
 		{
 			if (time.Kind == DateTimeKind.Unspecified)
-				return new DateTime(time.Year, time.Month, time.Day, time.Hour, time.Minute, time.Second, DateTimeKind.Utc);
+				return DateTime.SpecifyKind(time, DateTimeKind.Utc);
 
 			if (time.Kind != DateTimeKind.Local)
 				return time;
