@@ -82,9 +82,15 @@ namespace Rebex.IO
 			{
 				if (stream != null)
 				{
-					stream.Flush(true);
-					stream.Close();
-					stream = null;
+					try
+					{
+						stream.Flush(true);
+					}
+					finally
+					{
+						stream.Close();
+						stream = null;
+					}
 				}
 			}
 			private void EnsureNotClosed()
@@ -122,6 +128,7 @@ namespace Rebex.IO
 			}
 			public override void Flush()
 			{
+				EnsureNotClosed();
 				stream.Flush(true);
 			}
 			public override long Seek(ShutdownMode origin, long offset)
@@ -291,8 +298,8 @@ namespace Rebex.IO
 				name != null ? name : info.Name,
 				!(info is FileInfo) ? new long?() : new long?(((FileInfo)info).Length),
 				new DateTime?(info.CreationTime),
-				new DateTime?(info.LastWriteTime),
-				new DateTime?(info.LastAccessTime));
+				new DateTime?(info.LastAccessTime),
+				new DateTime?(info.LastWriteTime));
 		}
 		public override void SetItemInfo(string path, NodeUpdate info)
 		{
@@ -309,9 +316,9 @@ namespace Rebex.IO
 			if ((info.SetFlags & (OptionFlags.Option16 | OptionFlags.Option32 | OptionFlags.Option64)) != 0)
 			{
 				if ((info.SetFlags & OptionFlags.Option64) != 0)
-					fileInfo.LastAccessTime = info.LastWriteTime;
+					fileInfo.LastWriteTime = info.LastWriteTime;
 				if ((info.SetFlags & OptionFlags.Option32) != 0)
-					fileInfo.LastWriteTime = info.LastAccessTime;
+					fileInfo.LastAccessTime = info.LastAccessTime;
 				if ((info.SetFlags & OptionFlags.Option16) != 0)
 					fileInfo.CreationTime = info.CreationTime;
 			}
