@@ -19,8 +19,8 @@ namespace Rebex.Net
         /// </summary>
         public long ExitCode
         {
-            // The stored int is widened to long on read.
-            get { return exitCode; }
+            // The stored int holds the unsigned code's bits and is read back as unsigned, widened to long.
+            get { return (uint)exitCode; }
         }
 
 
