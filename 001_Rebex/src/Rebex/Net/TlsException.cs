@@ -132,7 +132,7 @@ namespace Rebex.Net
 		internal TlsException(bool forceLocal, string message)
 			: this(message, null)
 		{
-			IsRemote = forceLocal;
+			IsRemote = !forceLocal;
 		}
 
         internal TlsException(SignatureKind level, AlertDescription description, string message, Exception innerException)
