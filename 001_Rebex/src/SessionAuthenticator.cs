@@ -44,7 +44,7 @@ internal class SessionAuthenticator
 
             // get entries for hashed credentials
 
-            string auth_id = Convert.ToString(HashingAlgorithm.ComputeHash(HashingAlgorithmId.SHA1, EncodingTools.UTF8.GetBytes(host_port_user + password)));
+            string auth_id = Convert.ToBase64String(HashingAlgorithm.ComputeHash(HashingAlgorithmId.SHA1, EncodingTools.UTF8.GetBytes(host_port_user + password)));
 
             Dictionary<string, int> user_auths = pool_auths.Get(auth_id);
             if (user_auths == null)
@@ -60,7 +60,7 @@ internal class SessionAuthenticator
             foreach (KeyValuePair<string, int> cache_entry in user_auths)
             {
                 // is this one recent enough?
-                if ((cache_entry.Value + assumed_max_cache_timeout) >= now)
+                if (unchecked(now - cache_entry.Value) <= assumed_max_cache_timeout)
                 {
                     // fits the resource restriction?
                     if (resource.StartsWith(cache_entry.Key))
@@ -94,7 +94,7 @@ internal class SessionAuthenticator
 
             // get entries for hashed credentials
 
-            string auth_id = Convert.ToString(HashingAlgorithm.ComputeHash(HashingAlgorithmId.SHA1, EncodingTools.UTF8.GetBytes(host_port_user + password)));
+            string auth_id = Convert.ToBase64String(HashingAlgorithm.ComputeHash(HashingAlgorithmId.SHA1, EncodingTools.UTF8.GetBytes(host_port_user + password)));
 
             Dictionary<string, int> user_auths = auth_pool.Get(auth_id);
             if (user_auths == null)
