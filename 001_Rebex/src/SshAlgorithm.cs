@@ -214,7 +214,7 @@ internal class SshAlgorithm
             return traits.AlgorithmId.ToString().ToLower() + "-" + "sha2" + "-" + traits.Curve;
         }
 
-        return string.Concat(traits.AlgorithmId, traits.KeySizeInBits);
+        return string.Concat(traits.AlgorithmId.ToString().ToLowerInvariant(), traits.KeySizeInBits);
     }
 
     private static void init_resolvers()
@@ -476,7 +476,7 @@ internal class SshAlgorithm
             return FipsPolicy.fgwr();
         }
 
-        return false;
+        return true;
     }
 
     private sealed class SignatureLookupState
