@@ -42,9 +42,10 @@ class TcpProxyTransport : ProxyTransport
         // The listener takes the control socket's address family and is bound to its local
         // address.
         var ipEndPoint = (IPEndPoint)controlSocket.LocalEndPoint;
+        var listener = new Socket(ipEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
         lock (SyncRoot)
         {
-            listenerSocket = new Socket(ipEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+            listenerSocket = listener;
         }
 
         // Buffer sizes are applied only when system defaults are not requested, and then only the
@@ -53,24 +54,24 @@ class TcpProxyTransport : ProxyTransport
         {
             if (ReceiveBufferSize.HasValue)
             {
-                listenerSocket.ReceiveBufferSize = ReceiveBufferSize.Value;
+                listener.ReceiveBufferSize = ReceiveBufferSize.Value;
             }
 
             if (SendBufferSize.HasValue)
             {
-                listenerSocket.SendBufferSize = SendBufferSize.Value;
+                listener.SendBufferSize = SendBufferSize.Value;
             }
         }
 
-        listenerSocket.SendTimeout = Timeout;
-        listenerSocket.ReceiveTimeout = Timeout;
-        listenerSocket.NoDelay = true;
-        LocalBinder.BindSocket(listenerSocket, ipEndPoint.Address);
+        listener.SendTimeout = Timeout;
+        listener.ReceiveTimeout = Timeout;
+        listener.NoDelay = true;
+        LocalBinder.BindSocket(listener, ipEndPoint.Address);
         // A backlog of 0 is enough, since Accept takes a single connection.
-        listenerSocket.Listen(0);
+        listener.Listen(0);
 
         // Returns the listener's own bound endpoint, not the control socket's.
-        ipEndPoint = (IPEndPoint)listenerSocket.LocalEndPoint;
+        ipEndPoint = (IPEndPoint)listener.LocalEndPoint;
         return ipEndPoint;
     }
 
@@ -92,8 +93,15 @@ class TcpProxyTransport : ProxyTransport
 
         // Blocks until a peer connects. The listener is then closed, so no further connections are
         // accepted.
-        Socket accepted = listener.Accept();
-        listener.Close();
+        Socket accepted;
+        try
+        {
+            accepted = listener.Accept();
+        }
+        finally
+        {
+            listener.Close();
+        }
 
         AcceptedConnection connection = new AcceptedConnection(accepted);
         SetConnection(connection);
