@@ -118,7 +118,7 @@ internal struct Tls13Result<T> : System.IEquatable<Tls13Result<T>>
 
     public override bool Equals(object obj) => !(obj is null) && (!(obj.GetType() != this.GetType()) && Equals((Tls13Result<T>)obj));
 
-    public bool Equals(Tls13Result<T> other) => other.HasValue ? System.Collections.Generic.EqualityComparer<T>.Default.Equals(this.value, other.value) : System.Collections.Generic.EqualityComparer<Tls13Error>.Default.Equals(this.error, other.error);
+    public bool Equals(Tls13Result<T> other) => this.hasError == other.hasError && (other.HasValue ? System.Collections.Generic.EqualityComparer<T>.Default.Equals(this.value, other.value) : System.Collections.Generic.EqualityComparer<Tls13Error>.Default.Equals(this.error, other.error));
 
     public override int GetHashCode()
     {
