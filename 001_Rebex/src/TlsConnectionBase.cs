@@ -746,7 +746,7 @@ internal abstract class TlsConnectionBase
 				}
 			}
 			await WaitForDataAsync().ConfigureAwait(false);
-			if (blocking)
+			if (!blocking)
 			{
 				break;
 			}
@@ -967,7 +967,10 @@ internal abstract class TlsConnectionBase
 		}
 		using (await stateLock.bmwk().ConfigureAwait(false))
 		{
-			state = CompatibilityLevel.Strict;
+			if (previousState != CompatibilityLevel.Legacy)
+			{
+				state = CompatibilityLevel.Strict;
+			}
 		}
 		await AsyncHelper.sqvf(SendCloseNotifyAsync(), CloseStreamAsync).ConfigureAwait(false);
 	}
