@@ -378,7 +378,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 				timeout = value;
 			}
 
-			timeouts = new HandshakeTimeouts(value, value, DefaultTimeoutMs);
+			timeouts = new HandshakeTimeouts(timeout, timeout, DefaultTimeoutMs);
 			socket.Timeout = timeout;
 		}
 	}
@@ -456,7 +456,7 @@ internal class SecureSocket : ISecureSocket, IDisposable
 	{
 		get
 		{
-			if (Parameters.Entity != TlsConnectionEnd.Client)
+			if (Parameters.Entity == TlsConnectionEnd.Client)
 			{
 				return certificateReceiver.Match<CertificateChain>(receiver => receiver.GetCertificateChainAsync().Result.GetValueOrDefault(), () => null);
 			}
