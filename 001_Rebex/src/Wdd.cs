@@ -186,7 +186,7 @@ internal static class FormEncoder
             },
             delegate(string text)
             {
-                byte[] buffer = EncodeToBytes(text,encoding); stream.Write(buffer, 0, buffer.Length); });
+                byte[] buffer = EncodeToBytes(text,encoding); if (buffer != null) stream.Write(buffer, 0, buffer.Length); });
     }
     /// <summary>
     /// Get the length of the content
@@ -211,7 +211,9 @@ internal static class FormEncoder
             },
             delegate(string text)
             {
-                length += EncodeToBytes(text,encoding).Length;
+                byte[] buffer = EncodeToBytes(text,encoding);
+                if (buffer != null)
+                    length += buffer.Length;
             });
         return length;
     }
