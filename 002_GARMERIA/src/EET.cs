@@ -384,6 +384,7 @@ namespace GARMERIA
             RSACryptoServiceProvider k = (RSACryptoServiceProvider)certificate.PrivateKey;
             this._rsa256.ImportParameters(k.ExportParameters(true));
             this.eetSer.SigningCertificate = certificate;
+            this._PoprCrypto = false;
         }
 
         public String Crypto(String lData)
@@ -660,8 +661,9 @@ namespace GARMERIA
                 this._Vysl = this._oCH.kod;
                 this._oVar = oVar;
                 this._Varovani = "";
-                for (int X = 0; X < this._oVar.Length; X++)
-                    this._Varovani = this._Varovani + (this._Varovani.Length > 0 ? ", " : "") + this._oVar[X].Text[0].ToString();
+                if (this._oVar != null)
+                    for (int X = 0; X < this._oVar.Length; X++)
+                        this._Varovani = this._Varovani + (this._Varovani.Length > 0 ? ", " : "") + this._oVar[X].Text[0].ToString();
             }
             else
             {
@@ -674,8 +676,9 @@ namespace GARMERIA
                 this._EEToutOff =  this._oHL.dat_prij;
                 this._EETout = Convert.ToString(this._oHL.dat_prij);
                 this._Varovani = "";
-                for (int X = 0; X < this._oVar.Length; X++)
-                    this._Varovani = this._Varovani + (this._Varovani.Length > 0 ? ", ": "") + this._oVar[X].Text[0].ToString();
+                if (this._oVar != null)
+                    for (int X = 0; X < this._oVar.Length; X++)
+                        this._Varovani = this._Varovani + (this._Varovani.Length > 0 ? ", ": "") + this._oVar[X].Text[0].ToString();
                 this._ChText = "";
                 this._Vysl = 0;
             }
