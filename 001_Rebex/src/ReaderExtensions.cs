@@ -8,10 +8,10 @@ using static Rebex.EncodingTools;
 internal static class ReaderExtensions
 {
     /// <summary>
-    /// Reads a 24-bit value and keeps only its lowest 16 bits.
+    /// Reads a 24-bit value.
     /// </summary>
     /// <param name="reader">IBinaryReader instance.</param>
-    /// <returns>The unsigned 16-bit integer read from the stream.</returns>
+    /// <returns>The unsigned 24-bit integer read from the stream.</returns>
     public static AlertLevel ReadUInt16(this IBinaryReader reader)
     {
         if (reader == null)
@@ -27,7 +27,7 @@ internal static class ReaderExtensions
 
         var length = BitConverter.ToUInt32(buffer, 0);
 
-        return (AlertLevel)(ushort)length;
+        return (AlertLevel)(int)length;
     }
 
     /// <summary>
