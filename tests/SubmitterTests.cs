@@ -82,11 +82,13 @@ namespace Tests
             Directory.CreateDirectory(run.PathOf("in"));
             File.WriteAllText(Path.Combine(run.PathOf("in"), "a.xml"), Submitter.Sale(porad: "1"));
             File.WriteAllText(Path.Combine(run.PathOf("in"), "b.xml"), Submitter.Sale(porad: "2"));
+            // A sale that can't be read is answered with the error message and taken out of the folder, not sent.
+            File.WriteAllText(Path.Combine(run.PathOf("in"), "c.xml"), Submitter.Sale(porad: "3").Replace("dat_trzby=\"\"", "dat_trzby=\"yesterday\""));
             run.Write("auto.mat", "");
             using (Process process = run.Start("-", Pki.Instance.TaxpayerP12, Pki.Password, "in", "out", Url, "copy"))
             {
                 var until = DateTime.Now.AddSeconds(60);
-                while (DateTime.Now < until && !(Directory.Exists(run.PathOf("out")) && Directory.GetFiles(run.PathOf("out")).Length == 2 && Directory.GetFiles(run.PathOf("in")).Length == 0))
+                while (DateTime.Now < until && !(Directory.Exists(run.PathOf("out")) && Directory.GetFiles(run.PathOf("out")).Length == 3 && Directory.GetFiles(run.PathOf("in")).Length == 0))
                     Thread.Sleep(200);
                 File.Delete(run.PathOf("auto.mat"));
                 Assert.True(process.WaitForExit(10000));
@@ -94,6 +96,10 @@ namespace Tests
             AssertFik(File.ReadAllText(Path.Combine(run.PathOf("out"), "a.xml")));
             AssertFik(File.ReadAllText(Path.Combine(run.PathOf("out"), "b.xml")));
             Assert.Contains("porad_cis=\"2\"", File.ReadAllText(Path.Combine(run.PathOf("copy"), "b.xml")));
+            string unreadable = File.ReadAllText(Path.Combine(run.PathOf("out"), "c.xml"));
+            Assert.Contains("<Zprava Id=\"1\">", unreadable);
+            Assert.DoesNotContain("fik=", unreadable);
+            Assert.False(File.Exists(Path.Combine(run.PathOf("copy"), "c.xml")));
             Assert.Empty(Directory.GetFiles(run.PathOf("in")));
         }
 
@@ -117,6 +123,10 @@ namespace Tests
                 run.Run(Args());
                 AssertFik(run.Read("out.xml"));
                 Assert.Contains("CONNECT pg.eet.cz:443", proxy.Log);
+
+                run.Write("Config.txt", $"PROXYURL=127.0.0.1:{proxy.Port}\r\nPROXYUSER=eet\r\nPROXYPWD=secret\r\n");
+                run.Run(Args());
+                AssertFik(run.Read("out.xml"));
 
                 run.Write("Config.txt", $"PROXYUSER=eet\r\nPROXYPWD=wrong\r\nPROXYURL=127.0.0.1:{proxy.Port}\r\n");
                 run.Run(Args());
