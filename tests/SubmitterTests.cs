@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Tests
 {
-    // The submitter's jobs (S1-S7), run as `mono VALTATRA.exe …` against the EET stand-in on port 443.
+    // The submitter's jobs, run as `mono VALTATRA.exe …` against the EET stand-in on port 443.
     public class SubmitterTests : IClassFixture<SubmitterTests.Service>
     {
         public sealed class Service : IDisposable
@@ -42,7 +42,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S1_without_arguments_writes_the_usage()
+        public void Without_arguments_writes_the_usage()
         {
             run.Run();
             string info = run.Read("Výstup.xml");
@@ -51,7 +51,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S2_sends_one_message_and_saves_the_signed_copy()
+        public void Sends_one_message_and_saves_the_signed_copy()
         {
             run.Write("in.xml", Submitter.Sale());
             run.Run(Args(copy: run.PathOf("copy.xml")));
@@ -66,7 +66,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S2_signs_the_given_PKP_plain_text()
+        public void Signs_the_given_PKP_plain_text()
         {
             run.Write("in.xml", Submitter.Sale());
             run.Run(Args(plain: "CZ00000019|273|/5546/RO24|0/6460/ZQ42|2016-09-19T19:06:37+01:00|34113.00"));
@@ -77,7 +77,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S3_automat_processes_every_file_of_the_folder()
+        public void Automat_processes_every_file_of_the_folder()
         {
             Directory.CreateDirectory(run.PathOf("in"));
             File.WriteAllText(Path.Combine(run.PathOf("in"), "a.xml"), Submitter.Sale(porad: "1"));
@@ -104,7 +104,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S4_config_overrides_the_arguments()
+        public void Config_overrides_the_arguments()
         {
             run.Write("sale.xml", Submitter.Sale());
             run.Write("Config.txt", $"URL=https://elsewhere/\r\nCERTPATH={Pki.Instance.TaxpayerP12}\r\nCERTPWD={Pki.Password}\r\nIN=sale.xml\r\nOUT=answer.xml\r\nTIMEOUT=20000\r\n");
@@ -114,7 +114,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S5_goes_through_an_http_proxy_with_user_and_password()
+        public void Goes_through_an_http_proxy_with_user_and_password()
         {
             using (var proxy = new Tinyproxy("eet", "secret"))
             {
@@ -142,7 +142,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S6_errors_are_written_as_the_error_message()
+        public void Errors_are_written_as_the_error_message()
         {
             run.Write("in.xml", Submitter.Sale());
             run.Run(Args(password: "wrong"));
@@ -156,7 +156,7 @@ namespace Tests
         }
 
         [Fact]
-        public void S7_log_and_trace_files()
+        public void Log_and_trace_files()
         {
             run.Write("in.xml", Submitter.Sale());
             run.Write("log.on", "");
@@ -173,7 +173,7 @@ namespace Tests
         }
     }
 
-    // S6's communication errors need port 443 without the stand-in.
+    // The communication errors need port 443 without the stand-in.
     public class SubmitterCommunicationErrorTests
     {
         private const string Url = "https://pg.eet.cz:443/eet/services/EETServiceSOAP/v3";
