@@ -13,7 +13,7 @@ internal class CertificateDeserializer : MessageDeserializer<CertificateMessage>
     {
         var contextLength = reader.ReadByte();
         var requestContext = ReaderExtensions.ReadBytesOrEmpty(reader, contextLength);
-        var listLength = (int) ReaderExtensions.ReadUInt16(reader);
+        var listLength = (int) ReaderExtensions.ReadUInt24(reader);
 
         var read = 0;
         var entries = new List<CertificateEntry>();
@@ -23,7 +23,7 @@ internal class CertificateDeserializer : MessageDeserializer<CertificateMessage>
             if (read > listLength)
                 throw new DecodeErrorException(InvalidEntryLength);
 
-            var dataLength = ReaderExtensions.ReadUInt16(reader);
+            var dataLength = ReaderExtensions.ReadUInt24(reader);
             read += (int) dataLength;
             if (read > listLength)
                 throw new DecodeErrorException(InvalidEntryLength);

@@ -9,12 +9,12 @@ internal class CertificateSerializer : MessageSerializer<CertificateMessage>
 
         ByteWriterExtensions.WriteBytes(packetStream, message.RequestContext);
 
-        ByteWriterExtensions.WriteUInt24(packetStream, (AlertLevel)CertificateEntryExtensions.TotalEntryLength((IEnumerable<CertificateEntry>)message.CertificateEntries));
+        ByteWriterExtensions.WriteUInt24(packetStream, (UInt24)CertificateEntryExtensions.TotalEntryLength((IEnumerable<CertificateEntry>)message.CertificateEntries));
 
         ArrayUtils.ForEach<CertificateEntry>(message.CertificateEntries, entry =>
         {
             var data = entry.GetEntryData();
-            ByteWriterExtensions.WriteUInt24(packetStream, (AlertLevel)data.Count);
+            ByteWriterExtensions.WriteUInt24(packetStream, (UInt24)data.Count);
             ByteWriterExtensions.WriteBytes(packetStream, data);
             WriteExtensions(packetStream, entry.ExtensionList);
         });

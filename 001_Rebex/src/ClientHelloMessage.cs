@@ -215,7 +215,7 @@ internal partial class ClientHelloMessage : HandshakeMessage, IExtensionCollecti
         writer.WriteByte(254);
         int? hashSize = HashingAlgorithm.GetHashSize(hashingAlgorithm.Algorithm);
         int hashLength = hashSize.Value;
-        ByteWriterExtensions.WriteUInt24(writer, (AlertLevel)hashLength);
+        ByteWriterExtensions.WriteUInt24(writer, (UInt24)hashLength);
         ByteSegment<byte> messageBody = Body;
 
         byte[] hash = hashingAlgorithm.ComputeHash(messageBody.ToArray());

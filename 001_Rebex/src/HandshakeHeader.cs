@@ -8,9 +8,9 @@ internal class HandshakeHeader
 
     private ContentType messageType;
 
-    private AlertLevel length;
+    private UInt24 length;
 
-    public HandshakeHeader(ContentType messageType, AlertLevel length)
+    public HandshakeHeader(ContentType messageType, UInt24 length)
     {
         TlsValueHelper.ValidateHandshakeType(messageType);
         this.MessageType = messageType;
@@ -30,7 +30,7 @@ internal class HandshakeHeader
         }
     }
 
-    public AlertLevel Length
+    public UInt24 Length
     {
         get
         {

@@ -100,7 +100,7 @@ internal abstract class HandshakeMessage : IDisposable
     protected virtual HandshakeHeader CreateHeader()
     {
         ThrowIfDisposed();
-        return new HandshakeHeader(GetMessageType(), (AlertLevel)GetBodyLength());
+        return new HandshakeHeader(GetMessageType(), (UInt24)GetBodyLength());
     }
 
     protected virtual void Dispose(bool disposing)

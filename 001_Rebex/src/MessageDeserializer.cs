@@ -86,7 +86,7 @@ internal abstract class MessageDeserializer<T> : ContentTypeHandler
         {
             var type = (ContentType)reader.ReadByte();
 
-            var uint24 = ReaderExtensions.ReadUInt16(reader);
+            var uint24 = ReaderExtensions.ReadUInt24(reader);
             var header = new HandshakeHeader(type, uint24);
             reader.Offset -= 4;
 

@@ -12,7 +12,7 @@ internal static class ReaderExtensions
     /// </summary>
     /// <param name="reader">IBinaryReader instance.</param>
     /// <returns>The unsigned 24-bit integer read from the stream.</returns>
-    public static AlertLevel ReadUInt16(this IBinaryReader reader)
+    public static UInt24 ReadUInt24(this IBinaryReader reader)
     {
         if (reader == null)
             throw new ArgumentNullException(nameof(reader));
@@ -27,7 +27,7 @@ internal static class ReaderExtensions
 
         var length = BitConverter.ToUInt32(buffer, 0);
 
-        return (AlertLevel)(int)length;
+        return (UInt24)(int)length;
     }
 
     /// <summary>

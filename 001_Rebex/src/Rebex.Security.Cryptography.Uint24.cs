@@ -12,7 +12,7 @@ using Rebex.Utils;
 /// Represents a 24-bit unsigned integer.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Pack = 1)]
-internal struct AlertLevel : IEquatable<AlertLevel>
+internal struct UInt24 : IEquatable<UInt24>
 {
 	/// <summary>
 	/// The number of bytes required to represent this integer.
@@ -36,12 +36,12 @@ internal struct AlertLevel : IEquatable<AlertLevel>
 	private readonly byte b3;
 
 	/// <summary>
-	/// Initializes a new instance of <see cref="AlertLevel"/>.
+	/// Initializes a new instance of <see cref="UInt24"/>.
 	/// </summary>
 	/// <param name="lowByte">The low byte.</param>
 	/// <param name="secondByte">The second byte.</param>
 	/// <param name="highByte">The high byte.</param>
-	public AlertLevel(byte lowByte, byte secondByte, byte highByte)
+	public UInt24(byte lowByte, byte secondByte, byte highByte)
 	{
 		// No range check is needed because each argument is already a byte.
 		b1 = lowByte;
@@ -56,7 +56,7 @@ internal struct AlertLevel : IEquatable<AlertLevel>
 	/// </summary>
 	/// <param name="uint24Value">The uint24 value.</param>
 	/// <returns></returns>
-	public static implicit operator int(AlertLevel uint24Value)
+	public static implicit operator int(UInt24 uint24Value)
 	{
 		// Rebuilds the value as b1 + b2·256 + b3·65536, so the result always lies in 0..16777215
 		// and is never negative; for example, bytes 0x01, 0x02, 0x03 give 0x030201 = 197121.
@@ -64,28 +64,28 @@ internal struct AlertLevel : IEquatable<AlertLevel>
 	}
 
 	/// <summary>
-	/// Converts from <see cref="Int32"/> to <see cref="AlertLevel"/>.  Low order 24-bits are used to create the <see cref="AlertLevel"/>.
+	/// Converts from <see cref="Int32"/> to <see cref="UInt24"/>.  Low order 24-bits are used to create the <see cref="UInt24"/>.
 	/// </summary>
 	/// <param name="val">The value.</param>
 	/// <returns></returns>
-	public static explicit operator AlertLevel(int val)
+	public static explicit operator UInt24(int val)
 	{
 		// Keeps only the low 24 bits; the byte casts drop everything above them. For example,
 		// 16777217 (0x1000001) becomes 1, and -1 becomes 0xFFFFFF = 16777215. This loses data, so
 		// the conversion is explicit.
-		return new AlertLevel((byte)val, (byte)(val >> 8), (byte)(val >> 16));
+		return new UInt24((byte)val, (byte)(val >> 8), (byte)(val >> 16));
 	}
 
 	/// <summary>
-	/// Converts from <see cref="UInt16"/> to <see cref="AlertLevel"/>.
+	/// Converts from <see cref="UInt16"/> to <see cref="UInt24"/>.
 	/// </summary>
 	/// <param name="val">The value.</param>
 	/// <returns></returns>
-	public static implicit operator AlertLevel(ushort val)
+	public static implicit operator UInt24(ushort val)
 	{
 		// Every ushort fits, so this is implicit and the high byte is zero; for example, 0xABCD
 		// becomes bytes 0xCD, 0xAB, 0x00.
-		return new AlertLevel((byte)val, (byte)(val >> 8), 0);
+		return new UInt24((byte)val, (byte)(val >> 8), 0);
 	}
 
 	#endregion
@@ -109,16 +109,16 @@ internal struct AlertLevel : IEquatable<AlertLevel>
 	#region IEquatable implementation
 
 	/// <summary>
-	/// <para>Indicates whether the current <see cref="AlertLevel"/> object is 
-	/// equal to another <see cref="AlertLevel"/> object.</para>
+	/// <para>Indicates whether the current <see cref="UInt24"/> object is 
+	/// equal to another <see cref="UInt24"/> object.</para>
 	/// </summary>
-	/// <param name="other">An <see cref="AlertLevel"/> object to compare with 
+	/// <param name="other">An <see cref="UInt24"/> object to compare with 
 	/// this instance.</param>
 	/// <returns>
 	/// <para><b>true</b> if the current object is equal to the <b>other</b> 
 	/// parameter; otherwise, <b>false</b>.</para>
 	/// </returns>
-	public bool Equals(AlertLevel other)
+	public bool Equals(UInt24 other)
 	{
 		// Comparing the three bytes is the same as comparing the int values, since each value has
 		// exactly one byte form.
@@ -127,20 +127,20 @@ internal struct AlertLevel : IEquatable<AlertLevel>
 
 	/// <summary>
 	/// <para>Determines whether the specified <see cref="object"/> is equal to 
-	/// the current <see cref="AlertLevel"/> object.</para>
+	/// the current <see cref="UInt24"/> object.</para>
 	/// </summary>
 	/// <param name="obj"> The <see cref="object"/> to compare with the current 
-	/// <see cref="AlertLevel"/> object.</param>
+	/// <see cref="UInt24"/> object.</param>
 	/// <returns>
 	/// <para><b>true</b> if the specified <b>object</b> is equal to the 
-	/// <see cref="AlertLevel"/> object; otherwise, <b>false</b>.</para>
+	/// <see cref="UInt24"/> object; otherwise, <b>false</b>.</para>
 	/// </returns>
 	public override bool Equals(object obj)
 	{
 		if (object.ReferenceEquals(null, obj))
 			return false;
-		// Only a boxed AlertLevel can match; any other type gives false.
-		return obj is AlertLevel && Equals((AlertLevel)obj);
+		// Only a boxed UInt24 can match; any other type gives false.
+		return obj is UInt24 && Equals((UInt24)obj);
 	}
 
 	/// <summary>
@@ -149,7 +149,7 @@ internal struct AlertLevel : IEquatable<AlertLevel>
 	/// and data structures like a hash table.
 	/// </summary>
 	/// <returns>
-	/// <para>A hash code for the current <see cref="AlertLevel"/> instance.
+	/// <para>A hash code for the current <see cref="UInt24"/> instance.
 	/// </para>
 	/// </returns>
 	public override int GetHashCode()
@@ -167,10 +167,10 @@ internal struct AlertLevel : IEquatable<AlertLevel>
 
 	/// <summary>
 	/// <para>Returns a string that represents the current 
-	/// <see cref="AlertLevel"/> object.</para>
+	/// <see cref="UInt24"/> object.</para>
 	/// </summary>
 	/// <returns>
-	/// <para>A string that represents the current <see cref="AlertLevel"/> 
+	/// <para>A string that represents the current <see cref="UInt24"/> 
 	/// object.</para>
 	/// </returns>
 	public override string ToString()

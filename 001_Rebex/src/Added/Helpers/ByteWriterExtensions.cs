@@ -27,7 +27,7 @@ internal static class ByteWriterExtensions
 	}
 
 	/// <summary>Writes a 24-bit number, most significant byte first.</summary>
-	public static void WriteUInt24(this ByteWriter writer, AlertLevel value)
+	public static void WriteUInt24(this ByteWriter writer, UInt24 value)
 	{
 		if (writer == null)
 			throw new ArgumentNullException("writer");
