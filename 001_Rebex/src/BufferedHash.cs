@@ -79,7 +79,7 @@ internal class BufferedHash : IHashContext, IDisposable {
         return digest;
     }
 
-    public MessagesHash Output {
+    public MessagesHash EmptyDigest {
         get {
             EnsureNotDisposed();
             return emptyDigests(Algorithm);

@@ -13,7 +13,7 @@ internal interface IHashContext : IDisposable
     HashingAlgorithmId Algorithm { get; }
     NonNegativeValue State { get; }
     MessagesHash Update(ByteSegment<byte> data);
-    MessagesHash Output { get; }
+    MessagesHash EmptyDigest { get; }
     IHashContext Clone();
 }
 

@@ -20,7 +20,7 @@ internal partial class KeyScheduleDeriver : IKeyScheduler, System.IDisposable{
 			var ikm = key.IsEmpty ? new Ikm(new byte[hashService.State]) : psk;
 			var baseSecret = new BaseSecret(deriver.ComputeMasterSecret(new KeyDerivationInput(preBaseSecret, ikm, hashService.State, hash)), HashingAlgorithmExtensions.GetHashInfo(hash));
 			var clientSecret = new ClientSecret(deriver.ComputePrf(new KeyDerivationRequest(baseSecret, Tls13Constants.ClientEarlyTrafficSecret, hashService.Digest, hash)), HashingAlgorithmExtensions.GetHashInfo(hash));
-			var binderSecret = new BinderSecret(deriver.ComputePrf(new KeyDerivationRequest(baseSecret, Tls13Constants.ResBinderSecret, hashService.Output, hash)), HashingAlgorithmIdExtensions.ToHashInfo(hash.Algorithm));
+			var binderSecret = new BinderSecret(deriver.ComputePrf(new KeyDerivationRequest(baseSecret, Tls13Constants.ResBinderSecret, hashService.EmptyDigest, hash)), HashingAlgorithmIdExtensions.ToHashInfo(hash.Algorithm));
 			return new KeySchedule(role, KeyKind.Early, Maybe<IMacStream>.None, Maybe<IHandshakeStream>.None, new TrafficSecrets(baseSecret, clientSecret, default(ServerSecret), binderSecret, default(ResumptionSecret)), hash.Algorithm, default(CipherSuite2)).CreateReadOnlyView();
 		}
 	}
@@ -199,7 +199,7 @@ internal partial class KeyScheduleDeriver : IKeyScheduler, System.IDisposable{
 	}
 
 	private PreBaseSecret DerivePreBaseSecret(BaseSecret baseSecret, Rebex.Security.Cryptography.HashingAlgorithm hash, IHashContext hashService){
-		var preBaseSecret = new PreBaseSecret(deriver.ComputePrf(new KeyDerivationRequest(baseSecret, Tls13Constants.DerivedSecret, hashService.Output, hash)), HashingAlgorithmExtensions.GetHashInfo(hash));
+		var preBaseSecret = new PreBaseSecret(deriver.ComputePrf(new KeyDerivationRequest(baseSecret, Tls13Constants.DerivedSecret, hashService.EmptyDigest, hash)), HashingAlgorithmExtensions.GetHashInfo(hash));
 		return preBaseSecret;
 	}
 
