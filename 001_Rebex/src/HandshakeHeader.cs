@@ -61,7 +61,7 @@ internal class HandshakeHeader
         }
     }
 
-    public bool IsTranscriptHashed
+    public bool MustAlignWithKeyChange
     {
         get
         {

@@ -150,7 +150,7 @@ internal abstract class MessageDeserializer<T> : ContentTypeHandler
         var available = reader.Available - bodyOffset;
         if (available < (int)header.Length)
         {
-            if (header.IsTranscriptHashed)
+            if (header.MustAlignWithKeyChange)
             {
                 throw new Tls13Exception2("Handshake messages MUST NOT span key changes.", (Maybe<TlsAlert>)new TlsAlert(StatusCode2.Fatal, MessageKind.Hello));
             }
