@@ -11,7 +11,7 @@ internal static class CertificateEntryExtensions {
 		if (certificateEntries == null) throw new ArgumentNullException("certificateEntries");
 		return certificateEntries.Aggregate(0, (total, entry) => {
 			ByteSegment<byte> data = entry.GetEntryData();
-			return total + 3 + data.Count + 2 + entry.GetExtensionCount();
+			return total + 3 + data.Count + 2 + entry.GetExtensionsLength();
 		});
 	}
 

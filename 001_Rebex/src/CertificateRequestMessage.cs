@@ -43,10 +43,10 @@ internal partial class CertificateRequestMessage : HandshakeMessage, IExtensionC
         return extensionCollection.GetExtensions(extensionType);
     }
 
-    public int GetExtensionCount()
+    public int GetExtensionsLength()
     {
         ThrowIfDisposed();
-        return extensionCollection.GetExtensionCount();
+        return extensionCollection.GetExtensionsLength();
     }
 
     public bool HasExtension(ExtensionType extensionType)
@@ -82,7 +82,7 @@ internal partial class CertificateRequestMessage : HandshakeMessage, IExtensionC
     {
         int contextLengthSize = 1;
         ByteSegment<byte> context = RequestContext;
-        return (contextLengthSize + context.Count) + GetExtensionCount();
+        return (contextLengthSize + context.Count) + GetExtensionsLength();
     }
 
     protected override ContentType GetMessageType()

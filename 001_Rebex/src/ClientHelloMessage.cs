@@ -127,10 +127,10 @@ internal partial class ClientHelloMessage : HandshakeMessage, IExtensionCollecti
         return extensionCollection.GetExtensions(extensionType);
     }
 
-    public int GetExtensionCount()
+    public int GetExtensionsLength()
     {
         ThrowIfDisposed();
-        return extensionCollection.GetExtensionCount();
+        return extensionCollection.GetExtensionsLength();
     }
 
     public bool HasExtension(ExtensionType extensionType)
@@ -272,7 +272,7 @@ internal partial class ClientHelloMessage : HandshakeMessage, IExtensionCollecti
         ByteSegment<ushort> suites = CipherSuites;
         int afterCipherSuites = (afterSessionId + suites.Count * 2) + 1;
         ByteSegment<byte> compression = CompressionMethods;
-        return ((afterCipherSuites + compression.Count + 2) + GetExtensionCount());
+        return ((afterCipherSuites + compression.Count + 2) + GetExtensionsLength());
     }
 
     protected override ContentType GetMessageType()

@@ -31,10 +31,10 @@ internal partial class EncryptedExtensionsMessage : HandshakeMessage, IExtension
         return extensionCollection.GetExtensions(extensionType);
     }
 
-    public int GetExtensionCount()
+    public int GetExtensionsLength()
     {
         ThrowIfDisposed();
-        return extensionCollection.GetExtensionCount();
+        return extensionCollection.GetExtensionsLength();
     }
 
     public bool HasExtension(ExtensionType extensionType)
@@ -62,7 +62,7 @@ internal partial class EncryptedExtensionsMessage : HandshakeMessage, IExtension
 
     protected override int GetBodyLength()
     {
-        return 2 + GetExtensionCount();
+        return 2 + GetExtensionsLength();
     }
 
     protected override ContentType GetMessageType()

@@ -33,7 +33,7 @@ internal class ExtensionCollection : IExtensionCollection
         return collection_getterTypeFunc.Invoke(extensionType);
     }
 
-    public int GetExtensionCount()
+    public int GetExtensionsLength()
     {
         return collection_intTypeFunc.Invoke();
     }
@@ -84,7 +84,7 @@ internal class ExtensionCollection : IExtensionCollection
             return Enumerable.Empty<Extension>();
         }
 
-        public int GetExtensionCount()
+        public int GetExtensionsLength()
         {
             return 0;
         }

@@ -11,7 +11,7 @@ internal interface IExtensionCollection
 
 	IEnumerable<Extension> GetExtensions(ExtensionType type);
 
-	int GetExtensionCount();
+	int GetExtensionsLength();
 
 	bool HasExtension(ExtensionType type);
 }

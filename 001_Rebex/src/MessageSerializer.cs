@@ -34,7 +34,7 @@ internal abstract class MessageSerializer<L> : CipherSuite
         if (extensionsOwner == null)
             throw new ArgumentNullException("extensionsOwner");
 
-        var count = extensionsOwner.GetExtensionCount();
+        var count = extensionsOwner.GetExtensionsLength();
         packetStream.WriteUInt16((ushort)count);
         ArrayUtils.ForEach<Extension>(extensionsOwner.Extensions, extension => extension.Write(packetStream));
     }

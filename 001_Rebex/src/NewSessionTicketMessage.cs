@@ -89,10 +89,10 @@ internal partial class NewSessionTicketMessage : HandshakeMessage, IExtensionCol
         return extensionCollection.GetExtensions(extensionType);
     }
 
-    public int GetExtensionCount()
+    public int GetExtensionsLength()
     {
         ThrowIfDisposed();
-        return extensionCollection.GetExtensionCount();
+        return extensionCollection.GetExtensionsLength();
     }
 
     public bool HasExtension(ExtensionType extensionType)
@@ -113,7 +113,7 @@ internal partial class NewSessionTicketMessage : HandshakeMessage, IExtensionCol
         ByteSegment<byte> nonceBytes = Nonce;
         int afterNonce = (fixedLength + nonceBytes.Count + 2);
         ByteSegment<byte> ticketBytes = Ticket;
-        return (afterNonce + ticketBytes.Count + 2 + GetExtensionCount());
+        return (afterNonce + ticketBytes.Count + 2 + GetExtensionsLength());
     }
 
     protected override ContentType GetMessageType()

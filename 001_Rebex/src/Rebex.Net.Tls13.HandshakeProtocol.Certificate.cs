@@ -124,7 +124,7 @@ internal struct CertificateEntry : IEquatable<CertificateEntry>, IExtensionColle
 	/// <summary>
 	/// Count of <see cref="Extension"/>'s (extensions) that are connected to the entry.
 	/// </summary>
-	public int GetExtensionCount() => ExtensionList.GetExtensionCount();
+	public int GetExtensionsLength() => ExtensionList.GetExtensionsLength();
 
 	/// <summary>
 	/// Check whether an <see cref="Extension"/> of the <paramref name="extensionType"/> is present.

@@ -96,10 +96,10 @@ internal partial class ServerHelloMessage : HandshakeMessage, IExtensionCollecti
         return extensionCollection.GetExtensions(extensionType);
     }
 
-    public int GetExtensionCount()
+    public int GetExtensionsLength()
     {
         ThrowIfDisposed();
-        return extensionCollection.GetExtensionCount();
+        return extensionCollection.GetExtensionsLength();
     }
 
     public bool HasExtension(ExtensionType extensionType)
@@ -185,7 +185,7 @@ internal partial class ServerHelloMessage : HandshakeMessage, IExtensionCollecti
         ByteSegment<byte> randomBytes = Random;
         int afterRandom = (versionLength + randomBytes.Count + 1);
         ByteSegment<byte> sessionIdBytes = SessionId;
-        return ((afterRandom + sessionIdBytes.Count + 2 + 1 + 2 + GetExtensionCount()));
+        return ((afterRandom + sessionIdBytes.Count + 2 + 1 + 2 + GetExtensionsLength()));
     }
 
     protected override ContentType GetMessageType()
