@@ -85,9 +85,9 @@ internal class PskIdentityWriter : MessageSerializer<NewSessionTicketMessage>
 	}
 }
 
-internal class ClientHelloReader : MessageDeserializer<ServerHelloMessage>
+internal class ServerHelloReader : MessageDeserializer<ServerHelloMessage>
 {
-	public ClientHelloReader(ExtensionRules rules) : base(rules)
+	public ServerHelloReader(ExtensionRules rules) : base(rules)
 	{
 	}
 

@@ -1,6 +1,6 @@
-internal class ServerHelloDeserializer : MessageDeserializer<ClientHelloMessage>
+internal class ClientHelloDeserializer : MessageDeserializer<ClientHelloMessage>
 {
-    public ServerHelloDeserializer(ExtensionRules extensionMessagesRules) : base(extensionMessagesRules)
+    public ClientHelloDeserializer(ExtensionRules extensionMessagesRules) : base(extensionMessagesRules)
     {
     }
 
