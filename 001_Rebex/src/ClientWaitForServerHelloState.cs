@@ -606,7 +606,7 @@ internal class ClientWaitForServerHelloState : HandshakeConnectionStateBase
         IEnumerable<Extension> pskExtensions = serverHello.GetExtensions(ExtensionType.PreSharedKey);
         bool pskExchangeMode = pskExtensions.Any();
         if (!clientHello.IsPskFinalized && pskExchangeMode)
-            return (Tls13Result<ServerKeyShareResult>)Tls13Error.UserCanceledWithMessage("ClientWaitForServerHelloState/parseServerKeyShare - " + PreSharedKeyNotAllowed);
+            return (Tls13Result<ServerKeyShareResult>)Tls13Error.UnsupportedExtensionWithMessage("ClientWaitForServerHelloState/parseServerKeyShare - " + PreSharedKeyNotAllowed);
         Maybe<PskTicketWithKeySchedule> serverPskSelection = Maybe<PskTicketWithKeySchedule>.None;
         if (pskExchangeMode)
         {

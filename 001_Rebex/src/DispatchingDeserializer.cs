@@ -8,7 +8,7 @@ internal partial class DispatchingDeserializer : MessageDeserializer<HandshakeMe
     {
         ContentTypeHandler messageParser;
         if (!handlers.TryGetValue(header.MessageType, out messageParser) || messageParser == null)
-            throw new Tls13Exception2("Deserializer - unexpected handshake message type.", (Maybe<TlsAlert>)new TlsAlert(StatusCode2.Fatal, MessageKind.Hello));
+            throw new Tls13Exception2("Deserializer - unexpected handshake message type.", (Maybe<TlsAlert>)new TlsAlert(StatusCode2.Fatal, MessageKind.UnexpectedMessage));
         return messageParser.ReadMessage(reader, header);
     }
 }

@@ -4,9 +4,9 @@
 internal enum MessageKind : byte
 {
     Unknown = 0,
-    Hello = 10,
+    UnexpectedMessage = 10,
     BadRecordMac = 20,
-    Finished = 22,
+    RecordOverflow = 22,
     HandshakeFailure = 40,
     BadCertificate = 42,
     UnsupportedCertificate = 43,

@@ -631,7 +631,7 @@ internal abstract class HandshakeConnectionStateBase : IMessageTree, IDisposable
 			return Unit.Default;
 		}
 
-		return Tls13Error.UserCanceledWithMessage(TlsValueHelper.GetExtensionName(unexpectedTypes.First()));
+		return Tls13Error.UnsupportedExtensionWithMessage(TlsValueHelper.GetExtensionName(unexpectedTypes.First()));
 	}
 
 	protected ICertificateValidator ApplyExtensionPolicy(ICertificateValidator validator)

@@ -152,7 +152,7 @@ internal abstract class MessageDeserializer<T> : ContentTypeHandler
         {
             if (header.MustAlignWithKeyChange)
             {
-                throw new Tls13Exception2("Handshake messages MUST NOT span key changes.", (Maybe<TlsAlert>)new TlsAlert(StatusCode2.Fatal, MessageKind.Hello));
+                throw new Tls13Exception2("Handshake messages MUST NOT span key changes.", (Maybe<TlsAlert>)new TlsAlert(StatusCode2.Fatal, MessageKind.UnexpectedMessage));
             }
 
             return new DeserializationResult<HandshakeMessage>((Maybe<HandshakeHeader>)header, ReaderExtensions.ReadRemaining(reader));

@@ -112,7 +112,7 @@ internal class Tls13Error : System.IEquatable<Tls13Error>
 
     public static Tls13Error UnexpectedMessage() => UnexpectedMessageWithMessage(message: string.Empty);
 
-    public static Tls13Error UserCanceled() => UserCanceledWithMessage(message: string.Empty);
+    public static Tls13Error UnsupportedExtension() => UnsupportedExtensionWithMessage(message: string.Empty);
 
     public static Tls13Error DecryptError() => DecryptErrorWithMessage(message: string.Empty);
 
@@ -128,11 +128,11 @@ internal class Tls13Error : System.IEquatable<Tls13Error>
 
     public static Tls13Error IllegalParameterWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.IllegalParameter), message);
 
-    internal static Tls13Error UnexpectedMessageWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.Hello), Maybe<System.Exception>.None, message);
+    internal static Tls13Error UnexpectedMessageWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.UnexpectedMessage), Maybe<System.Exception>.None, message);
 
-    public static Tls13Error UserCanceledWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.UnsupportedExtension), Maybe<System.Exception>.None, message);
+    public static Tls13Error UnsupportedExtensionWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.UnsupportedExtension), Maybe<System.Exception>.None, message);
 
     public static Tls13Error RecordOverflow() => RecordOverflowWithMessage(message: string.Empty);
 
-    public static Tls13Error RecordOverflowWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.Finished), message);
+    public static Tls13Error RecordOverflowWithMessage(string message) => new Tls13Error(new TlsAlert(StatusCode2.Fatal, MessageKind.RecordOverflow), message);
 }

@@ -185,9 +185,9 @@ internal static class TlsValueHelper
         switch (alert)
         {
             case MessageKind.Unknown:
-            case MessageKind.Hello:
+            case MessageKind.UnexpectedMessage:
             case MessageKind.BadRecordMac:
-            case MessageKind.Finished:
+            case MessageKind.RecordOverflow:
             case MessageKind.HandshakeFailure:
             case MessageKind.BadCertificate:
             case MessageKind.UnsupportedCertificate:
@@ -660,11 +660,11 @@ internal static class TlsValueHelper
         {
             case MessageKind.Unknown:
                 return "CloseNotify";
-            case MessageKind.Hello:
+            case MessageKind.UnexpectedMessage:
                 return "UnexpectedMessage";
             case MessageKind.BadRecordMac:
                 return "BadRecordMac";
-            case MessageKind.Finished:
+            case MessageKind.RecordOverflow:
                 return "RecordOverflow";
             case MessageKind.HandshakeFailure:
                 return "HandshakeFailure";
