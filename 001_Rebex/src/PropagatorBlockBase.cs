@@ -51,7 +51,7 @@ internal abstract class PropagatorBlockBase<TInput, TOutput, TState>
                                    {
                                        this.nextNodes.Add(node);
                                    });
-        this.InputBuffer = new ewga<NodeInput<TInput>>();
+        this.InputBuffer = new ItemQueue<NodeInput<TInput>>();
         this.completionSource = new System.Threading.Tasks.TaskCompletionSource<object>();
         this.cancellationSource = new System.Threading.CancellationTokenSource();
         this.state = 1;

@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 /// <summary>The input queue of a dataflow node: writers add items, one reader awaits them in order.</summary>
-internal sealed class ewga<T> : IItemStream<T>
+internal sealed class ItemQueue<T> : IItemStream<T>
 {
 	private readonly object sync = new object();
 
