@@ -697,7 +697,7 @@ internal class TlsDataFlowChannel : ITlsSocket, ChannelBase, IAsyncStreamPipe, I
                 m_log.Write(LogLevel.Verbose, "TLS", "TlsDataFlowChannel - Destroying schedule.");
                 m_keySchedule.Switch(keySchedule =>
                 {
-                    (keySchedule.Clone() as IDisposable)?.Dispose();
+                    keySchedule.Clone().Dispose();
                     keySchedule.Dispose();
                 }, () => { });
             }
