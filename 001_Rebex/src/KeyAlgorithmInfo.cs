@@ -53,7 +53,7 @@ internal class KeyAlgorithmInfo
 		KeySizeInBits = null;
 	}
 
-	public bool IsSizeOnly()
+	public bool HasNeitherCurveNorSize()
 	{
 		if (!string.IsNullOrEmpty(Curve))
 		{

@@ -164,7 +164,7 @@ internal class SshAlgorithm
             throw new ArgumentNullException("bCryptAlgorithmTraits");
         }
 
-        if (traits.IsSizeOnly())
+        if (traits.HasNeitherCurveNorSize())
         {
             throw new ArgumentException("bCryptAlgorithmTraits");
         }
