@@ -113,9 +113,9 @@ namespace Rebex.Security.Cryptography {
 		}
 
 		/// <summary>
-		/// Returns DER-encoded bytes for the current <see cref="ObjectIdentifier" /> value.
+		/// Returns the content bytes (without tag and length) for the current <see cref="ObjectIdentifier" /> value.
 		/// </summary>
-		/// <returns>An array containing DER-encoded bytes for the current <see cref="ObjectIdentifier" /> value.</returns>
+		/// <returns>An array containing the content bytes for the current <see cref="ObjectIdentifier" /> value.</returns>
 		public byte[] ToArray() {
 			// Delegates with useDer false, so it returns exactly what ContentTypeNode.tjza
 			// produces for the stored string.
