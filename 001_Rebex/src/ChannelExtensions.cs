@@ -7,16 +7,16 @@ using System.Threading.Tasks;
 
 internal static class ChannelExtensions
 {
-	[AsyncStateMachine(typeof(ChannelExtensions.WriteStateMachine))]
-	public static Task WriteAsync(this IAsyncReader stream, ByteSegment<byte> buffer)
+	[AsyncStateMachine(typeof(ChannelExtensions.ReadFullyStateMachine))]
+	public static Task ReadFullyAsync(this IAsyncReader stream, ByteSegment<byte> buffer)
 	{
-		ChannelExtensions.WriteStateMachine stateMachine = default(ChannelExtensions.WriteStateMachine);
+		ChannelExtensions.ReadFullyStateMachine stateMachine = default(ChannelExtensions.ReadFullyStateMachine);
 		stateMachine.stream = stream;
 		stateMachine.buffer = buffer;
 		stateMachine.builder = AsyncTaskBuilder.Create();
 		stateMachine.state = -1;
 		AsyncTaskBuilder builder = stateMachine.builder;
-		builder.AwaitOnCompleted<ChannelExtensions.WriteStateMachine>(ref stateMachine);
+		builder.AwaitOnCompleted<ChannelExtensions.ReadFullyStateMachine>(ref stateMachine);
 		return stateMachine.builder.Task;
 	}
 
@@ -355,7 +355,7 @@ internal static class ChannelExtensions
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private struct WriteStateMachine : IChainable
+	private struct ReadFullyStateMachine : IChainable
 	{
 
 		public int state;
@@ -398,7 +398,7 @@ internal static class ChannelExtensions
 						{
 							state = 0;
 							awaiter = currentAwaiter;
-							builder.AwaitOnCompleted<ValueAwaiter<int>, ChannelExtensions.WriteStateMachine>(ref currentAwaiter, ref this);
+							builder.AwaitOnCompleted<ValueAwaiter<int>, ChannelExtensions.ReadFullyStateMachine>(ref currentAwaiter, ref this);
 							return;
 						}
 					}
