@@ -40,6 +40,22 @@ namespace Tests
         }
 
         [Fact]
+        public void A_key_update_that_the_server_asks_for_is_answered_and_the_response_read()
+        {
+            using (var server = new OpensslServer("tls", "-tls1_3", www: false))
+            {
+                var page = System.Threading.Tasks.Task.Run(() => Body(Get($"https://localhost:{server.Port}/")));
+                server.WaitFor("GET / ");
+                server.Send("K\n");
+                System.Threading.Thread.Sleep(500);
+                server.Send("HTTP/1.0 200 OK\r\nContent-Length: 5\r\n\r\nhello");
+                System.Threading.Thread.Sleep(500);
+                server.Send("Q\n");
+                Assert.Equal("hello", page.Result);
+            }
+        }
+
+        [Fact]
         public void A_server_of_tls12_alone_is_refused()
         {
             using (var server = new OpensslServer("tls", "-tls1_2"))

@@ -174,7 +174,7 @@ internal class ConnectedHandshakeState : HandshakeConnectionStateBase
 		var response = ObservableExtensions.Select(UpdateKeySchedule(), oldKeys => new
 		{
 			OldKeys = oldKeys,
-			KeyUpdateResponse = new KeyUpdateMessage(KeyUpdateRequest.Requested)
+			KeyUpdateResponse = new KeyUpdateMessage(KeyUpdateRequest.NotRequested)
 		});
 
 		var serialized = ObservableExtensions.SelectManyWithResult(
