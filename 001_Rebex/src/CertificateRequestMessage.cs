@@ -82,7 +82,7 @@ internal partial class CertificateRequestMessage : HandshakeMessage, IExtensionC
     {
         int contextLengthSize = 1;
         ByteSegment<byte> context = RequestContext;
-        return (contextLengthSize + context.Count) + GetExtensionsLength();
+        return (contextLengthSize + context.Count) + 2 + GetExtensionsLength();
     }
 
     protected override ContentType GetMessageType()
