@@ -2,8 +2,8 @@
  * Implements the direct TCP transport. Connect resolves a host name if needed and opens an
  * outgoing socket. Bind followed by Accept sets up a listener on the control socket's local
  * address and takes exactly one incoming connection. The listener socket is shared by Bind, Accept
- * and Close, and Accept and Close each swap it out under SyncRoot, so only one of them ever gets a
- * non-null socket to use and close.
+ * and Close. Accept keeps it in the field while it waits, so that Close can take it out under
+ * SyncRoot and close it, which ends the waiting Accept.
  */
 using System;
 using System.Net;
@@ -13,7 +13,7 @@ using Rebex.Net;
 class TcpProxyTransport : ProxyTransport
 {
     /// <summary>
-    /// Set by Bind and cleared by Accept or Close; null means no listener is pending.
+    /// Set by Bind and cleared when Accept ends or by Close; null means no listener is pending.
     /// </summary>
     private Socket listenerSocket;
 
@@ -78,12 +78,10 @@ class TcpProxyTransport : ProxyTransport
     public override EndPoint Accept()
     {
         Socket listener;
-        // Taking and clearing the listener in one locked step means a second Accept, or an Accept
-        // after Close, finds null and throws.
+        // An Accept after Close, or after an earlier Accept has ended, finds null and throws.
         lock (SyncRoot)
         {
             listener = listenerSocket;
-            listenerSocket = null;
         }
 
         if (listener == null)
@@ -100,6 +98,10 @@ class TcpProxyTransport : ProxyTransport
         }
         finally
         {
+            lock (SyncRoot)
+            {
+                listenerSocket = null;
+            }
             listener.Close();
         }
 
