@@ -158,6 +158,7 @@ internal sealed class AsyncSemaphore : IDisposable {
             }
             else {
                 Counted<object> waiter = new Counted<object>();
+                this.waiters.Add(waiter);
                 // On cancellation the waiter leaves the queue, so Release cannot hand it the slot.
                 // The finally block calls icnm even if removal throws.
                 CancellationTokenRegistration registration = cancellationToken.Register(() => {
@@ -170,7 +171,6 @@ internal sealed class AsyncSemaphore : IDisposable {
                         waiter.TrySetCanceled();
                     }
                 });
-                this.waiters.Add(waiter);
                 Task<object> waiterTask = waiter.Task;
                 // However the waiter task ends, its token registration is released.
                 TaskExtensions2.ContinueWithAction(waiterTask, (completed) => registration.Dispose());
