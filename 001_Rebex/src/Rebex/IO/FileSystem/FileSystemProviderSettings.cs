@@ -160,10 +160,6 @@ namespace Rebex.IO.FileSystem
                 UpdateSettingsValue(currentSettings =>
                 {
                     currentSettings.LogWriter2 = value;
-                    // Setting a writer also turns file name validation on, and clearing it turns
-                    // validation off. Example: set EnableFileNameValidation to true, then
-                    // LogWriter to null, and validation reads false again.
-                    currentSettings.FileNameValidation = value != null;
                     return currentSettings;
                 });
             }
