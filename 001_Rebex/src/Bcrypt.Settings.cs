@@ -243,7 +243,7 @@ internal sealed class AesGcmNativeInfo : IDisposable
     }
 
     public AesGcmNativeInfo(byte[] nonce)
-        : this(nonce, null, 0)
+        : this(nonce, new byte[16], 0)
     {
     }
 

@@ -30,6 +30,8 @@ internal class ContentInfoEncoder : IAsn1Node
 			this.contentType = new ContentTypeNode(contentInfo.ContentType);
 			if (!copyContent)
 				this.content = contentInfo.DetachContent();
+			else
+				this.content = contentInfo.DetachContent().rhjm();
 		}
 	}
 

@@ -120,6 +120,8 @@ internal class HmacTransform : IHashTransform
 
 	public byte[] GetHash()
 	{
+		if (m_transform == null)
+			Process(new byte[0], 0, 0);
 		return FinishHash(m_transform);
 	}
 
@@ -158,7 +160,8 @@ internal class HmacTransform : IHashTransform
 
 	public void Dispose()
 	{
-		m_transform.Dispose();
+		if (m_transform != null)
+			m_transform.Dispose();
 	}
 
 	#endregion
